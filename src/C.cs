@@ -16,6 +16,7 @@ public class C
 		MONTH,
 		WEEK,
 		DAY,
+		PER_DISASM_MODE,
 	};
 	
 	public enum HISCORE_PLATFORM
@@ -27,6 +28,28 @@ public class C
 		IPHONE,
 		IPAD,
 		ANDROID,
+		LOCAL,
+	};
+
+	/// <summary>
+	/// Per-model usage counters ("acc_acc_N") are indexed by these values, in the order of the
+	/// model menu buttons, with INFO last.
+	/// </summary>
+	public enum MODE
+	{
+		FIELD_STRIP,
+		DISASSEMBLY,
+		ASSEMBLY,
+		OPERATE,
+		GAME,
+		SUPER_GAME,
+		INFO,
+	};
+
+	public enum FINISH_RESULT
+	{
+		OK,
+		ACK_IGNORED,
 	};
 
 	//	------------------------------------------------
@@ -68,6 +91,27 @@ public class C
 	public const uint DISASM_CUSTOM_SAFETY	= 0x40000000;
 	public const uint DISASM_CUSTOM_EXTRA1	= 0x80000000;
 
+	public const uint GAME_FLAG_BLOCK_HUD		= DISASM_UNLOAD;
+	public const uint GAME_FLAG_MAGAZINE		= DISASM_CUSTOM_CHANGE_MAG;
+	public const uint GAME_FLAG_BURST_EXTRA		= DISASM_CUSTOM_BURSTFIRE;
+	public const uint GAME_FLAG_CUSTOM_1		= DISASM_CUSTOM_STOCK;
+	public const uint GAME_FLAG_CUSTOM_2		= DISASM_CUSTOM_BAYONET;
+	public const uint GAME_FLAG_CUSTOM_3		= DISASM_CUSTOM_SUPPRESSOR;
+	public const uint GAME_FLAG_CUSTOM_4		= DISASM_CUSTOM_AUTOMATIC;
+	public const uint GAME_FLAG_CUSTOM_5		= DISASM_CUSTOM_SCOPE;
+	public const uint GAME_FLAG_CUSTOM_6		= DISASM_CUSTOM_STOCK2;
+	public const uint GAME_FLAG_CUSTOM_7		= DISASM_CUSTOM_LIGHTER;
+	public const uint GAME_FLAG_CUSTOM_8		= DISASM_CUSTOM_LASER;
+	public const uint GAME_FLAG_CUSTOM_9		= DISASM_CUSTOM_BARREL_EXT;
+	public const uint GAME_FLAG_CUSTOM_10		= DISASM_CUSTOM_BIPOD;
+	public const uint GAME_FLAG_CUSTOM_11		= DISASM_CUSTOM_GRIPS;
+	public const uint GAME_FLAG_CUSTOM_12		= DISASM_CUSTOM_BARREL;
+	public const uint GAME_FLAG_CUSTOM_13		= DISASM_CUSTOM_SCOPE2;
+	public const uint GAME_FLAG_CUSTOM_17		= DISASM_CUSTOM_SAFETY;
+	public const uint GAME_FLAG_CUSTOM_20		= DISASM_CUSTOM_EXTRA1;
+	public const uint GAME_FLAG_CUSTOM_21		= DISASM_CUSTOM_EXTRA2;
+	public const uint GAME_FLAG_CUSTOM_22		= DISASM_CUSTOM_PLATE;
+
 //-------- disasm_flags2:
 
 	public const uint DISASM2_CYL_SHUFFLE	= 0x00000002;
@@ -75,6 +119,11 @@ public class C
 	public const uint DISASM2_LABELS		= 0x00000008;
 	public const uint DISASM2_WAS_UNLOAD	= 0x00000010;	// magazine was ripped off, model was unloaded
 	public const uint DISASM2_INSIDE_BODY	= 0x00000020;
+
+	public const uint GAMEMODE_SHUFFLE				= DISASM2_CYL_SHUFFLE;
+	public const uint GAMEMODE_COCKING2				= DISASM2_REV_COCKED;
+	public const uint GAMEMODE_ASSEMBLY_RENDER_AXES	= DISASM2_LABELS;
+	public const uint GAMEMODE_FIRE16				= DISASM2_WAS_UNLOAD;
 
 //------------------------------------------------
 
@@ -87,6 +136,15 @@ public class C
 	public const uint DISASM_STATE_HOTPARTS	= 0x00000040;
 	public const uint DISASM_STATE_AUTOHINT	= 0x00000080;
 	public const uint DISASM_STATE_CUTAWAY	= 0x00000100;
+
+	public const uint GAME_STATE_SLOW		= DISASM_STATE_SLOW;
+	public const uint GAME_STATE_XRAY		= DISASM_STATE_XRAY;
+	public const uint GAME_STATE_SLOW2		= DISASM_STATE_SLOW2;
+	public const uint GAME_STATE_SLOW3		= DISASM_STATE_SLOW3;
+	public const uint GAME_STATE_ROTATE		= DISASM_STATE_ROTATE;
+	public const uint GAME_STATE_ONEPART	= DISASM_STATE_ACTI;
+	public const uint GAME_STATE_COLOR		= DISASM_STATE_HOTPARTS;
+	public const uint GAME_STATE_CUTAWAY	= DISASM_STATE_CUTAWAY;
 
 //---- operation flags:
 
@@ -141,6 +199,14 @@ public class C
 	public const uint GF2_REV_NO_COCKING	= 0x00000200;
 	public const uint GF2_RELOAD3OPTIC	= 0x00000400;
 	public const uint GF2_ALIASES_ONLY	= 0x00000800;
+
+//---- info_flags / info_flags2 of a sequence hold the GF_* / GF2_* bits:
+
+	public const uint INFO_FLAG_AUTO_ONLY		= GF_MACHINEGUN;
+	public const uint INFO_FLAG_AUTO_CTXROT		= GF_OP_BURST;
+	public const uint INFO_FLAG_CYLINDER_HOLDER	= GF_REVOLVER;
+	public const uint INFO_FLAG_REV_452_45		= 0x00800000;	// the one bit no GF_* flag uses
+	public const uint INFO_FLAG2_RELOAD_EMPTY_BURST	= GF2_RELOAD3OPTIC;
 	
 //	------------------------------------------------
 
@@ -189,6 +255,8 @@ public class C
 	public const uint ANIM_F_NO_STATE				= 0x200;
 	public const uint ANIM_F_NO_BLOCK_REQ			= 0x400;
 
+	public const uint ANIM_FLAG_BACKWARD			= ANIM_F_ONE_WAY_ANIM;
+
 	/// <summary>
 	/// Must equal the length of g_custom_anim_names and of g_custom_flaggs.
 	/// </summary>
@@ -232,6 +300,15 @@ public class C
 	public const int CUSTOM_ANIM_INDEX_EXTRA1		= 19;
 	public const int CUSTOM_ANIM_INDEX_EXTRA2 		= 20;
 	public const int CUSTOM_ANIM_INDEX_PLATE 		= 21;
+	public const int CUSTOM_ANIM_INDEX_FIRE_AUTO	= CUSTOM_ANIM_INDEX_AUTO_FIRE;
+	public const int CUSTOM_ANIM_INDEX_EXTRA		= CUSTOM_ANIM_INDEX_SINGLE_FIRE;
+	public const int CUSTOM_ANIM_INDEX_HELPER		= CUSTOM_ANIM_INDEX_BURST_3;
+
+	public enum EQC
+	{
+		BARREL_ANIM					= CUSTOM_ANIM_INDEX_BARREL,
+		RECEIVER_COVER_PLATE_ANIM	= CUSTOM_ANIM_INDEX_PLATE,
+	};
 
 //	------------------------------------------------
 
@@ -441,6 +518,11 @@ public class C
 	/// </summary>
 	public const uint MESH_IGNORE_BOX					= (1U<<31);
 
+	public const uint SF_HOTPARTS						= MESH_HIGHLIGHTED;
+	public const uint SF_INVISIBLE						= MESH_INVISIBLE;
+	public const uint SF_SUBTREE_DETACHED				= (1<<21);
+	public const uint SF_EXPLODED						= (1<<27);
+
 	/// <summary>
 	/// Maps flag names to MESH_* bits. Lookup is case-sensitive, and names not listed here are not
 	/// found.
@@ -469,6 +551,10 @@ public class C
 	//------------------------------------------------
 
 	public const uint DA_MESH_DETACHED			= (1<<0);
+	/// <summary>
+	/// Set on every part when a game starts and cleared when the part is taken off.
+	/// </summary>
+	public const uint H_FLAG_DISPLAY_LABEL		= (1<<0);
 	public const uint DA_MESH_SOLID				= (1<<1);	// part of main solid body
 	public const uint DA_MESH_FOLLOW_NON		= (1<<2);
 	public const uint DA_MESH_FOLLOW_PAN		= (1<<3);
@@ -558,6 +644,7 @@ public class C
 		/// </summary>
 		INVALID_ID = -999,
 		AUTO_ID = -1,
+		NONE = 0,			// no button
 		BTN_PAUSE = 1,
 		BTN_HINT,
 		BTN_MULTIHINT,
@@ -811,6 +898,13 @@ public class C
 		TELL,
 		FEATURED_1,
 		FEATURED_2,			// notes text area
+
+		//-- other names for ids above; kept last so no member after them is renumbered:
+		BASE_HUD_MAIN_BOX = LIST_HISCORES,
+		BASE_CHARTS_MAIN_BOX = LIST_CHARTS,
+		CAT_GUNS = CAT_ALPHABET,
+		CAT_MAPS = CAT_BONUS,
+		FRIENDS_ICO1 = BTN_FRIEND_1,
 		
 	};
 
@@ -1129,6 +1223,8 @@ public class C
 		CANCEL_FACEBOOK_PURCHASE,
 		FACEBOOK_PURCHASE_ERROR,
 		UNLOCK_TELL_PRIZE,
+
+		NONE,
 		
 	};
 

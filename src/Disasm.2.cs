@@ -292,11 +292,11 @@ public partial class Disasm : BasicGame
     foreach (MeshInfo mi in gcic_MeshInfos)
     {
       bool is_localized = false;
-      mi.alias_localized = alias_localized_ex(mi, out is_localized).uppercase_sentension();
+      mi.alias_localized = M.uppercase_sentension(alias_localized_ex(mi, out is_localized));
       // for Loader special handling
       if (Application.isEditor && is_localized == false)
       {
-        Loader.me.nonloc_add(mi.alias);
+        Loader.me.nonloc_add(mi.alias, true);
       }
     }
     if (Application.isEditor)
@@ -355,9 +355,9 @@ public partial class Disasm : BasicGame
       if (mesh == null)
         mesh = mr.gameObject.AddComponent<SuperMesh>();
       mesh.SuperMesh_init();
-      if (mesh.name.is_virtual_name())
+      if (M.is_virtual_name(mesh.name))
         mesh.set_sm_flag(MARK_FIRE_ALL, true);
-      if (mesh.name.is_arrow_name())
+      if (M.is_arrow_name(mesh.name))
       { // arrows are disabled by default
         mesh.set_sm_flag((uint)MESH_INFO_FLAGS.DISABLED, true);      
       }
@@ -639,7 +639,7 @@ public partial class Disasm : BasicGame
         String s = model_name + os + pt + gd + "SALT_PLACEHOLDER";
         string md5 = M.GetMd5Hash(s);
         sb.Append("&hash=" + md5);
-        async_downloader_t.me.add_query(notifier, sb.ToString(), C.CODE.ASYNC_PUT_STATS);
+        async_downloader_t.me.add_query(notifier, sb.ToString(), C.CODE.ASYNC_PUT_STATS, null, null);
       }
 
       start_time += Time.realtimeSinceStartup - tmark;
@@ -715,9 +715,9 @@ public partial class Disasm : BasicGame
           {
             demo_timer = get_demo_timer();
             if (curr_mesh != null)
-              detach_detail();
+              detach_detail(false);
             else
-              activate_hint();
+              activate_hint(false);
           }
         }
 
@@ -777,7 +777,7 @@ public partial class Disasm : BasicGame
             if (curr_mesh != null)
               attach_detail();
             else
-              activate_hint();
+              activate_hint(false);
           }
         }
         break;
@@ -798,7 +798,7 @@ public partial class Disasm : BasicGame
       all_marks_done = 2;
       Console.echo("time to notify about all marks done");
       if (is_loader())
-        Loader.me.notify_all_marks_done();
+        Loader.me.notify_all_marks_done(false);
     }
   }
 

@@ -127,7 +127,7 @@ public partial class Disasm: BasicGame
 
 		casual_mode = false;
 		chain_mesh = null;
-		MeshInfo_force_h_flags(1u);
+		MeshInfo_force_h_flags(1u, true);
 		cyl.reset();
 
 		state_flags = 0;
@@ -158,7 +158,7 @@ public partial class Disasm: BasicGame
 		set_supermesh_flags(8u, false, 0xFFFFFFFF);
 
 		event_queue_t.me.clean();
-		reset_model_frame();
+		reset_model_frame(0, null, 1);
 
 		// Enable highlight anim at all.
 		g_hl_anim_enabled = true;
@@ -1156,7 +1156,7 @@ public partial class Disasm: BasicGame
 		if (!simulate)
 		{
 			build_wireframed_meshes_list();
-			configure_hud_elems();
+			configure_hud_elems(false);
 		}
 	}
 
@@ -1214,6 +1214,6 @@ public partial class Disasm: BasicGame
 		// The wireframe list is rebuilt only while state_flags has no MARK_RELOAD bit.
 		if ((state_flags & MARK_RELOAD) == 0)
 			build_wireframed_meshes_list();
-		configure_hud_elems();
+		configure_hud_elems(false);
 	}
 }

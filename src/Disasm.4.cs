@@ -775,7 +775,6 @@ public partial class Disasm : BasicGame
 
     #region animate magazine bullets
 
-    enum BAM { NORMAL, EMPTY, NOT_EMPTY };
 
     private void play_mag_bullets_anim(BAM mod, string anim_name)
     {

@@ -477,7 +477,7 @@ public partial class Disasm : BasicGame
 					anim = seq.slide_auto.last_anim;
 				}
 			}
-			fire_fa = play_operate_anim(anim);
+			fire_fa = play_operate_anim(anim, C.CODE.UNDEFINED);
 			// GAMEMODE_FIRE16 marks a slide action since the last shot; run_reload_anim uses it to
 			// choose the second empty-reload animation.
 			flags2 |= C.GAMEMODE_FIRE16;
@@ -826,7 +826,7 @@ public partial class Disasm : BasicGame
 				// The mode flag is applied only after the animation is known to be valid, so a
 				// missing animation leaves single fire.
 				flags |= new_flag;
-				play_operate_anim(burst_anim);
+				play_operate_anim(burst_anim, C.CODE.UNDEFINED);
 			}
 			update_burst_anim_filter();
 			break;

@@ -2,12 +2,6 @@ using UnityEngine;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using C = Common;
-using cint_t		= Common.ld_data_t<int>;
-using cbool_t		= Common.ld_data_t<bool>;
-using cfloat_t		= Common.ld_data_t<float>;
-using cstring_t		= Common.ld_data_t<string>;
-using Vector2f		= UnityEngine.Vector2;
 
 ////////////////////////////////////////////////////////////////////////////////////////////////////
 

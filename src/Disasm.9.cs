@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using UnityEngine 													;
-using AppHandler;
 
 
 using Debug = UnityEngine.Debug;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using AppHandler;
 
 /// <summary>
 /// Pick policy for taps: which object a hit maps to, how hits are ranked, and which hits are

@@ -52,6 +52,21 @@ public class HUD : MonoBehaviour
     public const uint SIDE_LEFT = 4u;
     public const uint SIDE_RIGHT = 8u;
 
+    // model info flags (ModelSeq.info_flags)
+    public const uint IF_MAG = C.GF_OP_MAGS;
+    public const uint IF_FIRE_MODE = C.GF_OP_AUTO;
+    public const uint IF_REVOLVER = C.GF_REVOLVER;
+    public const uint IF_BURST = C.GF_OP_BURST;
+
+    // animation flags (anim_t.flags)
+    public const uint AF_Text = C.ANIM_F_ARRAY;
+    public const uint AF_NoDefArr = C.ANIM_F_MULTI_ARRAY;
+
+    // anim_t.arr_marks value of a preset default entry
+    public const int AR_Default = 2;
+
+    public const int CUSTOM_ANIM_MAX = C.MAX_CUSTOM_ANIMS;
+
     public enum BTN_STATE
     {
         NORMAL = 0,
@@ -3139,7 +3154,7 @@ public class HUD : MonoBehaviour
 
         prepare_GL();
         GUI.color = Color.white;
-        GL.Begin(GL.QUAD_STRIP);
+        GL.Begin(GL.TRIANGLE_STRIP);
         GUI.color = Color.white;
         GL.Color(c);
         Vector3 prev_dir = new Vector3(1.0f, 0.0f, 0.0f);
@@ -3657,7 +3672,7 @@ public class HUD : MonoBehaviour
                 {
                     if (notifier != null)
                     {
-                        notifier.notify(skip_enter ? NOTIFY_MESSAGE.HUD_ENTER_PRESSED : NOTIFY_MESSAGE.HUD_ESC_PRESSED, C.CODE.UNDEFINED, null, 0);
+                        notifier.notify(skip_enter ? NOTIFY_MESSAGE.UNHANDLED_RETURN : NOTIFY_MESSAGE.UNHANDLED_ESCAPE, C.CODE.UNDEFINED, null, 0);
                     }
                 }
             }

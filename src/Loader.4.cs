@@ -2,10 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using I = Localization;
 using JSONObject = System.Object;
 using System.Text;
-using VK;
 public partial class Loader : MonoBehaviour {
 #region GENERICS & INIT
 	/// <summary>
@@ -236,8 +234,8 @@ public partial class Loader : MonoBehaviour {
 			if(!is_debug.get_bool()) { Console.echo(unauth); }
 			else {
 				var x = id==C.CC.DBG_POINTS
-					? C.SERVER_QUERY.DEBUG_POINTS
-					: C.SERVER_QUERY.DEBUG_CREDITS;
+					? C.SERVER_QUERY.DEBUG_GIVE_POINTS
+					: C.SERVER_QUERY.DEBUG_GIVE_CREDITS;
 				Console.echo("contacting server..");
 				server_query(x, null, null);
 			} break;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 
-using IFacebook;
 
 public partial class Loader : MonoBehaviour
 {
@@ -305,16 +304,16 @@ public partial class Loader : MonoBehaviour
 			if ( loader_state == LS.FEATURED ) {
 				pop_state();
 				HUD.me.pop_curr_modal();
-				select_model( new_model_info.reg_order, false, true );
+				select_model( new_model_info.reg_order, false, true, true );
 			}
 			else if ( HUD.me.find_first_by_owner( C.OWNER_CATALOGUE ) != null ) {
 				pop_state();
 				HUD.me.pop_curr_modal();
 				handle_hud_btn( C.H.CAT_CLOSE, BTN_EVENT.UP, false );
-				select_model( new_model_info.reg_order, false, true );
+				select_model( new_model_info.reg_order, false, true, true );
 			}
 			else {
-				select_model( new_model_info.reg_order, false, true );
+				select_model( new_model_info.reg_order, false, true, true );
 				HUD.me.bring_owner_to_front( C.OWNER_NEW_MODEL );
 				set_state( LS.NEWS, string.Empty, false );
 				replace_state_in_stack( LS.GRID, LS.GRID_MODEL );
@@ -361,7 +360,7 @@ public partial class Loader : MonoBehaviour
 		if ( !points_ok || !credits_ok || !friends_ok ) {
 			if ( !friends_ok )
 				friends_need = price.friends - self_acc_info.friends.Count;
-			push_state( !friends_ok ? LS.FRIEND_MONEY : LS.NOT_ENOUGH_MONEY );
+			push_state( !friends_ok ? LS.INVITE_FRIENDS : LS.BUY_EXP_CRED );
 			return;
 		}
 
@@ -561,7 +560,7 @@ public partial class Loader : MonoBehaviour
 			return;
 		}
 
-		M.me.server_query( loader_notifier, query, param_names, values );
+		M.me.server_query( loader_notifier, query, param_names, values, C.CODE.UNDEFINED );
 	}
 
 	void do_login( string name_or_email, string pass )

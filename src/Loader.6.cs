@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 
-using C = M.Const;
 
 public partial class Loader : MonoBehaviour
 {
@@ -703,7 +702,7 @@ public partial class Loader : MonoBehaviour
 				break;
 
 			case C.SERVER_QUERY.PREPARE_FACEBOOK_PURCHASE:
-				Loader.SN.handle_server_query(sp);
+				SN.handle_server_query(sp);
 				break;
 
 			case C.SERVER_QUERY.GET_FRIENDS:

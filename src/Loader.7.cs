@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using Debug = UnityEngine.Debug;
 
 public partial class Loader : MonoBehaviour {
-	public int spidergrid_selected;
 
 	/// <summary>
 	/// name2 is tried only when name1 fails and name2 is not empty. Errors are logged only when

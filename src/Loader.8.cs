@@ -5,7 +5,6 @@ using Math=System.Math;
 using Random=System.Random;
 
 public partial class Loader : MonoBehaviour {
-	enum BOOSTER_STATE {UNKNOWN, ACTIVE, INACTIVE};
 
 	void add_spec_mission_btn(bool do_update) {
 		if(special_prize == null) {

@@ -200,7 +200,7 @@ public partial class Loader : MonoBehaviour
 				// dialog just closes.
 				if( special_mission_done )
 				{
-					server_query( C.SERVER_QUERY.SPECIAL_MISSION );
+					server_query( C.SERVER_QUERY.SPECIAL_MISSION, null, null );
                 	push_state( LS.WAIT_SPECIAL_MISSION, "" );
                	}
 				break;
@@ -256,7 +256,7 @@ public partial class Loader : MonoBehaviour
 			case LS.OPER_ACH :
 				pop_state();
 				
-				if( button == 1 )	finish_disasm( Disasm.me.g_mode, 0, 0, 0 );
+				if( button == 1 )	finish_disasm( Disasm.me.g_mode, 0, 0, 0, false );
 				break;
 
 			case LS.WAIT_UNLOCK :				pop_state();					break;
@@ -264,7 +264,7 @@ public partial class Loader : MonoBehaviour
 
 			case LS.INVITE_FRIENDS :
 				pop_state();
-				if( button == 0 )	push_state( unregistered ? LS.PROMPT_REGISTER : LS.SN_INVITE_FRIENDS );
+				if( button == 0 )	push_state( unregistered ? LS.PROMPT_REGISTER : LS.ADD_FRIEND );
 				break;
 
 			case LS.BUY_EXP_CRED :
@@ -333,7 +333,7 @@ public partial class Loader : MonoBehaviour
 							{
 								if( music_source != null )				music_source.Play();
 								else
-								if( !music_loaded )						download_music();
+								if( !music_loaded )						download_music( null );
 							}
 							else
 							if( music_source != null )					music_source.Stop();
@@ -396,8 +396,8 @@ public partial class Loader : MonoBehaviour
 				if( SN == null && curr_friend_id < 0 )
 				switch( button )
 				{
-					case 0 : push_state( LS.ACCESS_ACC ); server_query( C.SERVER_QUERY.ACC_EDIT ); break;
-					case 1 : push_state( LS.GET_PURCHASES ); server_query( C.SERVER_QUERY.GET_PURCHASES ); break;
+					case 0 : push_state( LS.ACCESS_ACC ); server_query( C.SERVER_QUERY.ACC_EDIT, null, null ); break;
+					case 1 : push_state( LS.GET_PURCHASES ); server_query( C.SERVER_QUERY.GET_PURCHASES, null, null ); break;
 				}
 
 				if( need_configure_friends )	configure_friends();

@@ -6,84 +6,6 @@ using System.Security.Cryptography;
 using System.Collections.Generic;
 
 public partial class Loader : MonoBehaviour {
-  /// <summary>
-  /// Menu screens the loader can show. Only the current state and the stack in LS_stack are kept,
-  /// and set_state hands the new value to show_wnd.
-  /// </summary>
-  public enum LS {
-    NOTHING = 0,
-    WAIT_WWW,
-    SOC_LOGIN,
-    SOC_LOGIN_END,
-
-    DEMO_QUESTION,
-    DEMO_QUESTION_END,
-    DEMO_WAIT,
-    DEMO_WAIT_END,
-
-    LOGIN,
-    LOGIN_FAIL,
-    CATEGORY,
-    MODEL_INFO,
-    MODEL_SELECTED,
-    GAME_STARTING,
-    GAME_RUNNING,
-    GAME_FINISHED,
-    DISASM_OPTIONS,
-    HELP,
-    IMAGE_SIZE_SELECT,
-    CUSTOM_IMAGE_REQUEST,
-    DOWNLOADING_CUSTOM_IMAGE,
-    ACCEPT_DISASM,
-    DISASM_QUESTION,
-    DISASM_WAIT,
-    PURCHASE_WAIT,
-    DISASM_DONE,
-    DISASM_ERROR,
-    USER_PROFILE,
-    LEADERBOARD,
-    REGISTRATION,
-    REGISTRATION_FAIL,
-    FRIEND_INFO,
-    CHANGE_PASSWORD,
-    NEWS,
-    SHOP,
-    HOW_TO_HELP,
-    STATISTICS,
-    MODEL_BUY,
-    QUIZZ,
-    QUIZZ_FINALIZE,
-    CONGRATULATION,
-    MESSAGE_SHOW,
-    ECHO,
-    FORGOT_PASSWORD,
-    FORGOT_PASSWORD_DONE,
-    MODEL_ORDERED,
-    MODEL_ORDERING,
-    DELETE_ACCOUNT,
-    IMAGE_DOWNLOADER,
-    GAMMA_BENCHMARK,
-    STEAM_FINISH
-  }
-
-  public enum BOOSTER_STATE {
-    UNAVAILABLE,
-    READY,
-    ACTIVE,
-    RELOADING
-  }
-
-  public enum FAIL_REASON {
-    UNKNOWN = 0,
-    INVALID_PASSWORD,
-  }
-
-  public enum LOGIN_STATE {
-    READY = 0,
-    IN_PROGRESS,
-    FAIL,
-    OK
-  }
 
   static public Loader me = null;
   static public string get_version() { return "2.0.2w2"; }
@@ -281,7 +203,7 @@ public partial class Loader : MonoBehaviour {
   int top_buttons_x = 0;
   int top_buttons_y;
 
-  LOGIN_STATE login_state = LOGIN_STATE.READY;
+  LOGIN_STATE login_state = LOGIN_STATE.NOT_LOGGED;
   public Dictionary<string, info_t> infos;  // key = model name
   public List<category_t> categories;
   string g_featured_1 = "sw_schofield";
@@ -293,7 +215,7 @@ public partial class Loader : MonoBehaviour {
   List<news_t> news = new List<news_t>();
 
   float booster_ratio = 2;
-  BOOSTER_STATE booster_state = BOOSTER_STATE.UNAVAILABLE;
+  BOOSTER_STATE booster_state = BOOSTER_STATE.UNKNOWN;
 
   Texture line_tex;
   Texture line_fin_tex;
@@ -384,7 +306,7 @@ public partial class Loader : MonoBehaviour {
   GameObject[] g_main_objs;
 
   Loader_Emulator Emulator;
-  FAIL_REASON fail_reason = FAIL_REASON.UNKNOWN;
+  FAIL_REASON fail_reason = FAIL_REASON.NO_FAIL;
   int fail_code = 0;
 
   quizz_handler_t quizz_handler;
@@ -819,7 +741,7 @@ public partial class Loader : MonoBehaviour {
   public void draw_bouncing_arrow(float x, float y) {
     // The arrow bounces left by up to 15 px at 6 rad/s, as an absolute sine, starting 40 px left
     // of x.
-    arrow_arr.draw(x - 40f - 15f*Mathf.Abs(Mathf.Sin(M.get_time() * 6f)), y - 16f);
+    arrow_arr.draw(x - 40f - 15f*Mathf.Abs(Mathf.Sin(M.get_time() * 6f)), y - 16f, 0);
   }
 
   //-----------------------------------------------------------------

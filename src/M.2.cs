@@ -330,6 +330,8 @@ public class event_t {
 public class event_queue_t {
 	public const uint EVENTF_DELETED = 1;
 	public const uint EVENTF_PAUSED = 2;
+	public const uint GROUP_GAME = C.EVENTS_GROUP_INGAME;
+	public const uint GROUP_MENU = C.EVENTS_GROUP_MENU;
 
 	public List<event_t> events = new List<event_t>();
 	public uint paused_groups;
@@ -355,7 +357,7 @@ public class event_queue_t {
 			return;
 		M.SET_FLAG(ref ev.flags, flag, set);
 	}
-	public uint add_event(Notifier notifier, float interval, C.CODE code, int param1, int param2, uint group, owner_t owner, int count, float delay, NOTIFY_MESSAGE message = NOTIFY_MESSAGE.EVENT_QUEUE) {
+	public uint add_event(Notifier notifier, float interval, C.CODE code, int param1, int param2, uint group, owner_t owner = null, int count = 1, float delay = 0, NOTIFY_MESSAGE message = NOTIFY_MESSAGE.EVENT_QUEUE) {
 		event_t ev = new event_t(notifier, next_ID, interval, code, param1, param2, group, owner, count, message);
 		ev.t = interval + delay;
 		next_ID = next_ID + 1;

@@ -227,6 +227,16 @@ public class M
         return res.Replace("-", string.Empty);
     }
 
+	public static UnityEngine.Rect Rect(float x, float y, float w, float h)
+	{
+		return new UnityEngine.Rect(x, y, w, h);
+	}
+
+	public static Vector2 V2(float x, float y)
+	{
+		return new Vector2(x, y);
+	}
+
 	public static UnityEngine.Rect int_rect(UnityEngine.Rect _r)
 	{
 		return new UnityEngine.Rect(
@@ -1123,7 +1133,7 @@ public class M
 		C.SERVER_QUERY query,
 		string[] param_names,
 		string[] values,
-		C.CODE code
+		C.CODE code = C.CODE.UNDEFINED
     )
 	{
 		if (param_names != null)
@@ -1157,7 +1167,7 @@ public class M
 		string hash = GetMd5Hash(str.ToString() + salt);
 		str.Append("hash=" + hash);
 
-		if (query != C.SERVER_QUERY.NO_QUERY)
+		if (query != C.SERVER_QUERY.NONE)
 		{
 			if (query != C.SERVER_QUERY.REGISTER)
 			{

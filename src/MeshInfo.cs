@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using System.Text;
-using AppHandler;
 
 using Debug = UnityEngine.Debug;
 

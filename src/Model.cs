@@ -356,7 +356,7 @@ public class Model : MonoBehaviour
         break;
       start = find_result_index+1; // continue with next obj
       SuperMesh sm = con.GetComponent<SuperMesh>();
-      sm.set_visible(!sm.is_visible());
+      sm.set_visible(!sm.is_visible(false));
       ret++;
     }
     return ret;

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using C = BasicGameConfigurationSettings;
 
 /// <summary>
 /// Base receiver with no-op defaults. Overrides change only the hooks they need.

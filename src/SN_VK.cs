@@ -29,7 +29,7 @@ public override void init( string param ){
 	// set EN / RU default according to social network
 	if( HUD.me.cv_lang.get_string() == "default" ){
 		Console.echo("default language set to russian");
-		HUD.me.set_lang("ru");
+		HUD.me.set_lang("ru", false, false);
 		Loader.me.load_hints();
 	}
 	// Zeroing time_to_login marks the portal params as received.
@@ -136,7 +136,7 @@ public void client_permissions( int permissions ){
 	// Top buttons are rebuilt only while the grid is on screen, since they exist only in those
 	// states.
 	if( Loader.me.get_state() == Loader.LS.GRID || Loader.me.get_state() == Loader.LS.GRID_MODEL ){
-		Loader.me.configure_top_buttons();
+		Loader.me.configure_top_buttons(false);
 	}
 
 	this.check_permissions_asked();
@@ -171,13 +171,13 @@ private void client_wall_post_found( ){
 	if( is_in_wall ) return;
 	Console.echo("---client_wall_post_found()---");
 	is_in_wall = true;
-	Loader.me.configure_top_buttons();
+	Loader.me.configure_top_buttons(false);
 }
 private void client_wall_post( int n ){
 	if( is_in_wall ) return;
 	Console.echo("---client_wall_post("+n+")---");
 	is_in_wall = true;
-	Loader.me.configure_top_buttons();
+	Loader.me.configure_top_buttons(false);
 }
 /// <summary>
 /// The page sends 1 for true; any other value counts as false. Buttons are rebuilt only when the
@@ -188,14 +188,14 @@ private void client_in_menu( int n ){
 	if( is_in_menu == inm ) return;
 	Console.echo("---client_in_menu("+n+")---");
 	this.is_in_menu = inm;
-	Loader.me.configure_top_buttons();
+	Loader.me.configure_top_buttons(false);
 }
 private void client_group_member( int n ){
 	bool ism = (n==1);
 	if( is_group_member == ism ) return;
 	Console.echo("---client_group_member("+n+")---");
 	is_group_member = ism;
-	Loader.me.configure_top_buttons();
+	Loader.me.configure_top_buttons(false);
 }
 private bool is_in_menu, is_in_wall;
 private bool is_group_member;

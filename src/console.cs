@@ -272,7 +272,7 @@ public class Console : Notifier
 			} break;
 			case C.CC.LANG: {
 				if (ll.Length > 1) {
-					HUD.me.set_lang(ll[1]);
+					HUD.me.set_lang(ll[1], true, true);
 					if (HUD.me.notifier != null) HUD.me.notifier.notify(NOTIFY_MESSAGE.LANGUAGE_CHANGED);
 				}
 				else {
@@ -380,7 +380,7 @@ public class Console : Notifier
 			    }
 				// Outside the editor all cvars go to the server as one semicolon-joined reg
 				// string.
-				M.me.server_query(Loader.me.loader_notifier, C.SERVER_QUERY.PREF, new string[2] {"key","value"}, new string[2] {"cvars",bld.ToString()});
+				M.me.server_query(Loader.me.loader_notifier, C.SERVER_QUERY.PREF, new string[2] {"key","value"}, new string[2] {"cvars",bld.ToString()}, C.CODE.UNDEFINED);
 			}
 			else echo("*** impossible -- loader not initialized");
 		}

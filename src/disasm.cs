@@ -76,7 +76,7 @@ public class disasm_hud_renderer_1_t : hud_renderer_t
         // pairs a light top colour with a darker bottom colour, both as console-overridable cvars.
         gr = new gradient_t[4];
         gr[(int)HUD.BTN_STATE.NORMAL] = new gradient_t(Console.cv_color("dah_btn_n1", "160 160 160 100"), Console.cv_color("dah_btn_n2", "80 80 80 100"));
-        gr[(int)HUD.BTN_STATE.HOVER] = new gradient_t(Console.cv_color("dah_btn_h1", "200 200 200 120"), Console.cv_color("dah_btn_h2", "100 100 100 120"));
+        gr[(int)HUD.BTN_STATE.HIGHLIGHTED] = new gradient_t(Console.cv_color("dah_btn_h1", "200 200 200 120"), Console.cv_color("dah_btn_h2", "100 100 100 120"));
         gr[(int)HUD.BTN_STATE.PRESSED] = new gradient_t(Console.cv_color("dah_btn_p1", "240 240 240 140"), Console.cv_color("dah_btn_p2", "120 120 120 140"));
         gr[(int)HUD.BTN_STATE.DISABLED] = new gradient_t(Console.cv_color("dah_btn_d1", "200 0 0 32"), Console.cv_color("dah_btn_d2", "100 0 0 32"));
         cv_label_color = Console.cv_color("dah_btn_label", "255 255 128 255");

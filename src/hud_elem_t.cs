@@ -2,6 +2,23 @@ using UnityEngine;
 
 public class hud_elem_t {
 
+// flags bits, the HUDF_* flags
+public static class FLAGS {
+	public const uint TOOLTIPPED = HUD.HUDF_ACT_AS_BUTTON;	// clickable: handle_press/handle_hud_btn
+	public const uint DISABLED = C.BTN_STYLE_LOADER;		// loader button style (not HUDF_DISABLED)
+	public const uint TEXT_BORDERS = HUD.HUDF_SHADOW;
+	public const uint CENTER_VERT = HUD.HUDF_MIDDLE;
+	public const uint TEXT_RIGHT_ALIGNED = HUD.HUDF_RIGHT;
+	public const uint BLINK = (1U<<31);						// no HUDF_* flag uses it; read by no code
+}
+
+// user_flags bits
+public static class U_FLAGS {
+	public const uint BOILER = E_USER_FLAGS.BLINK;
+	public const uint BLINK_THROB = E_USER_FLAGS.BOUNCING;
+	public const uint BLUR_RED = 0x8;						// own bit: must differ from BOILER and DISABLED
+}
+
 public HUD_ELEM type;
 public C.H id;
 public C.H parent_id = C.H.INVALID_ID;

@@ -665,6 +665,53 @@ public class ivy_scene_t : ivy_viewport_t
 		}
 		return null;
 	}
+
+	//-------------------------------------------------------------------------
+	// Casts a ray through the screen point (x, y) and num_rays more on a circle of radius pixels
+	// around it; each object hit is listed once, with the ray nearest to the point, and the list is
+	// sorted by proc. Returns the best object (as overridden by proc), its hit distance and the
+	// screen point of its ray, or null when no ray hits.
+	public GameObject pick_mesh_multicast(float x, float y, out float dist, out Vector2 point, int num_rays, float radius, IMultiCast proc)
+	{
+		pick_results.Clear();
+		dist = 0;
+		point = new Vector2(x, y);
+
+		for (int i = -1; i < num_rays; i++)
+		{
+			float dx = 0, dy = 0;
+			if (i >= 0)
+			{
+				float a = 2 * Mathf.PI * i / num_rays;
+				dx = radius * Mathf.Cos(a);
+				dy = radius * Mathf.Sin(a);
+			}
+
+			Ray ray = Camera.main.ScreenPointToRay(new Vector3(x + dx, y + dy, 0));
+			RaycastHit hit;
+			if (!Physics.Raycast(ray, out hit, Mathf.Infinity, 1))
+				continue;
+
+			GameObject obj = hit.collider.gameObject;
+			if (SuperMesh.is_ignored_for_collisions(obj))
+				continue;
+
+			GameObject ov = proc.override_obj(obj);
+			if (find_mesh_in_multicast_results(ov) != null)
+				continue;
+
+			pick_results.Add(new pick_result_t(hit, obj, ov, hit.distance, dx, dy, Mathf.Sqrt(dx*dx + dy*dy), proc.accept_obj(ov)));
+		}
+
+		if (pick_results.Count == 0)
+			return null;
+
+		pick_results.Sort(new picked_mesh_comparer_t(proc));
+		pick_result_t best = pick_results[0];
+		dist = best.p_range;
+		point = new Vector2(x + best.dx, y + best.dy);
+		return best.overrided_obj;
+	}
 };
 
 //-----------------------------------------------------------------------------

@@ -1,5 +1,3 @@
-using FB;
-using FB.MiniJSON;
 using UnityEngine;
 
 namespace Facebook
