@@ -476,7 +476,7 @@ namespace UnityEngine
 		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0; }
 		public void Sample() { }
 
-		void Update()
+		internal void tick()
 		{
 			foreach (AnimationState s in states)
 			{

@@ -124,38 +124,29 @@ namespace UnityEngine
 		static List<Drawn> drawing = new List<Drawn>();
 		static Queue<Event> queued = new Queue<Event>();
 		static string next_name = "", focused = "";
-		static Dictionary<string, string> typed = new Dictionary<string, string>();
 		static bool repainting;
 		static int control_index;
 
 		internal static void reset()
 		{
-			last_frame.Clear(); drawing.Clear(); queued.Clear(); typed.Clear(); next_name = ""; focused = "";
+			last_frame.Clear(); drawing.Clear(); queued.Clear(); next_name = ""; focused = "";
 			color = Color.white; changed = false; enabled = true;
 		}
 
 		/// <summary>The player queues a key or mouse event for the next frame's OnGUI.</summary>
 		public static void queue(Event e) { queued.Enqueue(e); }
-		/// <summary>The player types text into the focused text field.</summary>
-		public static void type_text(string s)
-		{
-			string cur;
-			typed.TryGetValue(focused, out cur);
-			typed[focused] = (cur ?? "") + s;
-		}
-		internal static void begin_frame() { }
 
 		internal static IEnumerable<Event> events_of_frame()
 		{
-			repainting = false; control_index = 0;
+			repainting = false; control_index = 0; changed = false;
 			yield return new Event { type = EventType.Layout, mousePosition = Input.gui_mouse };
 			while (queued.Count > 0)
 			{
-				control_index = 0;
+				control_index = 0; changed = false;
 				yield return queued.Dequeue();
 			}
 			drawing = new List<Drawn>();
-			repainting = true; control_index = 0;
+			repainting = true; control_index = 0; changed = false;
 			yield return new Event { type = EventType.Repaint, mousePosition = Input.gui_mouse };
 			repainting = false;
 			last_frame = drawing;
@@ -194,12 +185,15 @@ namespace UnityEngine
 			next_name = "";
 			Event e = Event.current;
 			if (e != null && e.type == EventType.MouseUp && r.Contains(e.mousePosition)) focused = name;
-			string t;
-			if (focused == name && typed.TryGetValue(name, out t))
+			// the focused field takes typed characters and Backspace, as Unity's text editor does
+			if (focused == name && e != null && e.type == EventType.KeyDown)
 			{
-				typed.Remove(name);
-				text = (text ?? "") + t;
+				text = text ?? "";
+				if (e.keyCode == KeyCode.Backspace && text.Length > 0) text = text.Substring(0, text.Length - 1);
+				else if (e.keyCode == KeyCode.None && e.character >= ' ') text += e.character;
+				else return text;
 				changed = true;
+				e.Use();
 			}
 			record(kind, r, masked ? new string('*', (text ?? "").Length) : text);
 			return text;

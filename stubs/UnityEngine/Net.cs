@@ -122,20 +122,20 @@ namespace UnityEngine
 			done = true;
 		}
 
-		/// <summary>The player's frames go on while a download runs; a caller that must have it waits here.</summary>
-		public void wait() { while (!done) Thread.Sleep(1); }
-		public bool isDone { get { return done; } }
+		/// <summary>A download is done within the frame that asks for it, so runs repeat exactly.</summary>
+		void wait() { while (!done) Thread.Sleep(1); }
+		public bool isDone { get { wait(); return true; } }
 		public float progress { get { return done ? 1f : 0f; } }
-		public string error { get { return done ? err : null; } }
-		public byte[] bytes { get { return result; } }
-		public string text { get { return Encoding.UTF8.GetString(result); } }
+		public string error { get { wait(); return err; } }
+		public byte[] bytes { get { wait(); return result; } }
+		public string text { get { wait(); return Encoding.UTF8.GetString(result); } }
 		public AssetBundle assetBundle
 		{
-			get { if (bundle == null && done && err == null) bundle = AssetBundle.read(result); return bundle; }
+			get { wait(); if (bundle == null && err == null) bundle = AssetBundle.read(result); return bundle; }
 		}
 		public Texture2D texture
 		{
-			get { if (tex == null) { tex = new Texture2D(1, 1); tex.LoadImage(result); } return tex; }
+			get { wait(); if (tex == null) { tex = new Texture2D(1, 1); tex.LoadImage(result); } return tex; }
 		}
 		public void Dispose() { }
 

@@ -261,7 +261,11 @@ namespace UnityEngine
 			if (m == null) return null;
 			try
 			{
-				return m.Invoke(o, m.GetParameters().Length == 0 ? null : new object[] { arg });
+				ParameterInfo[] ps = m.GetParameters();
+				// SendMessage from the hosting page passes text; a number parameter takes it parsed
+				if (ps.Length == 1 && arg is string && ps[0].ParameterType != typeof(string))
+					arg = Convert.ChangeType(arg, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+				return m.Invoke(o, ps.Length == 0 ? null : new object[] { arg });
 			}
 			catch (TargetInvocationException e)
 			{
@@ -409,11 +413,11 @@ namespace UnityEngine
 			Time.advance();
 			run_starts();
 			foreach (MonoBehaviour b in behaviours()) if (live(b)) call(b, "Update", null, false);
+			foreach (Object a in find_all(typeof(Animation))) if (((Animation)a).enabled) ((Animation)a).tick();
 			foreach (Coroutine co in coroutines.ToArray()) if (!co.owner.destroyed) step(co); else co.done = true;
 			coroutines.RemoveAll(co => co.done);
 			foreach (MonoBehaviour b in behaviours()) if (live(b)) call(b, "LateUpdate", null, false);
 			foreach (MonoBehaviour b in behaviours()) if (live(b) && b.GetComponent<Camera>() != null) call(b, "OnPostRender", null, false);
-			GUI.begin_frame();
 			foreach (Event e in GUI.events_of_frame())
 			{
 				Event.current = e;

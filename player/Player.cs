@@ -1,0 +1,162 @@
+// The start: builds the objects the Unity scene would hold, runs the stand-in engine's frames and takes input commands.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+
+public static class Player
+{
+	/// <summary>The scene the Unity editor would hold: the Loader, the HUD and the main camera with its light.</summary>
+	public static void build_scene(string url, string prefs)
+	{
+		Scene.reset();
+		Application.absoluteURL = url ?? "";
+		PlayerPrefs.use_file(prefs);
+		Resources.folder = find_resources();
+
+		GameObject light = new GameObject("Camera Light");
+		light.AddComponent<Light>();
+		GameObject cam = new GameObject("Main Camera");
+		cam.tag = "MainCamera";
+		cam.AddComponent<Camera>();
+		cam.AddComponent<CameraController>().cameraLight = light.GetComponent<Light>();
+
+		GameObject hud = new GameObject("HUD");
+		hud.AddComponent<HUD>().platforms = (Texture)Resources.Load("platforms", typeof(Texture));
+
+		GameObject loader = new GameObject("Loader");
+		loader.AddComponent<MeshRenderer>();
+		loader.AddComponent<Loader>();
+	}
+
+	static string find_resources()
+	{
+		for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
+		{
+			string r = Path.Combine(d.FullName, "src", "Resources");
+			if (Directory.Exists(r)) return r;
+		}
+		return "Resources";
+	}
+
+	public static void frames(int n) { for (int i = 0; i < n; i++) Scene.frame(); }
+
+	static void press(Vector2 gui)
+	{
+		Input.mousePosition = new Vector3(gui.x, Screen.height - gui.y, 0);
+		Input.set_mouse_button(0, true);
+		GUI.queue(new UnityEngine.Event { type = EventType.MouseDown, mousePosition = gui });
+		Scene.frame();
+		Input.set_mouse_button(0, false);
+		GUI.queue(new UnityEngine.Event { type = EventType.MouseUp, mousePosition = gui });
+		Scene.frame();
+	}
+
+	/// <summary>Centre of the last thing drawn last frame with exactly this text (else containing it).</summary>
+	static Drawn find_text(string text)
+	{
+		Drawn found = GUI.last_frame.FindLast(d => d.text == text);
+		return found ?? GUI.last_frame.FindLast(d => d.text != null && d.text.Contains(text));
+	}
+
+	static bool click_object(string name)
+	{
+		GameObject g = GameObject.Find(name);
+		if (g == null || Camera.main == null) return false;
+		Collider c = g.GetComponent<Collider>();
+		Bounds b = c != null ? c.bounds : g.GetComponent<Renderer>().bounds;
+		Vector3 s = Camera.main.WorldToScreenPoint(b.center);
+		press(new Vector2(s.x, Screen.height - s.y));
+		return true;
+	}
+
+	static void key(KeyCode k)
+	{
+		Input.set_key(k, true);
+		GUI.queue(new UnityEngine.Event { type = EventType.KeyDown, keyCode = k });
+		Scene.frame();
+		Input.set_key(k, false);
+		GUI.queue(new UnityEngine.Event { type = EventType.KeyUp, keyCode = k });
+		Scene.frame();
+	}
+
+	static void type(string text)
+	{
+		foreach (char ch in text) GUI.queue(new UnityEngine.Event { type = EventType.KeyDown, character = ch });
+		Scene.frame();
+	}
+
+	static string unquote(string s)
+	{
+		s = s.Trim();
+		return s.Length >= 2 && s[0] == '"' && s[s.Length - 1] == '"' ? s.Substring(1, s.Length - 2) : s;
+	}
+
+	/// <summary>Runs one command; false on quit.</summary>
+	public static bool exec(string line, TextWriter output)
+	{
+		line = line.Trim();
+		if (line == "" || line.StartsWith("#")) return true;
+		int sp = line.IndexOf(' ');
+		string cmd = sp < 0 ? line : line.Substring(0, sp), rest = sp < 0 ? "" : line.Substring(sp + 1).Trim();
+		switch (cmd)
+		{
+			case "quit": return false;
+			case "frames": frames(int.Parse(rest)); break;
+			case "click":
+				if (rest.StartsWith("\""))
+				{
+					Drawn d = find_text(unquote(rest));
+					if (d == null) { output.WriteLine("click: nothing drawn with text " + rest); break; }
+					press(d.rect.center);
+				}
+				else
+				{
+					string[] xy = rest.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					press(new Vector2(float.Parse(xy[0]), float.Parse(xy[1])));
+				}
+				break;
+			case "clickobj": if (!click_object(rest)) output.WriteLine("clickobj: no object " + rest); break;
+			case "key":
+				KeyCode k;
+				if (Enum.TryParse(rest, out k)) key(k); else output.WriteLine("key: unknown key " + rest);
+				break;
+			case "type": type(unquote(rest)); break;
+			case "send":
+				{
+					string[] p = rest.Split(new char[] { ' ' }, 3);
+					GameObject g = p.Length >= 2 ? GameObject.Find(p[0]) : null;
+					if (g == null) { output.WriteLine("send: no object " + rest); break; }
+					if (p.Length > 2) g.SendMessage(p[1], unquote(p[2])); else g.SendMessage(p[1]);
+				}
+				break;
+			case "screen":
+				output.WriteLine("--- screen (frame " + Time.frameCount + ")");
+				foreach (Drawn d in GUI.last_frame) output.WriteLine(d);
+				output.WriteLine("---");
+				break;
+			default: output.WriteLine("unknown command: " + line); break;
+		}
+		return true;
+	}
+
+	public static int Main(string[] args)
+	{
+		string url = "", prefs = "player.prefs", script = null;
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--url") url = args[++i];
+			else if (args[i] == "--prefs") prefs = args[++i];
+			else script = args[i];
+		}
+		build_scene(url, prefs);
+		TextReader input = script != null ? new StreamReader(script) : Console.In;
+		string line;
+		while ((line = input.ReadLine()) != null)
+		{
+			Console.Out.Flush();
+			if (!exec(line, Console.Out)) break;
+		}
+		return 0;
+	}
+}
