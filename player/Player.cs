@@ -150,12 +150,12 @@ public static class Player
 			else script = args[i];
 		}
 		build_scene(url, prefs);
-		TextReader input = script != null ? new StreamReader(script) : Console.In;
+		TextReader input = script != null ? new StreamReader(script) : System.Console.In;
 		string line;
 		while ((line = input.ReadLine()) != null)
 		{
-			Console.Out.Flush();
-			if (!exec(line, Console.Out)) break;
+			System.Console.Out.Flush();
+			if (!exec(line, System.Console.Out)) break;
 		}
 		return 0;
 	}
