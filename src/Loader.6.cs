@@ -191,7 +191,7 @@ public partial class Loader : MonoBehaviour
 
 			// The debug flag is refreshed from every login reply and from replies with no query
 			// type, before the debug dump below decides whether to print.
-			if (sp.query == C.SERVER_QUERY.NONE || sp.query == C.SERVER_QUERY.LOGIN_BY_CLIENT)
+			if (sp.query == C.SERVER_QUERY.LOGIN || sp.query == C.SERVER_QUERY.LOGIN_BY_CLIENT)
 				is_debug.set_val(sp.get_int("debug", 0));
 
 			// for debugging only (editor): detailed 

@@ -1167,7 +1167,7 @@ public class M
 		string hash = GetMd5Hash(str.ToString() + salt);
 		str.Append("hash=" + hash);
 
-		if (query != C.SERVER_QUERY.NONE)
+		if (query != C.SERVER_QUERY.LOGIN)
 		{
 			if (query != C.SERVER_QUERY.REGISTER)
 			{
