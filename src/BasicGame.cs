@@ -1327,7 +1327,7 @@ public class BasicGame : Model
     /// </summary>
     public uint add_game_state_event(float interval, GAME_STATE state)
     {
-        return event_queue_t.me.add_event(notifier, interval, C.CODE.CHANGE_GAMESTATE, (int)state, 0, event_queue_t.GROUP_GAME);
+        return event_queue_t.me.add_event(notifier, interval, C.CODE.CHANGE_GAMESTATE, (int)state, 0, event_queue_t.GROUP_GAME, null, 1, 0);
     }
 
     public bool has_menu_event(C.CODE code)

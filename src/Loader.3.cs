@@ -830,7 +830,7 @@ public partial class Loader : MonoBehaviour
 			{
 				// The tutorial is shown by a delayed event 0.75 s later. HUD input stays off until
 				// then.
-				event_queue_t.me.add_event( loader_notifier, 0.75f, C.CODE.SHOW_TUTORIAL, 0, 0, 262144u, null);
+				event_queue_t.me.add_event( loader_notifier, 0.75f, C.CODE.SHOW_TUTORIAL, 0, 0, 262144u, null, 1, 0);
 				HUD.me.input_enabled = false;
 				break;
 			}

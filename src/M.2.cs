@@ -357,7 +357,7 @@ public class event_queue_t {
 			return;
 		M.SET_FLAG(ref ev.flags, flag, set);
 	}
-	public uint add_event(Notifier notifier, float interval, C.CODE code, int param1, int param2, uint group, owner_t owner = null, int count = 1, float delay = 0, NOTIFY_MESSAGE message = NOTIFY_MESSAGE.EVENT_QUEUE) {
+	public uint add_event(Notifier notifier, float interval, C.CODE code, int param1, int param2, uint group, owner_t owner, int count, float delay, NOTIFY_MESSAGE message = NOTIFY_MESSAGE.EVENT_QUEUE) {
 		event_t ev = new event_t(notifier, next_ID, interval, code, param1, param2, group, owner, count, message);
 		ev.t = interval + delay;
 		next_ID = next_ID + 1;

@@ -1133,7 +1133,7 @@ public class M
 		C.SERVER_QUERY query,
 		string[] param_names,
 		string[] values,
-		C.CODE code = C.CODE.UNDEFINED
+		C.CODE code
     )
 	{
 		if (param_names != null)

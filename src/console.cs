@@ -378,9 +378,9 @@ public class Console : Notifier
 					bld.Append(cvar.print_line());
 					bld.Append(";");
 			    }
-				// Outside the editor all cvars go to the server as one semicolon-joined reg
-				// string.
-				M.me.server_query(Loader.me.loader_notifier, C.SERVER_QUERY.PREF, new string[2] {"key","value"}, new string[2] {"cvars",bld.ToString()}, C.CODE.UNDEFINED);
+				// Outside the editor all cvars go to the server (the emulator for a guest) as one
+				// semicolon-joined reg string.
+				Loader.me.server_query(C.SERVER_QUERY.PREF, new string[2] {"key","value"}, new string[2] {"cvars",bld.ToString()});
 			}
 			else echo("*** impossible -- loader not initialized");
 		}
