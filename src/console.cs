@@ -280,7 +280,7 @@ public class Console : Notifier
 				}
 			} break;
 			case C.CC.ECHO: {
-				echo(ll[1]);
+				echo(ll.Length > 1 ? ll[1] : string.Empty);
 			} break;
 			case C.CC.WINDOW: {
 				if (ll.Length == 3) {
