@@ -52,6 +52,24 @@ public static class Player
 		Scene.frame();
 	}
 
+	/// <summary>Presses at one point, moves in a few frames to another and releases there.</summary>
+	static void drag(Vector2 from, Vector2 to)
+	{
+		const int STEPS = 5;
+		Input.mousePosition = new Vector3(from.x, Screen.height - from.y, 0);
+		Input.set_mouse_button(0, true);
+		GUI.queue(new UnityEngine.Event { type = EventType.MouseDown, mousePosition = from });
+		for (int i = 1; i <= STEPS; i++)
+		{
+			Scene.frame();
+			Vector2 p = Vector2.Lerp(from, to, (float)i / STEPS);
+			Input.mousePosition = new Vector3(p.x, Screen.height - p.y, 0);
+		}
+		Input.set_mouse_button(0, false);
+		GUI.queue(new UnityEngine.Event { type = EventType.MouseUp, mousePosition = to });
+		Scene.frame();
+	}
+
 	/// <summary>Centre of the last thing drawn last frame with exactly this text (else containing it).</summary>
 	static Drawn find_text(string text)
 	{
@@ -114,6 +132,12 @@ public static class Player
 				{
 					string[] xy = rest.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 					press(new Vector2(float.Parse(xy[0]), float.Parse(xy[1])));
+				}
+				break;
+			case "drag":
+				{
+					float[] v = Array.ConvertAll(rest.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries), float.Parse);
+					drag(new Vector2(v[0], v[1]), new Vector2(v[2], v[3]));
 				}
 				break;
 			case "clickobj": if (!click_object(rest)) output.WriteLine("clickobj: no object " + rest); break;

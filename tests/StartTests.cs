@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +13,22 @@ public class Start
 
 	public Start(string url = "")
 	{
+		fresh_statics();
 		File.Delete(prefs);
 		Player.build_scene(url, prefs);
+	}
+
+	/// <summary>The game's static state as a new process has it: fields cleared, static initialisers run again.</summary>
+	static void fresh_statics()
+	{
+		const BindingFlags S = BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		Type[] types = typeof(Loader).Assembly.GetTypes();
+		foreach (Type t in types)
+			if (!t.ContainsGenericParameters)
+				foreach (FieldInfo f in t.GetFields(S))
+					if (!f.IsLiteral) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+		foreach (Type t in types)
+			if (!t.ContainsGenericParameters && t.TypeInitializer != null) t.TypeInitializer.Invoke(null, null);
 	}
 
 	public string run(params string[] commands)
@@ -35,5 +51,75 @@ public class StartTests
 		Assert.Equal("Unregistered", Loader.me.self_acc_info.name);
 		Assert.NotEqual(Loader.LS.LOGIN_BOX, Loader.me.get_state());
 		Assert.NotEqual(string.Empty, PlayerPrefs.GetString("acc_hash"));
+	}
+}
+
+public class MenuTests
+{
+	/// <summary>A guest at the grid: the first-run download error box closed with Return.</summary>
+	static Start at_grid()
+	{
+		Start s = new Start();
+		s.run("frames 120", "key Return", "frames 20");
+		Assert.Equal(Loader.LS.GRID_MODEL, Loader.me.get_state());
+		return s;
+	}
+
+	static Rect rect_of(string text) { return GUI.last_frame.FindLast(d => d.text == text).rect; }
+
+	[Fact]
+	public void first_run_download_error_closes_with_return_or_escape()
+	{
+		Start s = new Start();
+		s.run("frames 120");
+		Assert.True(s.shows("mb_download"));
+		s.run("key Escape", "frames 20");
+		Assert.False(s.shows("mb_download"));
+		Assert.True(s.shows("B_FIELD_STRIP"));
+	}
+
+	[Fact]
+	public void grid_selects_scrolls_and_zooms()
+	{
+		Start s = at_grid();
+		s.run("click \"Model 1\"", "frames 30");
+		Assert.True(s.shows("UNLOCK: 800 POINTS"));
+		Rect before = rect_of("Model 6");
+		s.run("drag 500 400 300 300", "frames 10");
+		Assert.True(rect_of("Model 6").x < before.x);
+		s.run("click 30 10", "frames 20");
+		Assert.NotEqual(before.width, GUI.last_frame.Find(d => d.text == "Model 6").rect.width);
+	}
+
+	[Fact]
+	public void bottom_menu_opens_the_catalogue_and_escape_closes_it()
+	{
+		Start s = at_grid();
+		s.run("click \"b_armory\"", "frames 20");
+		Assert.True(s.shows("CAT_ALPHABET"));
+		s.run("key Escape", "frames 10");
+		Assert.False(s.shows("CAT_ALPHABET"));
+	}
+
+	[Fact]
+	public void console_runs_commands_and_answers_mistakes()
+	{
+		Start s = at_grid();
+		s.run("key BackQuote", "type model_info", "key Return", "type frobnicate", "key Return", "type echo", "key Return", "frames 3");
+		Assert.True(s.shows("reg_order, identifier: 6, model_06"));
+		Assert.True(s.shows("*** command 'frobnicate' not found"));
+		s.run("type set autofocus 0", "key Return", "type show_fps 1", "key Return", "frames 3");
+		Assert.Equal(0, Console.get_cvar("autofocus", CVAR_TYPE.INT, "1").get_int());
+		Assert.Equal(1, PlayerPrefs.GetInt("show_fps"));
+	}
+
+	[Fact]
+	public void settings_saved_by_a_guest_go_to_the_emulator_prefs()
+	{
+		Start s = at_grid();
+		s.run("click \"b_settings\"", "frames 10", "click \"b_save\"", "frames 10");
+		Assert.False(s.shows("sett_title"));
+		// the emulator keeps prefs in consecutive "pp_N" slots as "name=value"
+		Assert.Contains(new[] { 0, 1, 2 }, i => PlayerPrefs.GetString("pp_" + i).StartsWith("cvars=reg "));
 	}
 }
