@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK for Unity (not the SDK itself), written from the game's calls.
 // Sign-in and billing are not rebuilt: no user is signed in unless a test calls FB.set_user,
-// dialogs answer cancelled and Canvas.Pay answers unpaid. Callbacks run at once.
+// dialogs answer cancelled and Canvas.Pay answers unpaid. FB.Init completes on the next frame, as the SDK's own
+// init finishes later (the page loads its script first); the other callbacks run at once.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -33,6 +34,19 @@ namespace Facebook
 			if (component == null && if_not_exist == IfNotExist.AddNew)
 				component = holder.AddComponent<T>();
 			return component;
+		}
+	}
+
+	// Runs the init callback on the frame after FB.Init.
+	public class FBInitPending : MonoBehaviour
+	{
+		internal InitDelegate on_init_complete;
+
+		void Update()
+		{
+			InitDelegate d = on_init_complete;
+			on_init_complete = null;
+			if (d != null) d();
 		}
 	}
 
@@ -73,7 +87,7 @@ public static class FB
 
 	public static void Init(Facebook.InitDelegate on_init_complete, Facebook.HideUnityDelegate on_hide_unity)
 	{
-		on_init_complete();
+		Facebook.FBComponentFactory.GetComponent<Facebook.FBInitPending>(Facebook.IfNotExist.AddNew).on_init_complete = on_init_complete;
 	}
 
 	public static void Login(string scope, Facebook.FacebookDelegate callback)
