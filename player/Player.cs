@@ -44,6 +44,7 @@ public static class Player
 	static void press(Vector2 gui)
 	{
 		Input.mousePosition = new Vector3(gui.x, Screen.height - gui.y, 0);
+		Scene.frame();	// the pointer arrives first, so the press is no drag
 		Input.set_mouse_button(0, true);
 		GUI.queue(new UnityEngine.Event { type = EventType.MouseDown, mousePosition = gui });
 		Scene.frame();

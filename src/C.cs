@@ -552,9 +552,9 @@ public class C
 
 	public const uint DA_MESH_DETACHED			= (1<<0);
 	/// <summary>
-	/// Set on every part when a game starts and cleared when the part is taken off.
+	/// Labels are drawn for parts carrying this bit, the one set while a part is taken off.
 	/// </summary>
-	public const uint H_FLAG_DISPLAY_LABEL		= (1<<0);
+	public const uint H_FLAG_DISPLAY_LABEL		= DA_MESH_DETACHED;
 	public const uint DA_MESH_SOLID				= (1<<1);	// part of main solid body
 	public const uint DA_MESH_FOLLOW_NON		= (1<<2);
 	public const uint DA_MESH_FOLLOW_PAN		= (1<<3);

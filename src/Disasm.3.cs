@@ -127,7 +127,7 @@ public partial class Disasm: BasicGame
 
 		casual_mode = false;
 		chain_mesh = null;
-		MeshInfo_force_h_flags(1u, true);
+		MeshInfo_force_h_flags(1u, false);
 		cyl.reset();
 
 		state_flags = 0;

@@ -247,6 +247,7 @@ namespace UnityEngine
 				}
 			}
 			if (root == null) root = node(name, by_path, ref root);
+			root.AddComponent<Animation>();	// as an imported model's root has
 			foreach (GameObject g in by_path.Values) Scene.objects.Remove(g);
 			return root;
 		}

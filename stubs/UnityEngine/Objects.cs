@@ -240,7 +240,8 @@ namespace UnityEngine
 
 		internal static void on_add(Component c)
 		{
-			if (!(c is MonoBehaviour)) return;
+			// a component added to an asset outside the scene (a loaded prefab) gets no Awake or Start
+			if (!(c is MonoBehaviour) || !objects.Contains(c.game_object)) return;
 			call(c, "Awake", null, false);
 			pending_start.Add(c);
 		}
