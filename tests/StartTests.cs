@@ -1,22 +1,51 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
+/// <summary>Every test class runs in this collection, whose end stops the stand-in server if a test started it.</summary>
+[CollectionDefinition("game")]
+public class GameCollection : ICollectionFixture<GameCollection.ServerStop>
+{
+	public class ServerStop : IDisposable { public void Dispose() { Start.stop_server(); } }
+}
+
 /// <summary>Starts the scene the player builds, with PlayerPrefs in a fresh temporary file.</summary>
 public class Start
 {
 	public readonly string prefs = Path.GetTempFileName();
 
-	public Start(string url = "")
+	/// <summary>A start with the stand-in game server (shared by the run) when server is true, else with none.</summary>
+	public Start(string url = "", bool server = false)
 	{
+		Environment.SetEnvironmentVariable("GAME_SERVER", server ? server_url.Value : null);
 		fresh_statics();
 		File.Delete(prefs);
 		Player.build_scene(url, prefs);
 	}
+
+	static Process server;
+	public static void stop_server() { if (server != null) server.Kill(); }
+
+	static readonly Lazy<string> server_url = new Lazy<string>(() =>
+	{
+		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+		l.Start();
+		int port = ((IPEndPoint)l.LocalEndpoint).Port;
+		l.Stop();
+		string dir = AppDomain.CurrentDomain.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
+		Process p = server = Process.Start(new ProcessStartInfo("mono", "stubs/server/bin/Debug/net48/Server.exe --port " + port)
+			{ WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
+		p.StandardOutput.ReadLine();	// "listening on ..."
+		return "http://127.0.0.1:" + port;
+	});
 
 	/// <summary>The game's static state as a new process has it: fields cleared, static initialisers run again.</summary>
 	static void fresh_statics()
@@ -41,6 +70,7 @@ public class Start
 	public bool shows(string text) { return GUI.last_frame.Exists(d => d.text != null && d.text.Contains(text)); }
 }
 
+[Collection("game")]
 public class StartTests
 {
 	[Fact]
@@ -54,6 +84,7 @@ public class StartTests
 	}
 }
 
+[Collection("game")]
 public class MenuTests
 {
 	/// <summary>A guest at the grid: the first-run download error box closed with Return.</summary>
