@@ -7,7 +7,7 @@ using UnityEngine;
 public static class Player
 {
 	/// <summary>The scene the Unity editor would hold: the Loader, the HUD and the main camera with its light.</summary>
-	public static void build_scene(string url, string prefs)
+	public static void build_scene(string url, string prefs, string model = null)
 	{
 		Scene.reset();
 		Application.absoluteURL = url ?? "";
@@ -24,9 +24,38 @@ public static class Player
 		GameObject hud = new GameObject("HUD");
 		hud.AddComponent<HUD>().platforms = (Texture)Resources.Load("platforms", typeof(Texture));
 
+		if (model != null) { model_scene(model); return; }
 		GameObject loader = new GameObject("Loader");
 		loader.AddComponent<MeshRenderer>();
 		loader.AddComponent<Loader>();
+	}
+
+	/// <summary>The single-model scene: the model with Disasm and its TextAssets as the inspector would set them,
+	/// taken from the model's bundle on the game server, opened with the game's own cipher.</summary>
+	static void model_scene(string id)
+	{
+		WWW www = new WWW(M.emu_server_url() + "/uni/" + id + ".unity3d");
+		if (www.error != null) throw new Exception("model " + id + ": " + www.error);
+		TextAsset wrapped = (TextAsset)www.assetBundle.Load(id, typeof(TextAsset));
+		AssetBundle b = AssetBundle.CreateFromMemory(M.me.decrypt(wrapped.bytes, id)).assetBundle;
+		Func<string, TextAsset> text = name => (TextAsset)b.Load(id + name, typeof(TextAsset));
+		GameObject prefab = (GameObject)b.Load(id + "_hd", typeof(GameObject));
+		Disasm da = prefab.AddComponent<Disasm>();
+		da.a_detachables = text("_parts");
+		da.a_config = text("_hd");
+		da.a_edges = text("_hd_edges_bin");
+		da.a_sequences = text("_seq_hd");
+		da.a_scaled = text("_hd_scaled");
+		da.a_script = text("_script");
+		da.a_script_demo = text("_script_demo");
+		da.a_script_disasm = text("_script_disassembly");
+		da.a_script_asm = text("_script_assembly");
+		da.a_script_game = text("_script_game");
+		da.a_script_operate = text("_script_operate");
+		da.a_script_field_strip = text("_script_field_strip");
+		AnimationClip clip = (AnimationClip)b.Load("mine_anim", typeof(AnimationClip));
+		if (clip != null) prefab.animation.AddClip(clip, "main_anim");
+		UnityEngine.Object.Instantiate(prefab).name = prefab.name;
 	}
 
 	static string find_resources()
@@ -167,14 +196,15 @@ public static class Player
 
 	public static int Main(string[] args)
 	{
-		string url = "", prefs = "player.prefs", script = null;
+		string url = "", prefs = "player.prefs", script = null, model = null;
 		for (int i = 0; i < args.Length; i++)
 		{
 			if (args[i] == "--url") url = args[++i];
 			else if (args[i] == "--prefs") prefs = args[++i];
+			else if (args[i] == "--model") model = args[++i];
 			else script = args[i];
 		}
-		build_scene(url, prefs);
+		build_scene(url, prefs, model);
 		TextReader input = script != null ? new StreamReader(script) : System.Console.In;
 		string line;
 		while ((line = input.ReadLine()) != null)

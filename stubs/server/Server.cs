@@ -9,6 +9,12 @@
 //   POST /v/query2.php, /v/query2_test.php
 //                                        "*** ...": the client checks an RSA signature on every reply and nobody has
 //                                        the key, so the server cannot sign; the client takes its SERVER_REPLY_ERROR path.
+//   GET  .../iaps-api-stats-u.php?...&ver=N
+//                                        the statistics ping: answers the newest client version it has been told of.
+//   POST .../hiscore-post.php            keeps the posted score (in memory) and answers "OK".
+//   GET  .../hiscore-request-u.php?category=&limit=&range=&platform=
+//                                        the kept scores of that model, best first, within the range and platform, one a
+//                                        line as score_t.parse reads them: name|score|date|device|hints|misses|time|cc.
 //   anything else                        404 with a short text.
 //
 // Folders: a file named ID_<rest> goes into the bundle as <id>_<rest>, other files under their own name. The prefab
@@ -74,8 +80,46 @@ static class Server
 			c.Request.InputStream.CopyTo(Stream.Null);
 			reply(c, 200, "text/plain", Encoding.UTF8.GetBytes("*** stand-in server: replies cannot be signed"));
 		}
+		else if (method == "GET" && path.EndsWith("/iaps-api-stats-u.php"))
+		{
+			int ver;
+			if (int.TryParse(c.Request.QueryString["ver"], out ver) && ver > newest_version) newest_version = ver;
+			reply(c, 200, "text/plain", Encoding.UTF8.GetBytes(newest_version.ToString()));
+		}
+		else if (method == "POST" && path.EndsWith("/hiscore-post.php"))
+		{
+			var f = System.Web.HttpUtility.ParseQueryString(new StreamReader(c.Request.InputStream).ReadToEnd());
+			scores.Add(new string[] { f["cc_altcategory"], f["cc_playername"], f["cc_score"], f["usr_date"], f["usr_device_id"],
+				f["usr_glyphs"], f["usr_level"], f["usr_time"] });
+			reply(c, 200, "text/plain", Encoding.UTF8.GetBytes("OK"));
+		}
+		else if (method == "GET" && path.EndsWith("/hiscore-request-u.php"))
+			reply(c, 200, "text/plain", Encoding.UTF8.GetBytes(hiscores(c.Request.QueryString)));
 		else
 			reply(c, 404, "text/plain", Encoding.UTF8.GetBytes("not found: " + path));
+	}
+
+	static int newest_version;
+	/// <summary>Posted scores: model, name, score, date (seconds since 2001), device id, hints, misses, time.</summary>
+	static List<string[]> scores = new List<string[]>();
+
+	static string hiscores(System.Collections.Specialized.NameValueCollection q)
+	{
+		double today = (DateTime.Today - new DateTime(2001, 1, 1)).TotalSeconds;
+		double days = q["range"] == "DAY" ? 1 : q["range"] == "WEEK" ? 7 : q["range"] == "MONTH" ? 31 : double.MaxValue;
+		// the device id ends in two digits naming the platform (score_t.parse): 84/17 iphone, 05/33 ipad, 51 android, 95 desktop
+		string platform = q["platform"];
+		string[] ends = platform == "IPHONE" ? new[] { "84", "17" } : platform == "IPAD" ? new[] { "05", "33" }
+			: platform == "ANDROID" ? new[] { "51" } : platform == "ALL" ? null : new[] { "95" };
+		int limit;
+		if (!int.TryParse(q["limit"], out limit)) limit = 100;
+		List<string[]> l = scores.FindAll(e => e[0] == q["category"] && (today - double.Parse(e[3])) / 86400 < days
+			&& (ends == null || Array.Exists(ends, x => e[4].EndsWith(x))));
+		l.Sort((a, b) => int.Parse(b[2]).CompareTo(int.Parse(a[2])));
+		StringBuilder sb = new StringBuilder();
+		foreach (string[] e in l.GetRange(0, Math.Min(limit, l.Count)))
+			sb.Append(string.Join("|", new[] { e[1], e[2], e[3], e[4], e[5], e[6], e[7], "xx" })).Append('\n');
+		return sb.ToString();
 	}
 
 	static void reply(HttpListenerContext c, int status, string type, byte[] body)
