@@ -87,7 +87,7 @@ public partial class Disasm : BasicGame
   public int g_current_arr = -1;
   public int saved_arr = -0;
 
-  private uint[] custom_array_flags = new uint[19];
+  private uint[] custom_array_flags = new uint[22];
 
   cyl_params_t cyl = new cyl_params_t();
 
@@ -844,8 +844,6 @@ public partial class Disasm : BasicGame
   /// </summary>
   bool is_custom_flag_active(uint flag)
   {
-    // Loop bound is 22 while custom_array_flags holds 19; the custom tables must be long enough
-    // for 22.
     for (int i = 0; i < 22; ++i)
     {
       if (seq.custom_anims[i] == null)

@@ -148,7 +148,7 @@ public partial class Disasm : BasicGame
 	//---------------------------------------------------
 	public void handle_hud_btn(C.H id, BTN_EVENT ev, bool is_pick=false)
 	{
-		if (BTN_EVENT.UP == ev && C.H.BTN_FIRE != id)
+		if (BTN_EVENT.UP != ev && C.H.BTN_FIRE != id)
 		{
 			return;
 		}

@@ -212,10 +212,11 @@ public partial class Disasm : BasicGame
 
                     case GAME_STATE.WND_STARTING_MENU:
 
-                        // When operate is unavailable its menu entry is absent, so entries from
-                        // index 3 onward are shifted up by one to keep matching the cases below.
-                        if(param >= 3 && ! is_operate_available()) {
-                            param += 1;
+                        // When operate is unavailable the short menu has neither field strip nor
+                        // operate, so entries from index 1 are shifted by one and from index 3 by two
+                        // to keep matching the cases below.
+                        if(param >= 1 && ! is_operate_available()) {
+                            param += param >= 3 ? 2 : 1;
                         }
 
                         switch(param) {

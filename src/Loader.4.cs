@@ -149,10 +149,10 @@ public partial class Loader : MonoBehaviour {
 		case C.CC.PROMO:
 			if (ll.Length < 2) Console.echo ("*** syntax: promo <promo-code>");
 			else {
+				push_state(LS.GET_PROMO, string.Empty);
 				server_query(C.SERVER_QUERY.PROMO,
 					new[]{"code"},
 					new[]{ll[1]});
-				push_state(LS.GET_PROMO, string.Empty);
 			} break;
 		case C.CC.DBG_VK_POST:
 			if(SN==null) { Console.echo("*** available in vk only"); }

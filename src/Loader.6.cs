@@ -123,8 +123,8 @@ public partial class Loader : MonoBehaviour
 				if (param == 0)
 				{
 					string_param_t str_param = (string_param_t)nparam;
-					server_query(C.SERVER_QUERY.ADD_FRIEND, new string[] { "friend_name" }, new string[] { str_param.s });
 					push_state(LS.ADDING_FRIEND, str_param.s);
+					server_query(C.SERVER_QUERY.ADD_FRIEND, new string[] { "friend_name" }, new string[] { str_param.s });
 				}
 				break;
 			}

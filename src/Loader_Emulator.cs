@@ -539,7 +539,7 @@ public class Loader_Emulator
 				if (mp == null)
 				{
 					sp.keys.Add("result", "-1");
-					sp.keys.Add("errmsh", "model not supported");
+					sp.keys.Add("errmsg", "model not supported");
 					Loader.me.notify(NOTIFY_MESSAGE.SERVER_REPLY_OK, C.CODE.UNDEFINED, null, 0, sp);
 				}
 				else
@@ -650,13 +650,13 @@ public class Loader_Emulator
 				if (mp == null)
 				{
 					sp.keys.Add("result", "-1");
-					sp.keys.Add("errmsh", "model not supported");
+					sp.keys.Add("errmsg", "model not supported");
 					Loader.me.notify(NOTIFY_MESSAGE.SERVER_REPLY_OK, C.CODE.UNDEFINED, null, 0, sp);
 				}
 				else if (mp.unlock_price > ACC_points.get_val())
 				{
 					sp.keys.Add("result", "2");
-					sp.keys.Add("errmsh", "no enoght points");
+					sp.keys.Add("errmsg", "no enoght points");
 					Loader.me.notify(NOTIFY_MESSAGE.SERVER_REPLY_OK, C.CODE.UNDEFINED, null, 0, sp);
 				}
 				else

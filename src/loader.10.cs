@@ -575,7 +575,7 @@ public partial class Loader : MonoBehaviour
 			}
 
 			string button_label = btn_purchase_title("b_new_"+type+"_unlock_", inf, inf.price);
-			string button2_label = btn_purchase_title("b_new_"+type+"_unlock_", inf, inf.price2);
+			string button2_label = inf.price2 != null ? btn_purchase_title("b_new_"+type+"_unlock_", inf, inf.price2) : string.Empty;
 			if (button_label == string.Empty && inf.state == info_t.GRAYED)
 			{
 				button_label = "b_new_"+type+"_unlock_grayed";
