@@ -58,7 +58,7 @@ public static class Player
 		UnityEngine.Object.Instantiate(prefab).name = prefab.name;
 	}
 
-	static string find_resources()
+	public static string find_resources()
 	{
 		for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
 		{

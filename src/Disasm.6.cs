@@ -361,7 +361,7 @@ public partial class Disasm : BasicGame {
                 screenshot_img.cv_color_hover = Loader.me.cv_hover_color;
             }
 
-            if (g_mode == GAMEMODE.GAME) {
+            if (g_mode == GAMEMODE.GAME && Loader.me != null) {	// the sniper mark's picture is the loader's
                 HUD.me.add_image2(C.H.SNIPER, 0,  0, Loader.me.misc_img_arr, 1, GUI_DRAW_FLAGS.DRAW_LG_CENTER, C.OWNER_COMMON);
                 mark_sniper_green(); 
             }
@@ -386,6 +386,7 @@ public partial class Disasm : BasicGame {
             int fullbtn_h = 90;
             int dy = hs_h+2;
 
+            HUD.me.delete_by_owner(C.OWNER_DISASM_SCORES);	// a refreshed or filtered list replaces the shown one
             HUD.me.add_custom_list(C.H.LIST_HISCORES, hs_x, 0, hs_w, sh, new hiscores_list_handler_t(), 0, C.OWNER_DISASM_SCORES);
             HUD.me.add_button(C.H.BTN_CLOSE_HISCORES,   x2, y, fullbtn_h, hs_h, "Close", MARK_RELOAD, C.OWNER_DISASM_SCORES);
             y += dy; HUD.me.add_button(C.H.BTN_REFRESH_HISCORES,   x2, y, fullbtn_h, hs_h, "Refresh", MARK_RELOAD, C.OWNER_DISASM_SCORES);

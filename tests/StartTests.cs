@@ -22,18 +22,25 @@ public class Start
 	public readonly string prefs = Path.GetTempFileName();
 
 	/// <summary>A start with the stand-in game server (shared by the run) when server is true, else with none.</summary>
-	public Start(string url = "", bool server = false)
+	public Start(string url = "", bool server = false, string model = null) : this(url, server ? server_url.Value : null, model) { }
+
+	/// <summary>A start with the game server at this address (null: none).</summary>
+	public Start(string url, string server, string model)
 	{
-		Environment.SetEnvironmentVariable("GAME_SERVER", server ? server_url.Value : null);
+		Environment.SetEnvironmentVariable("GAME_SERVER", server);
+		Resources.folder = Player.find_resources();	// static initialisers run below may load resources
 		fresh_statics();
 		File.Delete(prefs);
-		Player.build_scene(url, prefs);
+		Player.build_scene(url, prefs, model);
 	}
 
 	static Process server;
 	public static void stop_server() { if (server != null) server.Kill(); }
 
-	static readonly Lazy<string> server_url = new Lazy<string>(() =>
+	static readonly Lazy<string> server_url = new Lazy<string>(() => start_server(out server));
+
+	/// <summary>Starts a stand-in server process on a free port of this machine; its address.</summary>
+	public static string start_server(out Process p)
 	{
 		TcpListener l = new TcpListener(IPAddress.Loopback, 0);
 		l.Start();
@@ -41,11 +48,11 @@ public class Start
 		l.Stop();
 		string dir = AppDomain.CurrentDomain.BaseDirectory;
 		while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
-		Process p = server = Process.Start(new ProcessStartInfo("mono", "stubs/server/bin/Debug/net48/Server.exe --port " + port)
+		p = Process.Start(new ProcessStartInfo("mono", "stubs/server/bin/Debug/net48/Server.exe --port " + port)
 			{ WorkingDirectory = dir, UseShellExecute = false, RedirectStandardOutput = true });
 		p.StandardOutput.ReadLine();	// "listening on ..."
 		return "http://127.0.0.1:" + port;
-	});
+	}
 
 	/// <summary>The game's static state as a new process has it: fields cleared, static initialisers run again.</summary>
 	static void fresh_statics()
