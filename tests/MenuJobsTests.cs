@@ -9,37 +9,6 @@ using Xunit;
 [Collection("game")]
 public class MenuJobsTests
 {
-	/// <summary>A guest at the grid with no server: the first-run download error box closed with Return.</summary>
-	static Start guest()
-	{
-		Start s = new Start();
-		s.run("frames 120", "key Return", "frames 20");
-		return s;
-	}
-
-	/// <summary>A guest at the grid with the server: the first run's tutorial field strip cancelled from its pause menu
-	/// (CANCEL_TUTORIAL, which the emulator stores as stage 999).</summary>
-	static Start guest_with_server()
-	{
-		Start s = new Start("", true);
-		s.run("frames 150", "click \"btn_progress_continue\"", "frames 60", "click \"b_tutorial_field_strip\"", "frames 10",
-			"click \"b_pause\"", "frames 10", "click \"ig_cancel\"", "frames 10", "click \"b_yes\"", "frames 30");
-		Assert.Equal(Loader.LS.GRID_MODEL, Loader.me.get_state());
-		Assert.Equal(999, PlayerPrefs.GetInt("acc_tutorial_stage"));
-		return s;
-	}
-
-	/// <summary>What was printed (the page's [page] lines, exceptions) while the commands ran.</summary>
-	static string printed(Start s, params string[] commands)
-	{
-		TextWriter old = System.Console.Out;
-		StringWriter w = new StringWriter();
-		System.Console.SetOut(w);
-		try { s.run(commands); }
-		finally { System.Console.SetOut(old); }
-		return w.ToString();
-	}
-
 	/// <summary>The server's "***" answer shows the error window; b_logout goes back to the login box.</summary>
 	static void ends_on_server_error(Start s, string query)
 	{
@@ -51,7 +20,7 @@ public class MenuJobsTests
 	[Fact]
 	public void catalogue_rubric_lists_models_whose_line_offers_info_unlock_and_play()
 	{
-		Start s = guest();
+		Start s = Start.guest();
 		s.run("click \"b_armory\"", "frames 20", "click \"CAT_POPULAR\"", "frames 10", "click \"Model 1\"", "frames 30");
 		Assert.True(s.shows("cat_info") && s.shows("800 points"));
 		s.run("click \"800 points\"", "frames 10");
@@ -64,7 +33,7 @@ public class MenuJobsTests
 	[Fact]
 	public void catalogue_search_without_a_match_lists_nothing_and_a_match_opens_the_model()
 	{
-		Start s = guest();
+		Start s = Start.guest();
 		s.run("click \"b_armory\"", "frames 20", "click \"CAT_SEARCH\"", "frames 20", "type zzz", "frames 5");
 		Assert.True(s.shows("cat_search_title"));
 		Assert.False(s.shows("Model"));
@@ -75,7 +44,7 @@ public class MenuJobsTests
 	[Fact]
 	public void featured_slot_opens_the_new_model_dialog_with_one_unlock_button()
 	{
-		Start s = guest();
+		Start s = Start.guest();
 		s.run("click 650 690", "frames 20");
 		Assert.True(s.shows("mb_new_model") && s.shows("Unlock: 3,000 points"));
 		// no second unlock button for a model without a second price (its click threw)
@@ -87,7 +56,7 @@ public class MenuJobsTests
 	[Fact]
 	public void achievement_icon_opens_its_info_box()
 	{
-		Start s = guest();
+		Start s = Start.guest();
 		s.run("click 890 185", "frames 10");
 		Assert.True(s.shows("ach_0_title") && s.shows("Bonus: 250 points"));
 		s.run("click \"b_close\"", "frames 10");
@@ -97,7 +66,7 @@ public class MenuJobsTests
 	[Fact]
 	public void menu_tutorial_stages_advance_and_the_emulator_stores_them()
 	{
-		Start s = guest();
+		Start s = Start.guest();
 		// the end of the operate tutorial sends this, then the next login shows the menu tutorial
 		Loader.me.server_query(C.SERVER_QUERY.TUTORIAL_STAGE, new[] { "stage" }, new[] { "4" });
 		s.run("key BackQuote", "type logout", "key Return", "frames 10", "click \"b_without\"", "frames 60");
@@ -114,7 +83,7 @@ public class MenuJobsTests
 	[Fact]
 	public void guest_gets_the_register_prompt_for_store_account_and_shooting_range_and_the_page_for_a_booster()
 	{
-		Start s = guest();
+		Start s = Start.guest();
 		foreach (string b in new[] { "b_store", "b_account" })
 		{
 			s.run("click \"" + b + "\"", "frames 10");
@@ -129,13 +98,13 @@ public class MenuJobsTests
 		s.run("click \"reg_b_cancel\"", "frames 10", "click \"l_booster l_booster_buy\"", "frames 10");
 		Assert.True(s.shows("l_booster_info"));
 		Assert.Contains("[page] OpenURL http://game-server.example/v/2co_purchase.php?email=unregistered@nomail.com&product_name=BUY_BOOSTER",
-			printed(s, "click \"Buy for \"", "frames 10"));
+			s.printed("click \"Buy for \"", "frames 10"));
 	}
 
 	[Fact]
 	public void logout_opens_the_login_box_and_clearprefs_makes_the_guest_start_over()
 	{
-		Start s = guest_with_server();
+		Start s = Start.guest_with_server();
 		s.run("key BackQuote", "type logout", "key Return", "frames 10");
 		Assert.True(s.shows("login_title"));
 		s.run("click \"b_without\"", "frames 30");
@@ -149,7 +118,7 @@ public class MenuJobsTests
 	[Fact]
 	public void login_box_keeps_empty_fields_back_and_without_registration_plays_as_guest()
 	{
-		Start s = guest();
+		Start s = Start.guest();
 		s.run("key BackQuote", "type logout", "key Return", "frames 10", "click \"b_login\"", "frames 20");
 		Assert.Equal(Loader.LS.LOGIN_BOX, Loader.me.get_state());
 		Assert.True(s.shows("login_title"));
@@ -161,7 +130,7 @@ public class MenuJobsTests
 	[Fact]
 	public void registration_checks_name_email_and_passwords_then_goes_to_the_server()
 	{
-		Start s = guest_with_server();
+		Start s = Start.guest_with_server();
 		s.run("click \"b_register\"", "frames 10", "click 555 320", "type abc", "click 555 347", "type a@b.com",
 			"click 555 374", "type 123456", "click 555 401", "type 123456", "click \"reg_b_register\"", "frames 20");
 		Assert.True(s.shows("mb_inv_reg_params"));
@@ -174,7 +143,7 @@ public class MenuJobsTests
 	[Fact]
 	public void guest_server_jobs_end_on_the_server_error_window()
 	{
-		Start s = guest_with_server();
+		Start s = Start.guest_with_server();
 		s.run("click \"B_SCORES\"", "frames 30");
 		ends_on_server_error(s, "GET_HISCORES");
 		s.run("click \"b_without\"", "frames 30", "click \"b_charts\"", "frames 30");
@@ -188,8 +157,8 @@ public class MenuJobsTests
 	[Fact]
 	public void guest_promo_code_and_friend_request_are_refused_by_the_emulator()
 	{
-		Start s = guest();
-		string log = printed(s, "key BackQuote", "type promo ABC", "key Return", "type url:task_friends", "key Return", "frames 3",
+		Start s = Start.guest();
+		string log = s.printed("key BackQuote", "type promo ABC", "key Return", "type url:task_friends", "key Return", "frames 3",
 			"key BackQuote", "frames 10", "type bob", "click \"b_ok\"", "frames 10");
 		Assert.DoesNotContain("Exception", log);
 		Assert.Equal(Loader.LS.GRID_MODEL, Loader.me.get_state());

@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -7,42 +6,11 @@ using Xunit;
 [Collection("game")]
 public class PlayTests
 {
-	/// <summary>Runs frames until the text is drawn (downloads are real HTTP on another thread).</summary>
-	static void until(Start s, string text)
-	{
-		for (int i = 0; i < 750 && !s.shows(text); i++) { s.run("frames 1"); Thread.Sleep(10); }
-		Assert.True(s.shows(text), text);
-	}
-
-	/// <summary>The first run: the tutorial download of model 6, then its field strip.</summary>
-	static Start tutorial()
-	{
-		Start s = new Start("", server: true);
-		until(s, "btn_progress_continue");
-		s.run("click \"btn_progress_continue\"", "frames 60", "click \"b_tutorial_field_strip\"", "frames 60");
-		return s;
-	}
-
-	/// <summary>A guest at the grid: the tutorial cancelled from the pause menu.</summary>
-	static Start at_grid()
-	{
-		Start s = tutorial();
-		s.run("click \"b_pause\"", "frames 30", "click \"ig_cancel\"", "frames 30", "click \"b_yes\"", "frames 60");
-		Assert.Equal(Loader.LS.GRID_MODEL, Loader.me.get_state());
-		return s;
-	}
-
 	static void start_mode(Start s, string button)
 	{
 		s.run("click \"" + button + "\"");
-		until(s, "btn_progress_continue");
+		s.until("btn_progress_continue");
 		s.run("click \"btn_progress_continue\"", "frames 60");
-	}
-
-	/// <summary>Picks each part and activates it (key A), waiting for its animation.</summary>
-	static void activate(Start s, params string[] parts)
-	{
-		foreach (string p in parts) s.run("clickobj " + p, "frames 5", "key A", "frames 200");
 	}
 
 	static readonly string[] DISASM = { "magazine", "slide", "spring", "barrel", "grip" };
@@ -50,9 +18,9 @@ public class PlayTests
 
 	static void super_game_to_its_end(Start s)
 	{
-		activate(s, DISASM);
+		s.activate(DISASM);
 		s.run("frames 100", "click \"b_start_asm\"", "frames 60");
-		activate(s, ASM);
+		s.activate(ASM);
 		s.run("frames 100", "click \"b_close\"", "frames 30");
 	}
 
@@ -68,12 +36,12 @@ public class PlayTests
 	[Fact]
 	public void field_strip_tutorial_plays_to_its_end()
 	{
-		Start s = tutorial();
+		Start s = Start.tutorial();
 		Assert.True(s.shows("l_parts: 4/4"));
-		activate(s, "magazine", "slide", "spring", "barrel");
+		s.activate("magazine", "slide", "spring", "barrel");
 		Assert.True(s.shows("mb_tutorial_field_strip2"));
 		s.run("click \"b_assemblly\"", "frames 60");
-		activate(s, "barrel", "spring", "slide", "magazine");
+		s.activate("barrel", "spring", "slide", "magazine");
 		Assert.True(s.shows("mb_tutorial_field_strip3"));
 		s.run("click \"b_continue\"", "frames 30");
 		Assert.Equal(1 << 13, achs());
@@ -84,11 +52,11 @@ public class PlayTests
 	[Fact]
 	public void disassembly_counts_a_miss_and_plays_to_its_end()
 	{
-		Start s = at_grid();
+		Start s = Start.guest_with_server();
 		start_mode(s, "B_DISASM");
-		activate(s, "grip");	// cannot come off before the barrel
+		s.activate("grip");	// cannot come off before the barrel
 		Assert.True(s.shows("l_parts: 5/5"));
-		activate(s, DISASM);
+		s.activate(DISASM);
 		Assert.True(s.shows("mb_disasm_finish_text2"));
 		s.run("click \"b_back\"", "frames 30");
 		Assert.True(s.shows("'ach_0_title'"));
@@ -101,13 +69,13 @@ public class PlayTests
 	[Fact]
 	public void assembly_plays_to_its_end_with_depends_on_and_multihint()
 	{
-		Start s = at_grid();
+		Start s = Start.guest_with_server();
 		start_mode(s, "B_ASM");
 		s.run("clickobj magazine", "frames 5", "key D", "frames 60");
 		Assert.True(s.shows("Slide"));	// what the magazine waits for
 		s.run("key M", "frames 5");
 		Assert.True(Disasm.me.is_state_flag(C.GAME_STATE_ONEPART));
-		activate(s, ASM);
+		s.activate(ASM);
 		Assert.True(s.shows("mb_asm_finish_text1"));
 		s.run("click \"b_back\"", "frames 30");
 		Assert.Equal(2, achs());
@@ -116,16 +84,16 @@ public class PlayTests
 	[Fact]
 	public void game_is_timed_and_a_hint_costs_30_s()
 	{
-		Start s = at_grid();
+		Start s = Start.guest_with_server();
 		start_mode(s, "B_GAME");
 		int before = seconds("l_game(l_disassembly)");
 		s.run("key H", "frames 10", "click \"b_yes\"", "frames 10");
 		Assert.True(seconds("l_game(l_disassembly)") >= before + 30);
 		Assert.True(s.shows("Magazine"));	// the hint picked it
 		s.run("key A", "frames 200");
-		activate(s, "slide", "spring", "barrel", "grip");
+		s.activate("slide", "spring", "barrel", "grip");
 		s.run("frames 100", "click \"b_start_asm\"", "frames 60");
-		activate(s, ASM);
+		s.activate(ASM);
 		s.run("frames 100");
 		Assert.True(s.shows("Disassembly "));
 		s.run("click \"b_close\"", "frames 30");
@@ -137,9 +105,9 @@ public class PlayTests
 	[Fact]
 	public void super_game_fails_on_a_wrong_part_then_plays_to_its_end()
 	{
-		Start s = at_grid();
+		Start s = Start.guest_with_server();
 		start_mode(s, "B_SUPER");
-		activate(s, "grip");
+		s.activate("grip");
 		Assert.True(s.shows("mb_super_failed_title"));
 		s.run("click \"b_restart\"", "frames 60");
 		super_game_to_its_end(s);
@@ -149,7 +117,7 @@ public class PlayTests
 	[Fact]
 	public void operate_tasks_give_the_operate_achievement()
 	{
-		Start s = at_grid();
+		Start s = Start.guest_with_server();
 		start_mode(s, "B_OPER");
 		s.run("clickobj slide", "frames 30");	// the slide's action: fire
 		Assert.True(s.shows("l_bullets: 1/2"));
@@ -166,9 +134,9 @@ public class PlayTests
 	[Fact]
 	public void in_game_keys_and_pause_menu()
 	{
-		Start s = at_grid();
+		Start s = Start.guest_with_server();
 		start_mode(s, "B_DISASM");
-		activate(s, "magazine");
+		s.activate("magazine");
 		s.run("key L", "frames 3");
 		Assert.Contains(GUI.last_frame, d => d.text == "Magazine" && d.rect.width == 200);	// its 3D label
 		s.run("key Backspace", "frames 200");
@@ -178,7 +146,7 @@ public class PlayTests
 		s.run("key Escape", "key X", "frames 3");
 		Assert.False(s.shows("b_activate"));
 		Assert.True(Disasm.me.is_state_flag(C.GAME_STATE_XRAY));
-		activate(s, "magazine");
+		s.activate("magazine");
 		s.run("key P", "frames 10", "click \"ig_restart\"", "frames 10", "click \"b_yes\"", "frames 60");
 		Assert.True(s.shows("l_parts: 5/5"));
 		s.run("click \"b_pause\"", "frames 10", "click \"ig_cancel\"", "frames 10", "click \"b_yes\"", "frames 30");
@@ -188,22 +156,22 @@ public class PlayTests
 	[Fact]
 	public void model_info_shows_text_specs_photos_or_the_download_error()
 	{
-		Start s = at_grid();
+		Start s = Start.guest_with_server();
 		s.run("click \"B_INFO\"");
-		until(s, "mi_close");
+		s.until("mi_close");
 		Assert.True(s.shows("A placeholder model") && s.shows("photo_1s"));
 		s.run("click \"mi_specs\"", "frames 10");
 		Assert.True(s.shows("Field strip") && s.shows("4 parts"));
 		s.run("click \"mi_close\"", "frames 30");
 		Environment.SetEnvironmentVariable("GAME_SERVER", Environment.GetEnvironmentVariable("GAME_SERVER") + "/none");
 		s.run("click \"B_INFO\"");
-		until(s, "mb_info_download_error");
+		s.until("mb_info_download_error");
 	}
 
 	[Fact]
 	public void unlocking_a_model_needs_enough_points()
 	{
-		Start s = at_grid();
+		Start s = Start.guest_with_server();
 		start_mode(s, "B_SUPER");
 		super_game_to_its_end(s);
 		s.run("click \"b_ok\"", "frames 10", "click \"Model 1\"", "frames 30", "click \"UNLOCK: 800 POINTS\"", "frames 60");

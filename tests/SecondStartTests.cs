@@ -9,11 +9,6 @@ public class SecondStartTests
 {
 	static Start model() { Start s = new Start("", true, "model_06"); s.run("frames 30"); return s; }
 
-	static void activate(Start s, params string[] parts)
-	{
-		foreach (string p in parts) s.run("clickobj " + p, "frames 5", "key A", "frames 200");
-	}
-
 	[Fact]
 	public void each_starting_menu_entry_starts_its_mode()
 	{
@@ -46,9 +41,9 @@ public class SecondStartTests
 	{
 		Start s = model();
 		s.run("click \"Game\"", "frames 60");
-		activate(s, "magazine", "slide", "spring", "barrel", "grip");
+		s.activate("magazine", "slide", "spring", "barrel", "grip");
 		s.run("click \"b_start_asm\"", "frames 30");
-		activate(s, "grip", "barrel", "spring", "slide", "magazine");
+		s.activate("grip", "barrel", "spring", "slide", "magazine");
 		Assert.True(s.shows("Your score: "));
 		s.run("click \"b_close\"", "frames 30", "click \"OK\"", "frames 30");
 		Assert.True(s.shows("Submit score. Enter your name:"));	// an empty name is not taken

@@ -1,41 +1,22 @@
 using System;
 using System.IO;
-using System.Threading;
 using Xunit;
 
 /// <summary>The social-network starts: the page URL picks the network, the page calls back with `send`.</summary>
 [Collection("game")]
 public class SocialTests
 {
-	/// <summary>What the hosting page received ([page] lines) and what was logged, while the action ran.</summary>
-	static string page_of(Action action)
-	{
-		TextWriter old = System.Console.Out;
-		StringWriter w = new StringWriter();
-		System.Console.SetOut(w);
-		try { action(); }
-		finally { System.Console.SetOut(old); }
-		return w.ToString();
-	}
-
-	/// <summary>Runs frames until the server's answer (a real HTTP reply, on another thread) is shown.</summary>
-	static void until_shown(Start s, string text)
-	{
-		for (int i = 0; i < 750 && !s.shows(text); i++) { s.run("frames 1"); Thread.Sleep(20); }
-		Assert.True(s.shows(text));
-	}
-
 	[Fact]
 	public void kongregate_page_signs_in_and_sends_login_by_client()
 	{
 		Start s = new Start("http://www.kongregate.com/games/x", true);
-		Assert.Contains("kongregateUnitySupport.initAPI('Loader','OnKongregateAPILoaded')", page_of(() => s.run("frames 30")));
-		string page = page_of(() => s.run("send Loader OnKongregateAPILoaded \"1|user|tok\""));
+		Assert.Contains("kongregateUnitySupport.initAPI('Loader','OnKongregateAPILoaded')", s.printed("frames 30"));
+		string page = s.printed("send Loader OnKongregateAPILoaded \"1|user|tok\"");
 		Assert.Contains("[page] ExternalEval kongregate.stats.submit('initialized', 1)", page);
 		Assert.Contains("var kongregateObject = 'SN';", page);
 		Assert.IsType<SN_Kong>(SocialNetwork.sn);
 		Assert.Equal("user", SocialNetwork.sn.username);
-		until_shown(s, "Server error: LOGIN_BY_CLIENT");
+		s.until("Server error: LOGIN_BY_CLIENT");
 		Assert.Equal("kong", Loader.me.get_client());
 	}
 
@@ -43,7 +24,7 @@ public class SocialTests
 	public void kongregate_callback_with_too_few_fields_throws_and_the_game_waits()
 	{
 		Start s = new Start("http://www.kongregate.com/games/x", true);
-		string page = page_of(() => s.run("frames 30", "send Loader OnKongregateAPILoaded \"1|user\"", "frames 30"));
+		string page = s.printed("frames 30", "send Loader OnKongregateAPILoaded \"1|user\"", "frames 30");
 		Assert.Contains("IndexOutOfRangeException", page);
 		Assert.DoesNotContain("kongregate.stats.submit", page);
 		Assert.True(s.shows("sp_waiting_login"));
@@ -53,12 +34,12 @@ public class SocialTests
 	public void vk_page_logs_the_client_in_and_takes_its_events()
 	{
 		Start s = new Start("http://host/app_vk.html", true);
-		string page = page_of(() => s.run("frames 30", "send Loader client_login \"user=42&auth=abc\""));
+		string page = s.printed("frames 30", "send Loader client_login \"user=42&auth=abc\"");
 		Assert.Contains("[page] ExternalCall browser_init(", page);
 		Assert.Contains("[page] ExternalCall browser_get_permissions()", page);
 		Assert.IsType<SN_VK>(SocialNetwork.sn);
 		Assert.Equal("42", SocialNetwork.sn.userId);
-		until_shown(s, "Server error: LOGIN_BY_CLIENT");
+		s.until("Server error: LOGIN_BY_CLIENT");
 		Assert.False(SN_VK.me.need_permissions_btn());
 		s.run("send SN client_event \"event=onSettingsChanged&params=3\"");
 		Assert.True(SN_VK.me.need_permissions_btn());
@@ -77,6 +58,6 @@ public class SocialTests
 		s.run("frames 30");
 		Assert.IsType<SN_Facebook>(SocialNetwork.sn);
 		Assert.Equal("user_5", SocialNetwork.sn.username);
-		until_shown(s, "Server error: LOGIN_BY_CLIENT");
+		s.until("Server error: LOGIN_BY_CLIENT");
 	}
 }

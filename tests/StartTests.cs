@@ -75,6 +75,58 @@ public class Start
 	}
 
 	public bool shows(string text) { return GUI.last_frame.Exists(d => d.text != null && d.text.Contains(text)); }
+
+	/// <summary>What was printed (the page's [page] lines, logged exceptions) while the commands ran.</summary>
+	public string printed(params string[] commands)
+	{
+		TextWriter old = System.Console.Out;
+		StringWriter w = new StringWriter();
+		System.Console.SetOut(w);
+		try { run(commands); }
+		finally { System.Console.SetOut(old); }
+		return w.ToString();
+	}
+
+	/// <summary>Runs frames until the text is drawn (a download's progress box, a server's answer).</summary>
+	public void until(string text)
+	{
+		for (int i = 0; i < 750 && !shows(text); i++) run("frames 1");
+		Assert.True(shows(text), text);
+	}
+
+	/// <summary>Picks each part and activates it (key A), waiting for its animation.</summary>
+	public void activate(params string[] parts)
+	{
+		foreach (string p in parts) run("clickobj " + p, "frames 5", "key A", "frames 200");
+	}
+
+	/// <summary>A guest at the grid with no server: the first-run download error box closed with Return.</summary>
+	public static Start guest()
+	{
+		Start s = new Start();
+		s.run("frames 120", "key Return", "frames 20");
+		Assert.Equal(Loader.LS.GRID_MODEL, Loader.me.get_state());
+		return s;
+	}
+
+	/// <summary>The first run with the server: the tutorial's download of model 6, then its field strip.</summary>
+	public static Start tutorial()
+	{
+		Start s = new Start("", true);
+		s.until("btn_progress_continue");
+		s.run("click \"btn_progress_continue\"", "frames 60", "click \"b_tutorial_field_strip\"", "frames 60");
+		return s;
+	}
+
+	/// <summary>A guest at the grid with the server: the tutorial's field strip cancelled from its pause menu
+	/// (CANCEL_TUTORIAL, which the emulator stores as stage 999).</summary>
+	public static Start guest_with_server()
+	{
+		Start s = tutorial();
+		s.run("click \"b_pause\"", "frames 30", "click \"ig_cancel\"", "frames 30", "click \"b_yes\"", "frames 60");
+		Assert.Equal(Loader.LS.GRID_MODEL, Loader.me.get_state());
+		return s;
+	}
 }
 
 [Collection("game")]
@@ -94,15 +146,6 @@ public class StartTests
 [Collection("game")]
 public class MenuTests
 {
-	/// <summary>A guest at the grid: the first-run download error box closed with Return.</summary>
-	static Start at_grid()
-	{
-		Start s = new Start();
-		s.run("frames 120", "key Return", "frames 20");
-		Assert.Equal(Loader.LS.GRID_MODEL, Loader.me.get_state());
-		return s;
-	}
-
 	static Rect rect_of(string text) { return GUI.last_frame.FindLast(d => d.text == text).rect; }
 
 	[Fact]
@@ -119,7 +162,7 @@ public class MenuTests
 	[Fact]
 	public void grid_selects_scrolls_and_zooms()
 	{
-		Start s = at_grid();
+		Start s = Start.guest();
 		s.run("click \"Model 1\"", "frames 30");
 		Assert.True(s.shows("UNLOCK: 800 POINTS"));
 		Rect before = rect_of("Model 6");
@@ -132,7 +175,7 @@ public class MenuTests
 	[Fact]
 	public void bottom_menu_opens_the_catalogue_and_escape_closes_it()
 	{
-		Start s = at_grid();
+		Start s = Start.guest();
 		s.run("click \"b_armory\"", "frames 20");
 		Assert.True(s.shows("CAT_ALPHABET"));
 		s.run("key Escape", "frames 10");
@@ -142,7 +185,7 @@ public class MenuTests
 	[Fact]
 	public void console_runs_commands_and_answers_mistakes()
 	{
-		Start s = at_grid();
+		Start s = Start.guest();
 		s.run("key BackQuote", "type model_info", "key Return", "type frobnicate", "key Return", "type echo", "key Return", "frames 3");
 		Assert.True(s.shows("reg_order, identifier: 6, model_06"));
 		Assert.True(s.shows("*** command 'frobnicate' not found"));
@@ -154,7 +197,7 @@ public class MenuTests
 	[Fact]
 	public void settings_saved_by_a_guest_go_to_the_emulator_prefs()
 	{
-		Start s = at_grid();
+		Start s = Start.guest();
 		s.run("click \"b_settings\"", "frames 10", "click \"b_save\"", "frames 10");
 		Assert.False(s.shows("sett_title"));
 		// the emulator keeps prefs in consecutive "pp_N" slots as "name=value"
