@@ -260,7 +260,7 @@ public class text_rect_handler_t : hud_handler_t
     public override void render()
     {
         GUI.color = Color.white;
-        if ((el.flags & HUD.HUDF_SHADOW) != 0) {
+        if ((el.flags & (uint)LEDIT_FLAGS.LSTYLE_TOOL_TIP) != 0) {
             HUD.me.draw_rect(el.r.x + 3, el.r.y + 3, el.r.width, el.r.height, C.me.black_40);
             HUD.me.gr_blue_body.draw(el.r, Color.white);
         }
@@ -284,7 +284,7 @@ public class hud_btn_handler_t : hud_handler_t
     {
         // Down notification goes out on press; returning false leaves this handler without
         // capturing drags.
-        if ((el.flags & HUD.HUDF_REPEAT_BUTTON) != 0) {
+        if ((el.flags & (uint)LEDIT_FLAGS.LBTN_DOWN_UP_NOTIFY) != 0) {
             el.notifier.handle_hud_btn(el.id, BTN_EVENT.DOWN, false);
         }
         return false;
@@ -296,13 +296,13 @@ public class hud_btn_handler_t : hud_handler_t
         // sent.
         if (!el.r.Contains(pos))
         {
-            if((el.flags & HUD.HUDF_REPEAT_BUTTON) != 0){
+            if((el.flags & (uint)LEDIT_FLAGS.LBTN_DOWN_UP_NOTIFY) != 0){
                 el.notifier.handle_hud_btn(el.id, BTN_EVENT.UP, false);
             }
             return;
         }
 
-        if ((el.flags & HUD.HUDF_INGAME_MENU) != 0){
+        if ((el.flags & (uint)LEDIT_FLAGS.LBTN_IS_IN_GAME_MENU) != 0){
             // Modal button ids are offset by the current modal's first id, so subtracting it gives
             // the item's position in the menu.
             int modal_n = el.id - HUD.me.get_curr_modal_first();
@@ -311,13 +311,13 @@ public class hud_btn_handler_t : hud_handler_t
             HUD.me.pop_curr_modal();
             el.notifier.notify(NOTIFY_MESSAGE.HUD_INGAME_MENU, C.CODE.CHANGE_GAMESTATE, null, modal_n, null);
 
-        }else if ((el.flags & HUD.HUDF_MSG_BOX) != 0){
+        }else if ((el.flags & (uint)LEDIT_FLAGS.LBTN_CLOSES_MSG_BOX) != 0){
             
             HUD.me.finish_msg_box(el, true);
 
-        }else if ((el.flags & HUD.HUDF_INPUT_BOX) != 0){
+        }else if ((el.flags & (uint)LEDIT_FLAGS.LBTN_CLOSES_INPUT_BOX) != 0){
             HUD.me.finish_input_box(el, true);
-        }else if ((el.flags & HUD.HUDF_LOGIN_BOX) != 0){
+        }else if ((el.flags & (uint)LEDIT_FLAGS.LBTN_CLOSES_IFBOX) != 0){
             HUD.me.finish_login_box(el, true);
         }else{
             // convert modal id into non-modal
