@@ -81,12 +81,11 @@ namespace UnityEngine
 		public static Vector3 mousePosition;
 		static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		static bool[] mouse = new bool[3], mouse_down = new bool[3], mouse_up = new bool[3];
-		static Dictionary<string, float> axes = new Dictionary<string, float>();
 		internal static Vector2 gui_mouse { get { return new Vector2(mousePosition.x, Screen.height - mousePosition.y); } }
 
 		internal static void reset()
 		{
-			held.Clear(); down.Clear(); up.Clear(); axes.Clear(); mousePosition = Vector3.zero;
+			held.Clear(); down.Clear(); up.Clear(); mousePosition = Vector3.zero;
 			mouse = new bool[3]; mouse_down = new bool[3]; mouse_up = new bool[3];
 		}
 		/// <summary>The player presses or releases a key; Down/Up hold for the next frame.</summary>
@@ -99,10 +98,9 @@ namespace UnityEngine
 			mouse[b] = pressed;
 			if (pressed) mouse_down[b] = true; else mouse_up[b] = true;
 		}
-		public static void set_axis(string name, float v) { axes[name] = v; }
 		internal static void end_frame()
 		{
-			down.Clear(); up.Clear(); axes.Clear();
+			down.Clear(); up.Clear();
 			mouse_down = new bool[3]; mouse_up = new bool[3];
 		}
 
@@ -112,7 +110,8 @@ namespace UnityEngine
 		public static bool GetMouseButton(int b) { return mouse[b]; }
 		public static bool GetMouseButtonDown(int b) { return mouse_down[b]; }
 		public static bool GetMouseButtonUp(int b) { return mouse_up[b]; }
-		public static float GetAxis(string name) { float v; return axes.TryGetValue(name, out v) ? v : 0f; }
+		/// <summary>The player has no wheel or mouse-move axes: always 0.</summary>
+		public static float GetAxis(string name) { return 0f; }
 	}
 
 	/// <summary>Prefs kept in a plain key=value file that the player names.</summary>
@@ -140,7 +139,6 @@ namespace UnityEngine
 			File.WriteAllLines(file, lines.ToArray());
 		}
 		static void set(string k, string v) { values[k] = v; Save(); }
-		public static bool HasKey(string k) { return values.ContainsKey(k); }
 		public static void DeleteKey(string k) { values.Remove(k); Save(); }
 		public static void DeleteAll() { values.Clear(); Save(); }
 		public static void SetString(string k, string v) { set(k, v ?? ""); }

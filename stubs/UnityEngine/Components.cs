@@ -29,8 +29,6 @@ namespace UnityEngine
 				if (value != null) value.children.Add(this);
 			}
 		}
-		public void SetParent(Transform p) { parent = p; }
-		public Transform root { get { return parent_t == null ? this : parent_t.root; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int i) { return children[i]; }
 		public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
@@ -46,9 +44,7 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string path) { return Find(path); }
 
-		public Vector3 localPosition { get { return local_position; } set { local_position = value; } }
 		public Quaternion localRotation { get { return local_rotation; } set { local_rotation = value; } }
 		public Vector3 localScale { get { return local_scale; } set { local_scale = value; } }
 		public Matrix4x4 localToWorldMatrix
@@ -70,9 +66,7 @@ namespace UnityEngine
 			get { return parent_t == null ? local_rotation : parent_t.rotation * local_rotation; }
 			set { local_rotation = parent_t == null ? value : Quaternion.Inverse(parent_t.rotation) * value; }
 		}
-		public Vector3 lossyScale { get { return parent_t == null ? local_scale : Vector3.Scale(parent_t.lossyScale, local_scale); } }
 		public Vector3 eulerAngles { get { return to_euler(rotation); } set { rotation = Quaternion.Euler(value.x, value.y, value.z); } }
-		public Vector3 localEulerAngles { get { return to_euler(local_rotation); } set { local_rotation = Quaternion.Euler(value.x, value.y, value.z); } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
@@ -89,11 +83,7 @@ namespace UnityEngine
 			return e;
 		}
 
-		public Vector3 TransformPoint(Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
-		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public void Translate(Vector3 d) { local_position += local_rotation * d; }
 		public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
 		public void Rotate(Vector3 axis, float angle, Space space)
 		{
@@ -105,12 +95,6 @@ namespace UnityEngine
 		{
 			if (space == Space.Self) local_rotation = local_rotation * Quaternion.Euler(x, y, z);
 			else rotation = Quaternion.Euler(x, y, z) * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
 		}
 		public void LookAt(Vector3 target) { LookAt(target, Vector3.up); }
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
@@ -158,7 +142,6 @@ namespace UnityEngine
 	{
 		public Shader shader;
 		Dictionary<string, object> props = new Dictionary<string, object>();
-		public int renderQueue;
 		public Material(Shader s) { shader = s; }
 		public Material(string contents) { shader = Shader.Find(contents); }
 		public Material(Material m) { shader = m.shader; name = m.name; props = new Dictionary<string, object>(m.props); }
@@ -169,7 +152,6 @@ namespace UnityEngine
 		public Color GetColor(string p) { object v; return props.TryGetValue(p, out v) && v is Color ? (Color)v : Color.white; }
 		public void SetFloat(string p, float f) { props[p] = f; }
 		public float GetFloat(string p) { object v; return props.TryGetValue(p, out v) && v is float ? (float)v : 0f; }
-		public void SetVector(string p, Vector4 f) { props[p] = f; }
 		public void SetTexture(string p, Texture t) { props[p] = t; }
 		public Texture GetTexture(string p) { object v; return props.TryGetValue(p, out v) ? v as Texture : null; }
 		public bool SetPass(int pass) { return true; }
@@ -179,12 +161,9 @@ namespace UnityEngine
 	public class Mesh : Object
 	{
 		public Vector3[] vertices = new Vector3[0];
-		public Vector3[] normals = new Vector3[0];
 		public Vector2[] uv = new Vector2[0];
 		public Color[] colors = new Color[0];
-		public int[] triangles = new int[0];
 		public Bounds bounds;
-		public int vertexCount { get { return vertices.Length; } }
 		public void RecalculateBounds()
 		{
 			if (vertices.Length == 0) return;
@@ -192,8 +171,7 @@ namespace UnityEngine
 			foreach (Vector3 v in vertices) b.Encapsulate(v);
 			bounds = b;
 		}
-		public void RecalculateNormals() { }
-		public void Clear() { vertices = new Vector3[0]; triangles = new int[0]; uv = new Vector2[0]; normals = new Vector3[0]; colors = new Color[0]; }
+		public void Clear() { vertices = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; }
 	}
 
 	public class MeshFilter : Component
@@ -205,14 +183,10 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		public bool enabled = true;
-		public bool castShadows, receiveShadows;
 		Material[] mats = new Material[] { new Material(Shader.Find("Diffuse")) };
 		internal override void copied() { mats = (Material[])mats.Clone(); }
 		public Material material { get { return mats.Length > 0 ? mats[0] : null; } set { mats = new Material[] { value }; } }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] materials { get { return mats; } set { mats = value; } }
-		public Material[] sharedMaterials { get { return mats; } set { mats = value; } }
-		public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 		/// <summary>World bounds of the object's mesh (its MeshFilter), or a point at its position.</summary>
 		public Bounds bounds
 		{
@@ -228,13 +202,12 @@ namespace UnityEngine
 
 	public class Rigidbody : Component
 	{
-		public bool freezeRotation, isKinematic;
+		public bool freezeRotation;
 	}
 
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
 		internal virtual Bounds local_bounds()
 		{
 			MeshFilter mf = GetComponent<MeshFilter>();
@@ -256,15 +229,7 @@ namespace UnityEngine
 	public class MeshCollider : Collider
 	{
 		public Mesh sharedMesh;
-		public bool convex;
 		internal override Bounds local_bounds() { return sharedMesh != null ? sharedMesh.bounds : base.local_bounds(); }
-	}
-
-	public class SphereCollider : Collider
-	{
-		public float radius = 0.5f;
-		public Vector3 center;
-		internal override Bounds local_bounds() { return new Bounds(center, Vector3.one * radius * 2); }
 	}
 
 	public struct RaycastHit
@@ -317,9 +282,6 @@ namespace UnityEngine
 		public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, depth;
 		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Color backgroundColor = Color.black;
-		public int cullingMask = -1;
-		public bool orthographic;
-		public float orthographicSize = 5f;
 		public Rect rect = new Rect(0, 0, 1, 1);
 		static Camera main_camera;
 		internal static void reset() { main_camera = null; }
@@ -375,12 +337,6 @@ namespace UnityEngine
 			if (c.w == 0) return new Vector3(0, 0, -v.z);
 			return new Vector3(r.x + (c.x / c.w + 1) / 2 * r.width, r.y + (c.y / c.w + 1) / 2 * r.height, -v.z);
 		}
-		public Vector3 ScreenToWorldPoint(Vector3 s)
-		{
-			Ray ray = ScreenPointToRay(s);
-			float cos = Vector3.Dot(ray.direction, transform.forward);
-			return ray.GetPoint(s.z / (cos == 0 ? 1 : cos));
-		}
 		public Ray ScreenPointToRay(Vector3 s)
 		{
 			Rect r = pixelRect;
@@ -389,31 +345,13 @@ namespace UnityEngine
 			Vector3 dir = new Vector3(nx * t * aspect, ny * t, 1);
 			return new Ray(transform.position, transform.TransformDirection(dir));
 		}
-		public Vector3 WorldToViewportPoint(Vector3 p)
-		{
-			Vector3 s = WorldToScreenPoint(p); Rect r = pixelRect;
-			return new Vector3((s.x - r.x) / r.width, (s.y - r.y) / r.height, s.z);
-		}
 	}
 
-	public enum LightType { Spot, Directional, Point }
-
-	public class Light : Behaviour
-	{
-		public Color color = Color.white;
-		public float intensity = 1f, range = 10f;
-		public LightType type = LightType.Directional;
-	}
-
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-	public enum AnimationBlendMode { Blend, Additive }
+	public class Light : Behaviour { }
 
 	public class AnimationClip : Object
 	{
 		public float length = 1f;
-		public float frameRate = 30f;
-		public WrapMode wrapMode;
 	}
 
 	public class AnimationState
@@ -423,85 +361,53 @@ namespace UnityEngine
 		public float time, speed = 1f, weight = 1f;
 		public bool enabled;
 		public int layer;
-		public WrapMode wrapMode;
-		public AnimationBlendMode blendMode;
 		public float length { get { return clip != null ? clip.length : 0f; } }
-		public float normalizedTime { get { return length > 0 ? time / length : 0f; } set { time = value * length; } }
 		public void AddMixingTransform(Transform t, bool recursive) { }
 		public void RemoveMixingTransform(Transform t) { }
-		public float normalizedSpeed { get { return length > 0 ? speed / length : 0f; } set { speed = value * length; } }
 	}
 
 	/// <summary>Legacy animation: keeps states and clips; placeholder art, so sampling moves nothing.</summary>
 	public class Animation : Behaviour, IEnumerable
 	{
 		List<AnimationState> states = new List<AnimationState>();
-		public AnimationClip clip;
-		public WrapMode wrapMode;
-		public bool playAutomatically = true;
 		internal override void copied() { List<AnimationState> l = states; states = new List<AnimationState>(); foreach (AnimationState s in l) AddClip(s.clip, s.name); }
 
 		public AnimationState this[string name]
 		{
 			get { foreach (AnimationState s in states) if (s.name == name) return s; return null; }
 		}
-		public int GetClipCount() { return states.Count; }
-		public AnimationClip GetClip(string name) { AnimationState s = this[name]; return s != null ? s.clip : null; }
 		public void AddClip(AnimationClip c, string name)
 		{
-			RemoveClip(name);
-			states.Add(new AnimationState { clip = c, name = name, wrapMode = c != null ? c.wrapMode : WrapMode.Default });
-			if (clip == null) clip = c;
+			states.RemoveAll(s => s.name == name);
+			states.Add(new AnimationState { clip = c, name = name });
 		}
 		public void AddClip(AnimationClip c, string name, int first, int last) { AddClip(c, name); }
-		public void RemoveClip(string name) { states.RemoveAll(s => s.name == name); }
 		public IEnumerator GetEnumerator() { return new List<AnimationState>(states).GetEnumerator(); }
-		public bool isPlaying { get { foreach (AnimationState s in states) if (s.enabled) return true; return false; } }
-		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
-		public bool Play() { return clip != null && Play(clip.name); }
-		public bool Play(string name) { return Play(name, PlayMode.StopSameLayer); }
-		public bool Play(string name, PlayMode mode)
-		{
-			AnimationState s = this[name];
-			if (s == null) return false;
-			foreach (AnimationState o in states) if (o != s) o.enabled = false;
-			s.enabled = true;
-			return true;
-		}
-		public void CrossFade(string name) { Play(name); }
-		public void CrossFade(string name, float fade) { Play(name); }
 		public void Stop() { foreach (AnimationState s in states) { s.enabled = false; s.time = 0; } }
 		public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
-		public void Rewind() { foreach (AnimationState s in states) s.time = 0; }
-		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0; }
 		public void Sample() { }
 
+		/// <summary>Enabled states advance with time and stop at their clip's end.</summary>
 		internal void tick()
 		{
 			foreach (AnimationState s in states)
 			{
 				if (!s.enabled) continue;
 				s.time += Time.deltaTime * s.speed;
-				WrapMode w = s.wrapMode != WrapMode.Default ? s.wrapMode : wrapMode;
-				if (w == WrapMode.Loop || w == WrapMode.PingPong || w == WrapMode.ClampForever) continue;
 				if ((s.speed >= 0 && s.time >= s.length) || (s.speed < 0 && s.time <= 0)) { s.enabled = false; s.time = 0; }
 			}
 		}
 	}
 
-	public class AudioClip : Object
-	{
-		public float length;
-	}
+	public class AudioClip : Object { }
 
 	public class AudioSource : Behaviour
 	{
 		public AudioClip clip;
-		public float volume = 1f, pitch = 1f;
-		public bool loop, playOnAwake, mute;
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = clip != null; }
-		public void Stop() { isPlaying = false; }
+		public float volume = 1f;
+		public bool loop;
+		public void Play() { }
+		public void Stop() { }
 		public void PlayOneShot(AudioClip c) { }
 		public void PlayOneShot(AudioClip c, float v) { }
 	}

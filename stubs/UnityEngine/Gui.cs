@@ -14,11 +14,7 @@ namespace UnityEngine
 	public class Texture : Object
 	{
 		public int width, height;
-		public FilterMode filterMode;
-		public TextureWrapMode wrapMode;
 	}
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
 	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
 	public class Texture2D : Texture
@@ -27,7 +23,6 @@ namespace UnityEngine
 		public Texture2D(int w, int h) { width = w; height = h; pixels = new Color[w * h]; }
 		public Texture2D(int w, int h, TextureFormat f, bool mip) : this(w, h) { }
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-		public Color GetPixel(int x, int y) { return x >= 0 && y >= 0 && x < width && y < height ? pixels[y * width + x] : Color.clear; }
 		public void Apply() { }
 		/// <summary>Nothing is rendered, so the screen reads back black.</summary>
 		public void ReadPixels(Rect r, int dx, int dy) { for (int i = 0; i < pixels.Length; i++) pixels[i] = Color.black; }
@@ -45,7 +40,6 @@ namespace UnityEngine
 	public class GUIContent
 	{
 		public string text;
-		public Texture image;
 		public GUIContent() { }
 		public GUIContent(string text) { this.text = text; }
 	}
@@ -63,12 +57,11 @@ namespace UnityEngine
 		public int fontSize;
 		public FontStyle fontStyle;
 		public TextAnchor alignment;
-		public bool wordWrap, richText = true;
 		public GUIStyleState normal = new GUIStyleState(), hover = new GUIStyleState(), active = new GUIStyleState(), focused = new GUIStyleState();
 		public GUIStyle() { }
 		public GUIStyle(GUIStyle o)
 		{
-			font = o.font; fontSize = o.fontSize; fontStyle = o.fontStyle; alignment = o.alignment; wordWrap = o.wordWrap;
+			font = o.font; fontSize = o.fontSize; fontStyle = o.fontStyle; alignment = o.alignment;
 			normal = new GUIStyleState { textColor = o.normal.textColor, background = o.normal.background };
 		}
 		/// <summary>A size from the font size and the text's length: every character is 0.6 of the size wide, a line 1.2 high.</summary>
@@ -81,7 +74,6 @@ namespace UnityEngine
 			float w = (float)Math.Ceiling(longest * size * (fontStyle == FontStyle.Bold || fontStyle == FontStyle.BoldAndItalic ? 0.65f : 0.6f));
 			return new Vector2(w, (float)Math.Ceiling(lines.Length * size * 1.2f));
 		}
-		public float CalcHeight(GUIContent c, float width) { return CalcSize(c).y; }
 	}
 
 	public class Event
@@ -93,8 +85,6 @@ namespace UnityEngine
 		public int button;
 		public bool shift, control, alt, command;
 		public static Event current;
-		public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
-		public bool isMouse { get { return type <= EventType.MouseDrag; } }
 		public void Use() { type = EventType.Used; }
 	}
 
@@ -112,12 +102,7 @@ namespace UnityEngine
 	public static class GUI
 	{
 		public static Color color = Color.white;
-		public static Color contentColor = Color.white;
-		public static Color backgroundColor = Color.white;
 		public static bool changed;
-		public static bool enabled = true;
-		public static int depth;
-		public static Matrix4x4 matrix = Matrix4x4.identity;
 
 		/// <summary>What the last whole frame drew (its Repaint pass).</summary>
 		public static List<Drawn> last_frame = new List<Drawn>();
@@ -130,7 +115,7 @@ namespace UnityEngine
 		internal static void reset()
 		{
 			last_frame.Clear(); drawing.Clear(); queued.Clear(); next_name = ""; focused = "";
-			color = Color.white; changed = false; enabled = true;
+			color = Color.white; changed = false;
 		}
 
 		/// <summary>The player queues a key or mouse event for the next frame's OnGUI.</summary>
@@ -161,24 +146,20 @@ namespace UnityEngine
 		public static void Label(Rect r, string text, GUIStyle s) { record("label", r, text); }
 		public static void Label(Rect r, GUIContent c, GUIStyle s) { record("label", r, c.text); }
 		public static void Label(Rect r, Texture t) { record("texture", r, t != null ? t.name : ""); }
-		public static void Box(Rect r, string text) { record("box", r, text); }
 		public static bool Button(Rect r, string text) { return Button(r, text, null); }
 		public static bool Button(Rect r, string text, GUIStyle s)
 		{
 			record("button", r, text);
 			Event e = Event.current;
-			if (enabled && e != null && e.type == EventType.MouseUp && r.Contains(e.mousePosition)) { e.Use(); return true; }
+			if (e != null && e.type == EventType.MouseUp && r.Contains(e.mousePosition)) { e.Use(); return true; }
 			return false;
 		}
 		public static void DrawTexture(Rect r, Texture t) { record("texture", r, t != null ? t.name : ""); }
-		public static void DrawTexture(Rect r, Texture t, ScaleMode m) { DrawTexture(r, t); }
-		public static void DrawTexture(Rect r, Texture t, ScaleMode m, bool alpha) { DrawTexture(r, t); }
 		public static void DrawTextureWithTexCoords(Rect r, Texture t, Rect uv) { record("texture", r, t != null ? t.name : ""); }
 		public static void DrawTextureWithTexCoords(Rect r, Texture t, Rect uv, bool alpha) { DrawTextureWithTexCoords(r, t, uv); }
 
 		public static void SetNextControlName(string name) { next_name = name ?? ""; }
 		public static void FocusControl(string name) { focused = name ?? ""; }
-		public static string GetNameOfFocusedControl() { return focused; }
 		static string field(Rect r, string text, string kind, bool masked)
 		{
 			string name = next_name != "" ? next_name : kind + (control_index++);
@@ -205,8 +186,6 @@ namespace UnityEngine
 		public static string PasswordField(Rect r, string text, char mask, GUIStyle s) { return field(r, text, "password", true); }
 		public static string PasswordField(Rect r, string text, char mask, int max, GUIStyle s) { return field(r, text, "password", true); }
 	}
-
-	public enum ScaleMode { StretchToFill, ScaleAndCrop, ScaleToFit }
 
 	/// <summary>GL and Graphics draw nothing in the stand-in.</summary>
 	public static class GL

@@ -272,7 +272,6 @@ namespace UnityEngine
 				v[i] = c + Vector3.Scale(s * 0.5f, new Vector3((i & 1) != 0 ? 1 : -1, (i & 2) != 0 ? 1 : -1, (i & 4) != 0 ? 1 : -1));
 			m.vertices = v;
 			m.uv = new Vector2[8];
-			m.triangles = new int[] { 0, 2, 1, 1, 2, 3, 4, 5, 6, 5, 7, 6, 0, 1, 4, 1, 5, 4, 2, 6, 3, 3, 6, 7, 0, 4, 2, 2, 4, 6, 1, 3, 5, 3, 7, 5 };
 			m.RecalculateBounds();
 			return m;
 		}

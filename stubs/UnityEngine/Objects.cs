@@ -8,7 +8,6 @@ namespace UnityEngine
 {
 	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
 	public enum Space { World, Self }
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
 	public class Object
 	{
@@ -27,12 +26,9 @@ namespace UnityEngine
 		public override bool Equals(object o) { return this == o as Object; }
 		public override int GetHashCode() { return base.GetHashCode(); }
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
-		public int GetInstanceID() { return base.GetHashCode(); }
 
 		public static void Destroy(Object o) { Scene.destroy(o); }
 		public static void Destroy(Object o, float t) { Scene.destroy(o); }
-		public static void DestroyImmediate(Object o) { Scene.destroy(o); Scene.flush_destroyed(); }
-		public static void DontDestroyOnLoad(Object o) { }
 		public static Object Instantiate(Object o) { return Scene.instantiate(o); }
 		public static Object Instantiate(Object o, Vector3 pos, Quaternion rot)
 		{
@@ -42,7 +38,6 @@ namespace UnityEngine
 			return c;
 		}
 		public static Object[] FindObjectsOfType(Type type) { return Scene.find_all(type).ToArray(); }
-		public static Object FindObjectOfType(Type type) { List<Object> l = Scene.find_all(type); return l.Count > 0 ? l[0] : null; }
 	}
 
 	public class GameObject : Object
@@ -62,8 +57,6 @@ namespace UnityEngine
 		public bool activeInHierarchy { get { return active_self && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); } }
 		public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 		public void SetActive(bool v) { active_self = v; }
-		public void SetActiveRecursively(bool v) { SetActive(v); foreach (Transform c in transform) c.gameObject.SetActiveRecursively(v); }
-		public bool CompareTag(string t) { return tag == t; }
 
 		internal Component add_component(Type t)
 		{
@@ -104,7 +97,6 @@ namespace UnityEngine
 			foreach (Component c in components) if (!c.destroyed && c is T) l.Add((T)c);
 			return l.ToArray();
 		}
-		public T GetComponentInChildren<T>() where T : Component { T[] a = GetComponentsInChildren<T>(); return a.Length > 0 ? a[0] : null; }
 		public T[] GetComponentsInChildren<T>() where T : Component { return GetComponentsInChildren<T>(false); }
 		public T[] GetComponentsInChildren<T>(bool include_inactive) where T : Component
 		{
@@ -125,19 +117,13 @@ namespace UnityEngine
 		public Light light { get { return GetComponent<Light>(); } }
 		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
 
-		public void SendMessage(string method) { SendMessage(method, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string method, object arg) { SendMessage(method, arg, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string method, object arg, SendMessageOptions opt)
+		public void SendMessage(string method) { SendMessage(method, null); }
+		public void SendMessage(string method, object arg)
 		{
 			bool got = false;
 			foreach (Component c in components.ToArray())
 				if (c is MonoBehaviour && !c.destroyed) got |= Scene.call(c, method, arg, true);
-			if (!got && opt == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + method + " has no receiver!");
-		}
-		public void BroadcastMessage(string method, object arg)
-		{
-			SendMessage(method, arg, SendMessageOptions.DontRequireReceiver);
-			foreach (Transform c in transform) c.gameObject.BroadcastMessage(method, arg);
+			if (!got) Debug.LogError("SendMessage " + method + " has no receiver!");
 		}
 
 		public static GameObject Find(string name)
@@ -147,7 +133,6 @@ namespace UnityEngine
 				if (!g.destroyed && g.activeInHierarchy && g.name == name) return g;
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
 			foreach (GameObject g in Scene.objects) if (!g.destroyed && g.activeInHierarchy && g.tag == tag) return g;
@@ -172,13 +157,10 @@ namespace UnityEngine
 		public Component GetComponent(string t) { return game_object.GetComponent(t); }
 		public T GetComponent<T>() where T : Component { return game_object.GetComponent<T>(); }
 		public T[] GetComponents<T>() where T : Component { return game_object.GetComponents<T>(); }
-		public T GetComponentInChildren<T>() where T : Component { return game_object.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() where T : Component { return game_object.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool include_inactive) where T : Component { return game_object.GetComponentsInChildren<T>(include_inactive); }
 		public void SendMessage(string method) { game_object.SendMessage(method); }
 		public void SendMessage(string method, object arg) { game_object.SendMessage(method, arg); }
-		public void SendMessage(string method, object arg, SendMessageOptions opt) { game_object.SendMessage(method, arg, opt); }
-		public bool CompareTag(string t) { return game_object.CompareTag(t); }
 	}
 
 	public class Behaviour : Component
@@ -187,11 +169,6 @@ namespace UnityEngine
 	}
 
 	public class YieldInstruction { }
-	public class WaitForSeconds : YieldInstruction
-	{
-		internal float until;
-		public WaitForSeconds(float s) { until = Time.time + s; }
-	}
 	public class WaitForEndOfFrame : YieldInstruction { }
 	public class Coroutine : YieldInstruction
 	{
@@ -202,24 +179,14 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout = true;
 		public static void print(object o) { Debug.Log(o); }
 		public Coroutine StartCoroutine(IEnumerator routine) { return Scene.start_coroutine(this, routine); }
 		public Coroutine StartCoroutine(string method) { return StartCoroutine((IEnumerator)Scene.invoke(this, method, null)); }
-		public void StopCoroutine(string method) { Scene.stop_coroutines(this); }
-		public void StopAllCoroutines() { Scene.stop_coroutines(this); }
-		public void Invoke(string method, float t) { Scene.call(this, method, null, false); }
-		public void CancelInvoke() { }
 	}
 
 	public class AddComponentMenu : Attribute
 	{
 		public AddComponentMenu(string path) { }
-	}
-
-	public class RequireComponent : Attribute
-	{
-		public RequireComponent(Type t) { }
 	}
 
 	/// <summary>The stand-in's own scene and frame loop: what the Unity player would run; the player program drives it.</summary>
@@ -293,16 +260,10 @@ namespace UnityEngine
 			return co;
 		}
 
-		internal static void stop_coroutines(MonoBehaviour owner)
-		{
-			foreach (Coroutine co in coroutines) if (co.owner == owner) co.done = true;
-		}
-
 		static bool waiting(object y)
 		{
 			if (y is WWW) return !((WWW)y).isDone;
 			if (y is AsyncOperation) return !((AsyncOperation)y).isDone;
-			if (y is WaitForSeconds) return Time.time < ((WaitForSeconds)y).until;
 			if (y is Coroutine) return !((Coroutine)y).done;
 			return false;
 		}
