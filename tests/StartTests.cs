@@ -169,7 +169,7 @@ public class MenuTests
 		s.run("drag 500 400 300 300", "frames 10");
 		Assert.True(rect_of("Model 6").x < before.x);
 		s.run("click 30 10", "frames 20");
-		Assert.NotEqual(before.width, GUI.last_frame.Find(d => d.text == "Model 6").rect.width);
+		Assert.NotEqual(before.width, rect_of("Model 6").width);
 	}
 
 	[Fact]
