@@ -21,13 +21,14 @@ public static class Player
 		cam.AddComponent<Camera>();
 		cam.AddComponent<CameraController>().cameraLight = light.GetComponent<Light>();
 
+		if (model == null) {
+			GameObject loader = new GameObject("Loader");
+			loader.AddComponent<MeshRenderer>();
+			loader.AddComponent<Loader>();
+		}
 		GameObject hud = new GameObject("HUD");
 		hud.AddComponent<HUD>().platforms = (Texture)Resources.Load("platforms", typeof(Texture));
-
-		if (model != null) { model_scene(model); return; }
-		GameObject loader = new GameObject("Loader");
-		loader.AddComponent<MeshRenderer>();
-		loader.AddComponent<Loader>();
+		if (model != null) model_scene(model);
 	}
 
 	/// <summary>The single-model scene: the model with Disasm and its TextAssets as the inspector would set them,

@@ -430,6 +430,7 @@ public class Loader_Emulator
 				sp.keys.Add("purchases", ACC_purchases.get_val());
 				sp.keys.Add("tutorial_stage", ACC_tutorial_stage.get_val().ToString());
 				sp.keys.Add("unlock_modes_price", "1000");
+				sp.keys.Add("hidden_price_coeff", "1");
 				sp.keys.Add("ver", "emulator");
 
 				print_achievements_and_progress(sp.keys);

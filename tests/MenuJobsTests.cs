@@ -36,20 +36,22 @@ public class MenuJobsTests
 		Start s = Start.guest();
 		s.run("click \"b_armory\"", "frames 20", "click \"CAT_SEARCH\"", "frames 20", "type zzz", "frames 5");
 		Assert.True(s.shows("cat_search_title"));
-		Assert.False(s.shows("Model"));
+		Assert.False(GUI.last_frame.Exists(d => d.rect.width == 400 && d.text.StartsWith("Model")));	// no hit under the field
 		s.run("click \"b_cancel\"", "frames 10", "click \"CAT_SEARCH\"", "frames 20", "type 15", "click \"cat_b_search\"", "frames 20");
 		Assert.True(s.shows("cat_mb_new_model") && s.shows("Unlock: 3,000 points"));
+		s.run("click \"b_close\"", "frames 10", "click \"CAT_SEARCH\"", "frames 20", "type range", "click \"cat_b_search\"", "frames 20");
+		Assert.True(s.shows("cat_mb_new_shooting"));
 	}
 
 	[Fact]
 	public void featured_slot_opens_the_new_model_dialog_with_one_unlock_button()
 	{
 		Start s = Start.guest();
-		s.run("click 650 690", "frames 20");
-		Assert.True(s.shows("mb_new_model") && s.shows("Unlock: 3,000 points"));
+		s.run("click 790 690", "frames 20");	// Model 3, hidden: the full price
+		Assert.True(s.shows("mb_new_model") && s.shows("Unlock: 4,000 points"));
 		// no second unlock button for a model without a second price (its click threw)
 		Assert.False(s.shows("b_new_model_unlock_reg"));
-		s.run("click \"Unlock: 3,000 points\"", "frames 20");
+		s.run("click \"Unlock: 4,000 points\"", "frames 20");
 		Assert.True(s.shows("mb_no_funds"));
 	}
 

@@ -165,11 +165,14 @@ public class MenuTests
 		Start s = Start.guest();
 		s.run("click \"Model 1\"", "frames 30");
 		Assert.True(s.shows("UNLOCK: 800 POINTS"));
-		Rect before = rect_of("Model 6");
+		s.run("click \"Model 6\"", "frames 30");	// a second pick: the release also ends the grid's drag
+		Assert.Equal(6, Loader.me.spidergrid_selected);
+		Assert.False(s.shows("UNLOCK: 800 POINTS"));
+		Rect before = rect_of("Model 1");
 		s.run("drag 500 400 300 300", "frames 10");
-		Assert.True(rect_of("Model 6").x < before.x);
+		Assert.True(rect_of("Model 1").x < before.x);
 		s.run("click 30 10", "frames 20");
-		Assert.NotEqual(before.width, rect_of("Model 6").width);
+		Assert.NotEqual(before.width, rect_of("Model 1").width);
 	}
 
 	[Fact]
