@@ -327,7 +327,7 @@ public partial class Disasm : BasicGame
 						post_hiscore(game_score, total_time.get_val_f(), num_hints.get_val(), 0);
 						set_gamestate(GAME_STATE.WND_POSTING_HISCORE);
 					}else{
-						set_gamestate(GAME_STATE.WND_STARTING_MENU);
+						go_main_menu();
 					}
 				}
 
@@ -358,7 +358,7 @@ public partial class Disasm : BasicGame
                             set_gamestate(GAME_STATE.WND_INGAME_CONTROLS);
                         }else{
                             pop_gamestate(1);
-                            if(Loader.me.g_show_help) {
+                            if(Loader.me != null && Loader.me.g_show_help) {
                                 Loader.me.g_show_help = false;
                                 orbit_speed = 0;
                                 focus_model(0.5f, seq.start_angles);
@@ -500,7 +500,7 @@ public partial class Disasm : BasicGame
                                             num_hints.get_val(),num_misses.get_val(), false);
 
                                 }else{
-                                    set_gamestate(GAME_STATE.WND_STARTING_MENU);
+                                    go_main_menu();
                                 }
                                 break;
 
@@ -536,9 +536,7 @@ public partial class Disasm : BasicGame
                                             num_hints.get_val(),num_misses.get_val(), false);
 
                                 }else{
-                                    set_gamestate(GAME_STATE.WND_STARTING_MENU);
-                                    g_mode = GAMEMODE.MENU;
-                                    reset_game(null, true);
+                                    go_main_menu();
                                 }
                                 break;
 
@@ -550,7 +548,7 @@ public partial class Disasm : BasicGame
                                             num_hints.get_val(),num_misses.get_val(), false);
 
                                 }else{
-                                    set_gamestate(GAME_STATE.WND_STARTING_MENU);
+                                    go_main_menu();
                                 }
                                 break;
 

@@ -26,7 +26,7 @@ public class SecondStartTests
 	}
 
 	[Fact]
-	public void demo_plays_by_itself_to_its_end()
+	public void demo_plays_to_its_end_and_the_next_mode_gets_its_own_controls()
 	{
 		Start s = model();
 		s.run("click \"Demo\"", "frames 600");
@@ -34,6 +34,11 @@ public class SecondStartTests
 		s.run("click \"b_start_asm\"", "frames 900");
 		Assert.True(s.shows("l_parts: 5/5"));
 		Assert.True(s.shows("total"));
+		s.run("click \"b_close\"", "frames 30", "click \"Operate\"", "frames 30");	// the next mode gets its own HUD
+		Assert.True(s.shows("l_bullets: 2/2") && s.shows("b_fire"));
+		Assert.False(s.shows("l_demo") || s.shows("l_parts"));
+		Assert.DoesNotContain("Exception", s.printed("click \"b_pause\"", "frames 10", "click \"ig_instructions\"", "frames 10", "click \"b_close\"", "frames 10"));
+		Assert.True(s.shows("ig_resume"));
 	}
 
 	[Fact]
