@@ -21,6 +21,8 @@ public static class Player
 		cam.AddComponent<Camera>();
 		cam.AddComponent<CameraController>().cameraLight = light.GetComponent<Light>();
 
+		// the Loader before the HUD: the stand-in updates in creation order, and the grid must see a release
+		// in the frame the HUD handles it
 		if (model == null) {
 			GameObject loader = new GameObject("Loader");
 			loader.AddComponent<MeshRenderer>();

@@ -36,7 +36,7 @@ public class MenuJobsTests
 		Start s = Start.guest();
 		s.run("click \"b_armory\"", "frames 20", "click \"CAT_SEARCH\"", "frames 20", "type zzz", "frames 5");
 		Assert.True(s.shows("cat_search_title"));
-		Assert.False(GUI.last_frame.Exists(d => d.rect.width == 400 && d.text.StartsWith("Model")));	// no hit under the field
+		Assert.False(GUI.last_frame.Exists(d => d.rect.width == 400 && d.text != null && d.text.StartsWith("Model")));	// no hit under the field
 		s.run("click \"b_cancel\"", "frames 10", "click \"CAT_SEARCH\"", "frames 20", "type 15", "click \"cat_b_search\"", "frames 20");
 		Assert.True(s.shows("cat_mb_new_model") && s.shows("Unlock: 3,000 points"));
 		s.run("click \"b_close\"", "frames 10", "click \"CAT_SEARCH\"", "frames 20", "type range", "click \"cat_b_search\"", "frames 20");
