@@ -73,24 +73,31 @@ public class token_tree_t
     public static token_tree_t me = new token_tree_t();
 
     /// <summary>
-    /// Returns -1 for an empty tree or when no token matches, and case is ignored. Only side 0 is
-    /// followed when the stored token sorts before the searched one.
+    /// Returns -1 for an empty tree or when no token matches. A token of the same case is preferred,
+    /// else case is ignored. Only side 0 is followed when the stored token sorts before the searched
+    /// one.
     /// </summary>
     public int find_token(string tok)
     {
         if (entries.Count == 0)
             return -1;
         int i = 0;
+        int first = -1;
         while (i >= 0)
         {
             tok_entry_t e = entries[i];
             int r = String.Compare(e.tok, tok, StringComparison.OrdinalIgnoreCase);
             if (r == 0)
-                return i;
+            {
+                if (e.tok == tok)
+                    return i;
+                if (first < 0)
+                    first = i;
+            }
             int side = (r < 0) ? 0 : 1;
             i = e.sides[side];
         }
-        return -1;
+        return first;
     }
 
     public string dump_list()
@@ -278,6 +285,7 @@ public class stringparams_t
             }
             else
             {
+                curr_block = line;
                 add_str = str.init_pstr(line, prefix);
             }
             if (add_str)
@@ -289,7 +297,7 @@ public class stringparams_t
     {
         pParam = string.Empty;
         pValue = string.Empty;
-        if (i < 0 || i >= m_ppStrings.Count - 1)
+        if (i < 0 || i >= m_ppStrings.Count)
             return false;
         pstr_t se = m_ppStrings[i];
         pParam = se.get_param();
@@ -979,7 +987,7 @@ public class sphere_t
     }
 
     /// <summary>
-    /// Returns 1 if this sphere contains s, or if the centers coincide. Returns -1 if s contains
+    /// Returns 1 if this sphere contains s, including coinciding centers. Returns -1 if s contains
     /// this sphere. Otherwise it returns 0 and writes the two outermost points along the line
     /// between the centers into pts[point_offset] and pts[point_offset + 1].
     /// </summary>
@@ -990,7 +998,7 @@ public class sphere_t
         float r_max1;
 
         if (M.zero(dv_mag))
-            return 1; //sphere centers coincide
+            return (s.radius > this.radius) ? -1 : 1; //sphere centers coincide
 
         r_max1 = dv_mag + s.radius;	// "outer" radius of "this" along (centers) line
         if (r_max1 <= this.radius)
