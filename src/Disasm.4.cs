@@ -647,9 +647,9 @@ public partial class Disasm : BasicGame
 
     void MeshInfo_force_h_flags(uint flag, bool b)
     {
-        // The flag argument is ignored; bit 1 of h_flags is always the one set.
+        // The given flag of h_flags is set or cleared on every mesh.
         foreach (MeshInfo m in gcic_MeshInfos)
-            M.SET_FLAG(ref m.h_flags, 1u, b);
+            M.SET_FLAG(ref m.h_flags, flag, b);
     }
 
 	public void rewind_anims_to_disasm()
