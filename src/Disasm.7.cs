@@ -883,7 +883,7 @@ public partial class Disasm : BasicGame
 				choice = mi;
 				break;
 			}
-			if (null == choice)
+			if (null == choice && info.depend_meshes_inv.Count > 0)
 			{
 				choice = info.depend_meshes_inv[0];
 			}
