@@ -731,7 +731,7 @@ public partial class Disasm : BasicGame
         if(cyl.frame1 == cyl.frame2)
             return;
 
-        apply_cylinder_rotation(cyl.angle2);
+        apply_cylinder_rotation(cyl.saved_angle + cyl.angle2);
     }
 
     void set_cylinder_rotation(float first, float last, float angle) {
