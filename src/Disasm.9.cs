@@ -251,11 +251,10 @@ public class score_t
         if ( !int.TryParse( st[1], out score_i ) )
             return 2;
 
-        // Invariant grouping: 1234567 gives "1,234,567". With "#,#" a score of 0 gives an empty
-        // string.
-        score_s = score_i.ToString( "#,#", CultureInfo.InvariantCulture );
+        // Invariant grouping: 1234567 gives "1,234,567", and 0 gives "0".
+        score_s = score_i.ToString( "#,0", CultureInfo.InvariantCulture );
         double timeStapm;
-        if ( !double.TryParse( st[2], out timeStapm ) )
+        if ( !double.TryParse( st[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out timeStapm ) )
             return 3;
 
         DateTime dt = new DateTime( 2001, 1, 1 );
@@ -290,7 +289,7 @@ public class score_t
             return 5;
 
         float fctime;
-        if ( !float.TryParse( st[6], out fctime ) )
+        if ( !float.TryParse( st[6], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fctime ) )
             return 6;
 
         time   = "Time: " + M.print_time( fctime, true );
