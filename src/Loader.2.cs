@@ -529,9 +529,9 @@ public partial class Loader : MonoBehaviour
         {
             Console.echo("mistake");
             quizz_handler.paused.set_val(1);
-            // A mistake reports the finish to the server right away with 0 as the reply count;
-            // finish_quizz returns early once quizz_finished is set.
-            finish_quizz(0);
+            // A mistake reports the finish to the server right away with the count of correct
+            // replies so far; finish_quizz returns early once quizz_finished is set.
+            finish_quizz(quizz_handler.num.get_val());
 
             hud_elem_t el = HUD.me.get_modal_btn(index);
             if (el != null)
