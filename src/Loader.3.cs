@@ -560,7 +560,7 @@ public partial class Loader : MonoBehaviour
 				string ach_text = HUD.me.get_string( "ach_" + ach_info_index + "_text");
 				
 				info_t info = find_info_by_order( spidergrid_selected);
-				if ( info.bonuses_str != null)
+				if ( info != null && info.bonuses_str != null)
 				{
 					// The bonus string is split on any of ',', '-', '/' and ':'. One part is shown
 					// as points only. Two parts are shown as a cost and points, or as the second
