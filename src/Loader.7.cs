@@ -1018,7 +1018,7 @@ public partial class Loader : MonoBehaviour {
 	}
 
 	public void add_bottom_panel(int height, uint owner, cvar_t c) {
-		HUD.me.add_rect(C.H.AUTO_ID, 0, Screen.height - height, Screen.width, 20, c, 0x08000000, owner);
+		HUD.me.add_rect(C.H.AUTO_ID, 0, Screen.height - height, Screen.width, height, c, 0x08000000, owner);
 		horiz_bevel_top(0, Screen.height - height, Screen.width, owner);
 	}
 
