@@ -163,7 +163,7 @@ public class Loader_Emulator
 	/// <summary>
 	/// Prefs live in consecutive "pp_N" slots as "name=value". The scan stops at the first empty
 	/// slot, so an existing name is overwritten in place and a new one goes into that empty slot.
-	/// An empty val removes a match and writes nothing.
+	/// An empty val removes a match by moving the last occupied slot into its place.
 	/// </summary>
 	public void put_pref(string name, string val)
 	{
@@ -182,7 +182,13 @@ public class Loader_Emulator
 			if (pn.Equals(name))
 			{
 				if (val == string.Empty)
-					PlayerPrefs.DeleteKey("pp_" + i);
+				{
+					int last = i;
+					while (PlayerPrefs.GetString("pp_" + (last + 1)) != string.Empty) last++;
+					PlayerPrefs.SetString("pp_" + i, PlayerPrefs.GetString("pp_" + last));
+					PlayerPrefs.DeleteKey("pp_" + last);
+					PlayerPrefs.Save();
+				}
 				break;
 			}
 		}
@@ -386,7 +392,10 @@ public class Loader_Emulator
 		else if (mode == "INFO")
 			mi = (int)C.MODE.INFO;
 		else
+		{
 			Debug.LogError("save_access() undefined mode: " + mode);
+			return;
+		}
 
 		acc[mi] = (int.Parse(acc[mi]) + 1).ToString();
 		// Only the first seven fields are written back.
