@@ -279,6 +279,7 @@ public class ivy_filter2 {
 	public Vector2 push(Vector2 v) {
 		if(M.get_time() - last_time > 0.5f)
 			reset();
+		last_time = M.get_time();
 
 		vals[pos] = v;
 		pos = (pos + 1) % max;
@@ -349,7 +350,7 @@ public class event_queue_t {
 		return null;
 	}
 	public void fire_event(event_t ev) {
-		ev.notifier.notify(NOTIFY_MESSAGE.EVENT_QUEUE, ev.code, ev.owner, ev.param1, null);
+		ev.notifier.notify(ev.message, ev.code, ev.owner, ev.param1, null);
 	}
 	public void set_event_flag(uint event_ID, uint flag, bool set) {
 		event_t ev = find_event(event_ID);
