@@ -180,9 +180,9 @@ public partial class Loader : MonoBehaviour
 
 			case LS.SHOOTING_DISABLED:
 			{
-				// The unlock price uses the "#,#" format with the invariant culture, so thousands
-				// are always comma-grouped. A price of 0 formats to an empty string.
-				t = HUD.me.get_string( "t_shooting_disabled") + string.Format( HUD.me.get_string( "mb_mode_locked_prompt"), unlock_modes_price.ToString( "#,#", System.Globalization.CultureInfo.InvariantCulture));
+				// The unlock price uses the "#,0" format with the invariant culture, so thousands
+				// are always comma-grouped.
+				t = HUD.me.get_string( "t_shooting_disabled") + string.Format( HUD.me.get_string( "mb_mode_locked_prompt"), unlock_modes_price.ToString( "#,0", System.Globalization.CultureInfo.InvariantCulture));
 				HUD.me.message_box( "l_shooting_disabled", t, new string[]{ "b_unlock_mode", "b_cancel"}, 0, 1);
 				break;
 			}
@@ -192,7 +192,7 @@ public partial class Loader : MonoBehaviour
 				// The string key is built from the button id name without its first four
 				// characters. The id name must be longer than four characters, or Substring
 				// throws.
-				t = HUD.me.get_string( "mb_mode_locked_" + locked_btn_id.ToString().Substring( 4)) + string.Format( HUD.me.get_string( "mb_mode_locked_prompt"), unlock_modes_price.ToString( "#,#", System.Globalization.CultureInfo.InvariantCulture));
+				t = HUD.me.get_string( "mb_mode_locked_" + locked_btn_id.ToString().Substring( 4)) + string.Format( HUD.me.get_string( "mb_mode_locked_prompt"), unlock_modes_price.ToString( "#,0", System.Globalization.CultureInfo.InvariantCulture));
 				HUD.me.message_box( "l_mode_locked", t, new string[]{ "b_unlock_mode", "b_cancel"}, 0, 1);
 				break;
 			}

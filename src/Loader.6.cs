@@ -685,9 +685,9 @@ public partial class Loader : MonoBehaviour
 						else if (item_name == "BUY_BOOSTER")
 							vk_order_msg = HUD.me.get_string("vk_order_booster");
 						else if (item_name.Contains("BUY_EXP_"))
-							vk_order_msg = string.Format(HUD.me.get_string("vk_order_exp"), it.count, balance_points.ToString("#,#", CultureInfo.InvariantCulture));
+							vk_order_msg = string.Format(HUD.me.get_string("vk_order_exp"), it.count, balance_points.ToString("#,0", CultureInfo.InvariantCulture));
 						else if (item_name.Contains("BUY_CR_"))
-							vk_order_msg = string.Format(HUD.me.get_string("vk_order_cr"), it.count, balance_credits.ToString("#,#", CultureInfo.InvariantCulture));
+							vk_order_msg = string.Format(HUD.me.get_string("vk_order_cr"), it.count, balance_credits.ToString("#,0", CultureInfo.InvariantCulture));
 						push_state(LS.VK_ORDER_SUCCEEDED);
 					}
 					else

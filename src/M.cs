@@ -210,14 +210,14 @@ public class M
 
 	public static string number_format(int n)
 	{
-		return n.ToString("#,#", CultureInfo.InvariantCulture);
+		return n.ToString("#,0", CultureInfo.InvariantCulture);
 	}
 
     public static string number_format(string s)
     {
         int n = 0;
         if (!int.TryParse(s, out n)) return s;
-        return n.ToString("#,#", CultureInfo.InvariantCulture);
+        return n.ToString("#,0", CultureInfo.InvariantCulture);
     }
 
 
@@ -571,7 +571,7 @@ public class M
 			}
 		}
 
-		if (!q_p_0)
+		if (q_p_0)
 		{
 			f.x = p_len2 / q_len2;
 			return p_stable ? GESTURE2_SPRING0 : GESTURE2_SPRING1;
@@ -799,7 +799,7 @@ public class M
 
 	public static string print_number(int n)
 	{
-		return n.ToString("#,#", CultureInfo.InvariantCulture);
+		return n.ToString("#,0", CultureInfo.InvariantCulture);
 	}
 
 	public static void split_time(float t, out int hours, out int minutes, out int seconds, out int mseconds)
