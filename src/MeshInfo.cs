@@ -712,7 +712,7 @@ public class MeshInfo : SuperMesh
                 GameObject m_parent = m.transform.parent.gameObject;
                 mi = m_parent.GetComponent<MeshInfo>();
                 if ( mi != null )
-                    return find_host( m_parent );
+                    return find_host( m_parent ) ?? m_parent;
                 else
                     return m_parent;
             }
