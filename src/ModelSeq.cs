@@ -63,6 +63,18 @@ public class ModelSeq
     {
         if (a == null && b == null)
             return false; // no animations yet
+        if (a == null)
+        {
+            a = new anim_t();
+            a.copy_from(b);
+            a.loaded_from_default = true;
+        }
+        else if (b == null)
+        {
+            b = new anim_t();
+            b.copy_from(a);
+            b.loaded_from_default = true;
+        }
 
         if (a.is_valid() && b.is_valid())
             return true; // all right
@@ -288,8 +300,7 @@ public class ModelSeq
             for (int j=0; j<tt.Length; j++)
             {
                 MeshRenderer m = Disasm.me.find_mesh_by_short_name(tt[j], 0);
-                // An unfound mesh leaves a null slot in anim_meshes, and save_anim would then
-                // throw on m.name.
+                // An unfound mesh leaves a null slot in anim_meshes, which save_anim skips.
                 if (m == null)
                 {
                     Debug.LogWarning("MESH NOT FOUND " + tt[j] + " FOR ANIM " + name);
@@ -497,8 +508,8 @@ public class ModelSeq
             rev_crane_close = load_anim_new(p, "crane_close");
         }
         // If only one of reload/reload_empty is valid, it is copied into the other. When both are
-        // null it returns before touching them, but if only one is null the next line dereferences
-        // it.
+        // null it returns before touching them, and a single null one is created as a copy of the
+        // other.
         secure_two_anims(ref reload_anim, ref reload_empty_anim);
 
         for (int j=0; j<HUD.CUSTOM_ANIM_MAX; j++)
@@ -577,8 +588,8 @@ public class ModelSeq
         if (!got)
             shell_axis[1] = shell_axis[0];
 
-        // The X of both directions is negated after loading, but save writes the negated value
-        // unchanged, so a load/save round trip flips the sign each time.
+        // The X of both directions is negated after loading, and save negates it back when
+        // writing.
         shell_dir[0].x *= -1; // hack
         shell_dir[1].x *= -1;
 
@@ -623,7 +634,7 @@ public class ModelSeq
                 sec_name = left;
                 int ndx = sec_name.IndexOf('{');
                 if (ndx >= 0)
-                    sec_name = sec_name.Substring(ndx);
+                    sec_name = sec_name.Substring(0, ndx);
                 sec_name = sec_name.Trim();
                 continue;
             }
@@ -754,15 +765,16 @@ public class ModelSeq
         if (a.anim_meshes != null)
         {
             foreach (GameObject m in a.anim_meshes)
-                sb.Append(m.name + ",");
+                if (m != null)
+                    sb.Append(m.name + ",");
         }
         file.WriteLine(sb.ToString());
 
-        // The key written is "_icon" while the loader reads "_icons", and exactly 8 values are
+        // The key written is "_icons", as the loader reads, and exactly 8 values are
         // assumed.
         if (a.has_icons)
             file.WriteLine(save_anim_name
-                            + "_icon = "
+                            + "_icons = "
                             + a.anim_icons[0] + " "
                             + a.anim_icons[1] + " "
                             + a.anim_icons[2] + " "
@@ -829,8 +841,8 @@ public class ModelSeq
             file.WriteLine("shell_ang_speed    = " + this.shell_ang_speed);
             file.WriteLine("shell_speed_coeff  = " + this.shell_speed_coeff);
             file.WriteLine("shell_life_coeff   = " + this.shell_life_coeff);
-            file.WriteLine("shell_dir          = " + shell_dir[0].x + " " + shell_dir[0].y + " " + shell_dir[0].z);
-            file.WriteLine("shell_dir2         = " + shell_dir[1].x + " " + shell_dir[1].y + " " + shell_dir[1].z);
+            file.WriteLine("shell_dir          = " + (-shell_dir[0].x) + " " + shell_dir[0].y + " " + shell_dir[0].z);
+            file.WriteLine("shell_dir2         = " + (-shell_dir[1].x) + " " + shell_dir[1].y + " " + shell_dir[1].z);
             file.WriteLine("focus_coeff        = " + focus_range_coeffs[0] + " " + focus_range_coeffs[1]);
             file.WriteLine("focus_limit        = " + focus_range_limits[0] + " " + focus_range_limits[1]);
             file.WriteLine("start_angles       = " + start_angles[0] + " " + start_angles[1]);
@@ -877,9 +889,11 @@ public class ModelSeq
                 save_anim(file, "slide_last", slide_last_anim);
                 save_anim(file, "fire_auto", fire_auto.anim1);
                 save_anim(file, "fire_2_auto", fire_auto.anim2);
+                save_anim(file, "fire_3_auto", fire_auto.anim3);
                 save_anim(file, "fire_last_auto", fire_auto.last_anim);
                 save_anim(file, "slide_auto", slide_auto.anim1);
                 save_anim(file, "slide_2_auto", slide_auto.anim2);
+                save_anim(file, "slide_3_auto", slide_auto.anim3);
                 save_anim(file, "slide_last_auto", slide_auto.last_anim);
             }
             else
