@@ -82,7 +82,6 @@ public class MouseLook : MonoBehaviour
 			velocity.y +=  Input.GetAxis("Mouse Y") * sensitivityY;
 			rotationY+= velocity.y * Time.deltaTime;
 			velocity.y = velocity.y - velocity.y * Time.deltaTime * StopedMnojitel;
-			rotationY += Input.GetAxis ("Mouse Y") * sensitivityY;
 
 			rotationY = ClampAngle (rotationY, minimumY, maximumY);
 			
