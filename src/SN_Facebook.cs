@@ -117,8 +117,8 @@ private void on_purchase( FBResult res ){
 private string g_request_id = string.Empty;
 //------------------------------------------------------------------------------
 public override void purchase( string item ){
-	// WAIT_TRANSACTION is pushed here; PREPARE success pops it silently, while failure leaves it
-	// pushed.
+	// WAIT_TRANSACTION is pushed here; PREPARE success pops it silently, and failure pops it
+	// too.
 	Loader.me.push_state( Loader.LS.WAIT_TRANSACTION );
 	Loader.me.server_query( C.SERVER_QUERY.PREPARE_FACEBOOK_PURCHASE, new string[]{"item"}, new string[]{item} );
 }
@@ -131,6 +131,7 @@ public override void handle_server_query( server_param_t p ){
 				Console.echo("Faield to prepare facebook purchase");
 				Console.echo("Result: "+res);
 				Console.echo("Errmsg: "+p.get_string("errmsg"));
+				Loader.me.pop_state_silent();
 				return;
 			}
 			Loader.me.pop_state_silent();
