@@ -91,7 +91,7 @@ public class ServerQuery_Notifier : Notifier {
 						Console.echo("*** Query can not be processed by server. Query=" + reply_params.query + " Error=" + async_params.www.text + " URL=" + sc.url);
 						sc.notifier.notify(NOTIFY_MESSAGE.SERVER_REPLY_ERROR, C.CODE.UNDEFINED, null, 0, reply_params);
 					} else {
-						string ls = async_params.www.text.Substring(0, 8);
+						string ls = async_params.www.text.Length < 8 ? string.Empty : async_params.www.text.Substring(0, 8);
 						int length = 0;
 						if(!int.TryParse(ls, out length)) {
 							Console.echo("*** Reply corrupted: " + async_params.www.text);
@@ -202,13 +202,13 @@ public class server_param_t : notify_param_t {
 		string v;
 		if(!keys.TryGetValue(k, out v))
 			return def;
-		return float.Parse(v);
+		return float.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 	}
 	public double get_double(string k) {
 		string v;
 		if(!keys.TryGetValue(k, out v))
 			return 0.0f;
-		return double.Parse(v);
+		return double.Parse(v, System.Globalization.CultureInfo.InvariantCulture);
 	}
 	public byte[] get_byte_array(string k) {
 		string v = get_string(k);
