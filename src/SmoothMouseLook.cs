@@ -73,7 +73,6 @@ public class SmoothMouseLook : MonoBehaviour
 			velocity.y +=  Input.GetAxis("Mouse Y") * sensitivityY;
 			rotationY+= velocity.y * Time.deltaTime;
 			velocity.y = velocity.y - velocity.y * Time.deltaTime * StopedMnojitel;
-			rotationY += Input.GetAxis ("Mouse Y") * sensitivityY;
 			
 			rotationY = ClampAngle (rotationY, minimumY, maximumY);
 			
