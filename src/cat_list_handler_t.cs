@@ -637,8 +637,8 @@ public class cat_list_handler_t : hud_custom_list_handler_t
 			{
 				z.infos.Sort(new info_comparer_fullname_t());
 				z.icontext = int.Parse(z.name);
-				// Ids above the number of image rects fall back to image 0.
-				if (z.icontext > Loader.me.manufact_arr.get_num_rects())
+				// Ids at or above the number of image rects fall back to image 0.
+				if (z.icontext >= Loader.me.manufact_arr.get_num_rects())
 					z.icontext = 0;				
 				z.name = HUD.me.get_string("man_" + z.name);
 				// The localized string has the form "name|url"; the part after the bar becomes the
