@@ -158,7 +158,10 @@ public class cvar_t : IComparable<cvar_t> {
 
 				// is it hexa format?
 				if(s.IndexOf("0x") == 0) {
-					uint hex_color = UInt32.Parse(s.Substring(2), System.Globalization.NumberStyles.HexNumber);
+					uint hex_color;
+					if(!UInt32.TryParse(s.Substring(2), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out hex_color)) {
+						return false;
+					}
 					v_color = M.uint_to_color(hex_color);
 				}
 				else {
