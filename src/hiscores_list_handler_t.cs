@@ -43,13 +43,12 @@ public class score2_t
 		int si;
 		if (!int.TryParse(vec[2], out si))
 			return 2;
-		// With the "#,#" format, 1234567 becomes "1,234,567"; a score of 0 becomes an empty
-		// string.
-		score = si.ToString("#,#", CultureInfo.InvariantCulture);
+		// With the "#,0" format, 1234567 becomes "1,234,567" and 0 becomes "0".
+		score = si.ToString("#,0", CultureInfo.InvariantCulture);
 
 		double sd;
 		// The time is in Unix seconds; tt keeps the whole-second part.
-		if (!double.TryParse(vec[1], out sd))
+		if (!double.TryParse(vec[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sd))
 			return 3;
 		tt = (int)sd;
 		System.DateTime datetime = new System.DateTime(1970, 1, 1);
@@ -60,7 +59,7 @@ public class score2_t
 		misses = vec[5];
 
 		float sf;
-		if (!float.TryParse(vec[3], out sf))
+		if (!float.TryParse(vec[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sf))
 			return 6;
 		time = "Time: " + M.print_time(sf, true);
 		if (hints!="0")
