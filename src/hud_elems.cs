@@ -1019,10 +1019,11 @@ public class gradient_t
     {
         for (int i = 0; i < entries.Count; i++)
         {
-            // Percents are mirrored but not resorted, so entries run in descending order
-            // afterwards.
+            // Percents are mirrored here and resorted after the loop, so entries stay in
+            // ascending order.
             entries[i].percent = (float)(100 - entries[i].percent);
         }
+        entries.Sort();
     }
 
     private class entry_t : IComparable<entry_t>
