@@ -46,7 +46,7 @@ public class ivy_frame_anim_t : notify_param_t
 	//-------------------------------------------------------------------------
 	public void randomize_frame()
 	{
-		cur_frame = first + (M.me.rand() % (last - first));
+		cur_frame = first + ((last != first) ? (M.me.rand() % (last - first)) : 0);
 		prev_frame = cur_frame - 1;
 	}
 
