@@ -629,6 +629,7 @@ public partial class Loader : MonoBehaviour
 		Rect r = el.r;
 		HUD.me.delete_by_id(C.H.NEW_MODEL_BUY_LIFETIME);
 		HUD.me.delete_by_id(C.H.NEW_MODEL_UNLOCK);
+		HUD.me.delete_by_id(C.H.NEW_MODEL_UNLOCK2);
 		HUD.me.add_button(C.H.NEW_MODEL_SELECT, (int)r.x, (int)r.y, (int)r.width, (int)r.height,
 			"b_new_model_select", 0u, C.OWNER_NEW_MODEL);
 	}
