@@ -132,6 +132,17 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void sequence_text_keeps_its_last_line_and_a_block_whose_brace_is_on_the_next_line()
+	{
+		stringparams_t p = new stringparams_t(new TextAsset("seq", System.Text.Encoding.UTF8.GetBytes("slide\n{\nfirst = 3\n}\n#12 = toggle_barrel\n")));
+		string name, value = string.Empty;
+		Assert.True(p.GetString("slide_first", ref value));
+		Assert.Equal("3", value);
+		Assert.True(p.GetLine(3, out name, out value));	// the last line, a frame event
+		Assert.Equal("#12", name);
+	}
+
+	[Fact]
 	public void in_game_keys_and_pause_menu()
 	{
 		Start s = Start.guest_with_server();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -205,5 +206,14 @@ public class MenuTests
 		Assert.False(s.shows("sett_title"));
 		// the emulator keeps prefs in consecutive "pp_N" slots as "name=value"
 		Assert.Contains(new[] { 0, 1, 2 }, i => PlayerPrefs.GetString("pp_" + i).StartsWith("cvars=reg "));
+		// clearing a pref keeps the ones stored after it, so a later write finds its own slot
+		Loader.me.save_player_pref("first", "1");
+		Loader.me.save_player_pref("second", "2");
+		Loader.me.save_player_pref("first", string.Empty);
+		Loader.me.save_player_pref("second", "3");
+		List<string> slots = new List<string>();
+		for (int i = 0; PlayerPrefs.GetString("pp_" + i) != string.Empty; i++)
+			slots.Add(PlayerPrefs.GetString("pp_" + i));
+		Assert.Equal(new[] { "second=3" }, slots.FindAll(p => p.StartsWith("first=") || p.StartsWith("second=")));
 	}
 }
