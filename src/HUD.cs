@@ -2272,7 +2272,7 @@ public class HUD : MonoBehaviour
         Stack stack = new Stack(); // stack for bold / italic ...
         Stack color_stack = new Stack(); // stack for color etc
         uint flags = style_flags;
-        uint col_flags = 0;
+        uint cur_color = 0;
         GUIStyle style = query_style(flags, Color.white);
         Vector2 v = style.CalcSize(new GUIContent("Wg"));
         int line_height = (int)v.y;
@@ -2286,7 +2286,7 @@ public class HUD : MonoBehaviour
                     t.width = (int)style.CalcSize(new GUIContent(t.text)).x;
                     t.height = line_height;
                     t.flags = flags;
-                    t.color = col_flags;
+                    t.color = cur_color;
                     break;
 
                 case TAG.BOLD:
@@ -2303,12 +2303,12 @@ public class HUD : MonoBehaviour
                     break;
 
                 case TAG.COLOR:
-                    color_stack.Push(col_flags);
-                    col_flags = t.cvar != null ? t.cvar.get_color_as_uint() : t.color;
+                    color_stack.Push(cur_color);
+                    cur_color = t.cvar != null ? t.cvar.get_color_as_uint() : t.color;
                     break;
 
                 case TAG.COLOR_END:
-                    col_flags = (uint)color_stack.Pop();
+                    cur_color = (uint)color_stack.Pop();
                     break;
             }
             n++;
@@ -3007,7 +3007,7 @@ public class HUD : MonoBehaviour
         }
     }
 
-    private void verical_bevel_left(int x, int y, int h, uint owner)
+    private void vertical_bevel_left(int x, int y, int h, uint owner)
     {
         me.add_rect(C.H.AUTO_ID, x, y, 1, h, C.me.black_10, 0, owner);
         me.add_rect(C.H.AUTO_ID, x + 1, y, 1, h, C.me.white_15, 0, owner);
@@ -3626,7 +3626,7 @@ public class HUD : MonoBehaviour
             if (!Console.is_visible())
             {
                 // check left button exists
-                List<hud_elem_t> modal_stack = new List<hud_elem_t>();
+                List<hud_elem_t> modal_buttons = new List<hud_elem_t>();
                 foreach (hud_elem_t el in elems)
                 {
                     if (el.owner != curr_modal_owner)
@@ -3637,17 +3637,17 @@ public class HUD : MonoBehaviour
                     {
                         if ((el.flags & (HUDF_MSG_BOX | HUDF_INPUT_BOX | HUDF_LOGIN_BOX)) != 0)
                         {
-                            modal_stack.Add(el);
+                            modal_buttons.Add(el);
                         }
                     }
                 }
 
-                if (modal_stack.Count > 0)
+                if (modal_buttons.Count > 0)
                 {
-                    hud_elem_t el_modal = modal_stack[0];
-                    if (modal_stack.Count > 1 && skip_esc)
+                    hud_elem_t el_modal = modal_buttons[0];
+                    if (modal_buttons.Count > 1 && skip_esc)
                     {
-                        el_modal = modal_stack[modal_stack.Count - 1];
+                        el_modal = modal_buttons[modal_buttons.Count - 1];
                     }
 
                     if ((el_modal.flags & HUDF_MSG_BOX) != 0)

@@ -13,7 +13,7 @@ public partial class Loader : MonoBehaviour
 			return;
 
 		if ( loader_state == LS.QUIZZ ) {
-			handle_quizz_bnt( (int) id );
+			handle_quizz_btn( (int) id );
 			return;
 		}
 

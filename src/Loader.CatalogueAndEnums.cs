@@ -186,7 +186,7 @@ public partial class Loader : MonoBehaviour
 		HUD.me.add_gradient(C.H.AUTO_ID, w1, tinfo_h, w - w1, h - tinfo_h - 20, cat_gradient, 0u, C.OWNER_CATALOGUE);
 		HUD.me.add_rect(C.H.AUTO_ID, 0, tinfo_h, w1, Screen.height - tinfo_h - 20, cv_panel_color, 134217728u, C.OWNER_CATALOGUE);
 
-		verical_bevel_left(w1, tinfo_h, Screen.height - 20 - tinfo_h, C.OWNER_CATALOGUE);
+		vertical_bevel_left(w1, tinfo_h, Screen.height - 20 - tinfo_h, C.OWNER_CATALOGUE);
 
 		// rubricators
 		string[] rubric_list = { "cat_new", "cat_popular", "cat_shooting", "cat_table", "cat_alphabet", "cat_type", "cat_time", "cat_country", "cat_manufact", "cat_opened", "cat_bonus" };
@@ -531,22 +531,22 @@ public partial class Loader : MonoBehaviour
 		string text_html = load_localizable_text_local(identifier);
 
 		int img_size = 256;
-		int rt_with = 400;
+		int rt_width = 400;
 		int rt_height = 300;
 
 		HUD.me.add_custom(C.H.AUTO_ID, 0, 0, img_size, img_size, new panel_picture_handler_t(inf, false), 0u, C.OWNER_NEW_MODEL);
 		int rt_x = img_size + 4;
 
-		HUD.me.add_rich_text_w_rects(C.me.black_50, Color.black, 20, 4, C.H.MI_TEXT, rt_x, 20, rt_with, rt_height, text_html,
+		HUD.me.add_rich_text_w_rects(C.me.black_50, Color.black, 20, 4, C.H.MI_TEXT, rt_x, 20, rt_width, rt_height, text_html,
 			Color.white, null,
 			0u, C.OWNER_NEW_MODEL);
 
-		HUD.me.add_label(C.H.AUTO_ID, rt_x, 2, rt_with, 0, inf.full_name, Color.white, 4098u, C.OWNER_NEW_MODEL);
+		HUD.me.add_label(C.H.AUTO_ID, rt_x, 2, rt_width, 0, inf.full_name, Color.white, 4098u, C.OWNER_NEW_MODEL);
 
 		if (!inf.is_shooting_range())
 		{
 			HUD.me.label_menu_urls(
-				rt_x, rt_height+20+2, rt_with, 0,
+				rt_x, rt_height+20+2, rt_width, 0,
 				new string[] { "b_wiki", "b_imfdb", "b_yout", "b_manuf" },
 				new string[] { inf.get_wiki(), "http://www.imfdb.org/index.php/" + inf.imfdb, "http://youtube.com/watch?v=" + inf.youtube, inf.manufact },
 				C.me.link_color, C.me.link_hover_color,

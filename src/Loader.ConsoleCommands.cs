@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using JSONObject = System.Object;
 using System.Text;
 public partial class Loader : MonoBehaviour {
 #region GENERICS & INIT

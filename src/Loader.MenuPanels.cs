@@ -386,7 +386,7 @@ public partial class Loader : MonoBehaviour {
 		// reevaluate friends strip panel width
 		panel_ofs = num_ppl*68+40;
 		// immediately repanel featured box to the left
-		verical_bevel_left(panel_ofs,fy,friends_height,C.OWNER_FRIENDS);
+		vertical_bevel_left(panel_ofs,fy,friends_height,C.OWNER_FRIENDS);
 
 		//bynomous tabs
 		int tab_y = fy+2;
@@ -526,7 +526,7 @@ public partial class Loader : MonoBehaviour {
 		HUD.me.add_rect(C.H.AUTO_ID,x,y-1,w,1,C.me.white_15,0,owner);
 		HUD.me.add_rect(C.H.AUTO_ID,x,y  ,w,1,C.me.black_30,0,owner);
 	}
-	private void verical_bevel_left(int x,int y,int h,uint owner) {
+	private void vertical_bevel_left(int x,int y,int h,uint owner) {
 		HUD.me.add_rect(C.H.AUTO_ID,x  ,y,1,h,C.me.black_10,0,owner);
 		HUD.me.add_rect(C.H.AUTO_ID,x+1,y,1,h,C.me.white_15,0,owner);
 	}
@@ -547,7 +547,7 @@ public partial class Loader : MonoBehaviour {
 			,cv_panel_color
 			,(uint)hud_elem_t.FLAGS.TOOLTIPPED
 			,C.OWNER_MODEL_PANEL);
-		verical_bevel_left(Screen.width-panel_w,20,Screen.height-20-20,C.OWNER_MODEL_PANEL);
+		vertical_bevel_left(Screen.width-panel_w,20,Screen.height-20-20,C.OWNER_MODEL_PANEL);
 		HUD.me.add_custom(C.H.AUTO_ID
 			,Screen.width-(256-4)
 			,-15
@@ -849,8 +849,8 @@ public partial class Loader : MonoBehaviour {
 			Disasm.me = null;
 			// Game time is reported only when a Disasm instance existed, so a repeat cancel does
 			// not send it twice.
-			float elpased = M.get_time()-g_disasm_start_time;
-			server_query(C.SERVER_QUERY.GAME_TIME,new string[]{"game_time"},new string[]{elpased.ToString()});
+			float elapsed = M.get_time()-g_disasm_start_time;
+			server_query(C.SERVER_QUERY.GAME_TIME,new string[]{"game_time"},new string[]{elapsed.ToString()});
 		}
 		common_cancel_procedure();
 		if(from_ingame_menu && tutorial_stage == 4) {

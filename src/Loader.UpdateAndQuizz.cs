@@ -482,7 +482,7 @@ public partial class Loader : MonoBehaviour
         }
     }
 
-    private void handle_quizz_bnt(int index)
+    private void handle_quizz_btn(int index)
     {
         Console.echo("handle_quizz_btn ( " + index + " )");
         HUD.me.play_btn_sound();

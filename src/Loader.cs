@@ -486,9 +486,9 @@ public partial class Loader : MonoBehaviour {
   /// additive levels.
   /// </summary>
   GameObject create_SN() {
-    var go_loader = new GameObject("SN");
+    var sn_go = new GameObject("SN");
     g_main_objs = FindObjectsOfType(typeof(GameObject)) as GameObject[];
-    return go_loader;
+    return sn_go;
   }
   //-----------------------------------------------------------------
   void fb_auth_callback(FBResult res) {
@@ -500,8 +500,8 @@ public partial class Loader : MonoBehaviour {
     // are passed to SN.init joined with '|'.
     if(FB.UserId != String.Empty && FB.AccessToken != String.Empty) {
       Console.echo("facebook found !!!!");
-      var go_loader = create_SN();
-      SN = go_loader.AddComponent<SN_Facebook>();
+      var sn_go = create_SN();
+      SN = sn_go.AddComponent<SN_Facebook>();
       SN.init(FB.UserId + "|" + FB.AccessToken);
     }
   }
@@ -559,8 +559,8 @@ public partial class Loader : MonoBehaviour {
     return SN != null ? SN.id : String.Empty;
   }
   public void client_login(string param) {
-    var go_loader = create_SN();
-    SN = go_loader.AddComponent<SN_VK>();
+    var sn_go = create_SN();
+    SN = sn_go.AddComponent<SN_VK>();
     SN.init(param);
   }
 

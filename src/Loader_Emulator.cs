@@ -313,8 +313,8 @@ public class Loader_Emulator
 	/// </summary>
 	void unlock_ach(Dictionary<string, string> reply, string ach_name)
 	{
-		string [] unity_names = ach_name.Split('_');
-		int achi = int.Parse(unity_names[1]);
+		string [] ach_parts = ach_name.Split('_');
+		int achi = int.Parse(ach_parts[1]);
 		int score_increment = mp.achs[achi];
 
 		if ((achs & (1 << achi)) == 0)

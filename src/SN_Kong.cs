@@ -5,7 +5,7 @@ using UnityEngine;
 /// the host page.
 /// </summary>
 public class SN_Kong : SocialNetwork {
-private bool java_defined = false;
+private bool js_helpers_defined = false;
 //------------------------------------------------------------------------------
 public SN_Kong() { id = "kong"; me = this; }
 public static SN_Kong me = null;
@@ -99,8 +99,8 @@ public override void init( string params_str ){
 	
 	// The helpers are injected once per instance; repeat init calls, such as after sign-in, skip
 	// this block.
-	if( !java_defined ){
-		java_defined = true;
+	if( !js_helpers_defined ){
+		js_helpers_defined = true;
 		// The page sends messages back to the GameObject named here, so renaming it at runtime
 		// breaks the callbacks.
 		Application.ExternalEval(@"var kongregateObject = '"+gameObject.name+@"';

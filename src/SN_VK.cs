@@ -94,7 +94,7 @@ public void client_event( string param ){
 	}
 }
 private int missed_permissions;
-private bool permissions_retreived;
+private bool permissions_retrieved;
 /// <summary>
 /// Bit mask of the permissions the game needs; any bit not granted ends up in missed_permissions.
 /// </summary>
@@ -106,7 +106,7 @@ private int required_permissions = 270343;
 /// </summary>
 public void client_permissions( int permissions ){
 	Console.echo("--- client_permissions ( "+permissions.ToString("X")+" ) ---");
-	permissions_retreived = true;
+	permissions_retrieved = true;
 
 	string perm = string.Empty;
 	for(int i=0;i<C.me.VK_permission.Length;i++){
@@ -144,7 +144,7 @@ public void client_permissions( int permissions ){
 public override void check_permissions_asked(){
  	// Asks at most once per account: flag 'g' is set before the prompt and the server is told, so
  	// later sessions skip it. It also needs a live session and a known permission mask.
- 	if( Loader.me.get_session() > 0 && permissions_retreived && missed_permissions != 0 && !Loader.me.self_acc_info.test_flag('g') ){
+ 	if( Loader.me.get_session() > 0 && permissions_retrieved && missed_permissions != 0 && !Loader.me.self_acc_info.test_flag('g') ){
 		Console.echo(">>>> Asking for Permissions..");
 		Loader.me.self_acc_info.set_flag('g');
 		Application.ExternalCall("browser_require_permissions", missed_permissions);

@@ -108,8 +108,8 @@ public class ServerQuery_Notifier : Notifier {
 								for(int i=0;i<szb64.Length;i++) {
 									int val = szb64[i];
 									int key = xor_key[i % xor_key.Length];
-									int problem = val ^ key;
-									char v = (char)(problem);
+									int decoded = val ^ key;
+									char v = (char)(decoded);
 									sb.Append(v);
 								}
 								string sz = sb.ToString();

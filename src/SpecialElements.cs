@@ -115,8 +115,8 @@ public class sg_link_handler_t : hud_handler_t
 		// passes no occupied cell wins.
 		if (arr.Length > 1)
 		{
-			int sseta = System.Math.Sign(cx2 - cx1);
-			int sset = System.Math.Sign(cy2 - cy1);
+			int step_x = System.Math.Sign(cx2 - cx1);
+			int step_y = System.Math.Sign(cy2 - cy1);
 			
 			for (int i = 0; i < arr.Length; i++)
 			{
@@ -129,14 +129,14 @@ public class sg_link_handler_t : hud_handler_t
 						// Vertical-first route: checks the column below or above the start, then
 						// the corner cell, then the row leading to the target. The target cell
 						// itself is never counted.
-						for (int y = info.cell_y + sset; y != info2.cell_y; y += sset)
+						for (int y = info.cell_y + step_y; y != info2.cell_y; y += step_y)
 						{
 							if (Loader.me.get_info_by_cell(info.cell_x, y) != null)
 								count++;
 						}
 						if (Loader.me.get_info_by_cell(info.cell_x, info2.cell_y) != null)
 							count++;
-						for (int x = info.cell_x + sseta; x != info2.cell_x; x += sseta)
+						for (int x = info.cell_x + step_x; x != info2.cell_x; x += step_x)
 						{
 							if (Loader.me.get_info_by_cell(x, info2.cell_y) != null)
 								count++;
@@ -146,14 +146,14 @@ public class sg_link_handler_t : hud_handler_t
 					case 'H':
 						// Horizontal-first route: the same count in the other order, row first,
 						// then the corner, then the column.
-						for (int x = info.cell_x + sseta; x != info2.cell_x; x += sseta)
+						for (int x = info.cell_x + step_x; x != info2.cell_x; x += step_x)
 						{
 							if (Loader.me.get_info_by_cell(x, info.cell_y) != null)
 								count++;
 						}
 						if (Loader.me.get_info_by_cell(info2.cell_x, info.cell_y) != null)
 							count++;
-						for (int y = info.cell_y + sset; y != info2.cell_y; y += sset)
+						for (int y = info.cell_y + step_y; y != info2.cell_y; y += step_y)
 						{
 							if (Loader.me.get_info_by_cell(info2.cell_x, y) != null)
 								count++;
