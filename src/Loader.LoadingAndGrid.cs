@@ -864,11 +864,11 @@ public partial class Loader : MonoBehaviour {
 		spidergrid_scale0 = spidergrid_scale;
 		if (dir > 0) {
 			spidergrid_scale++;
-			M.CLAMP(ref spidergrid_scale, 1, 4);
+			M.CLAMP(ref spidergrid_scale, MIN_SCALE, MAX_SCALE);
 		}
 		if (dir < 0) {
 			spidergrid_scale--;
-			M.CLAMP(ref spidergrid_scale, 1, 4);
+			M.CLAMP(ref spidergrid_scale, MIN_SCALE, MAX_SCALE);
 		}
 
 		if (spidergrid_scale0 != spidergrid_scale) {
@@ -885,7 +885,7 @@ public partial class Loader : MonoBehaviour {
 		}
 		// The area leaves out 20 px at the top plus 95 px more, and the side panel when a node is
 		// selected.
-		SH -= 95;
+		SH -= friends_height;
 	}
 
 	public void animate_focus(Vector2 center, bool instant, bool save_selection) {
@@ -1035,8 +1035,8 @@ public partial class Loader : MonoBehaviour {
 			
 			if (SN != null) {
 				// The friend page button is shown only when the social network reports support for
-				// feature 2.
-				if (SN.feature_supported(2)) {
+				// the friend page feature.
+				if (SN.feature_supported(C.SOCIAL_FEATURE_FRIEND_PAGE)) {
 					add_friend_page_btn();
 				}
 			}

@@ -15,7 +15,7 @@ public partial class Loader : MonoBehaviour
 		{
 			case LS.PRIZE_FOR_POST :
 				pop_state();		
-				if( button == 196 )
+				if( button == (int)C.H.TELL )
 				{
 					Console.echo( "TELL PRESSED" );
 					

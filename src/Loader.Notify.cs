@@ -432,8 +432,8 @@ public partial class Loader : MonoBehaviour
 				if (detail_inf == null) break;
 				// Bonus strings are read for the first 19 achievements, keyed by each achievement
 				// id in lower case.
-				detail_inf.bonuses_str = new string[19];
-				for (int i=0; i<19; i++)
+				detail_inf.bonuses_str = new string[C.ACH_MAX];
+				for (int i=0; i<C.ACH_MAX; i++)
 				{
 					string _id = C.me.achs[i].id.ToLower();
 					detail_inf.bonuses_str[i] = sp.get_string(_id);
@@ -846,9 +846,9 @@ public partial class Loader : MonoBehaviour
 						// ranges, an extra sentence. inf is used here without a null check.
 						string feed_txt = inf.full_name + "|" + feed_img;
 						if (inf.is_shooting_range()) feed_txt += "|" + HUD.me.get_string("shooting_unlocked_sens");
-						if (SN.feature_supported(32u))
+						if (SN.feature_supported(C.SOCIAL_FEATURE_WALL_POSTS))
 						{
-							if (SN.feature_supported(64u))
+							if (SN.feature_supported(C.SOCIAL_FEATURE_PRIZE_FOR_POST))
 								push_state(LS.PRIZE_FOR_POST);
 							else
 							{

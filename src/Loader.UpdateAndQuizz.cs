@@ -184,11 +184,11 @@ public partial class Loader : MonoBehaviour
 
         async_downloader_t.me.update();
 
-        // Events in group 262144 and the booster timer are advanced only outside the disassembly
+        // Events in the loader's group and the booster timer are advanced only outside the disassembly
         // and shooting range states, so they stay frozen there.
         if (loader_state != LS.DISASM && loader_state != LS.SHOOTING_RANGE)
         {
-            event_queue_t.me.update_group(M.delta_time(), 262144u);
+            event_queue_t.me.update_group(M.delta_time(), C.EVENTS_GROUP_LOADER);
             update_booster_btn_time();
         }
         if (loader_state == LS.SHOOTING_RANGE)
@@ -369,9 +369,9 @@ public partial class Loader : MonoBehaviour
         // Six names are shown, the right one plus five others. This needs at least five other
         // members in the same category, which configure_quizz ensures by keeping only categories
         // with count() >= 6.
-        info_t[] qq = new info_t[6];
+        info_t[] qq = new info_t[QUIZZ_VARIANTS];
         qq[0] = info;
-        for (int j = 1; j < 6; ++j)
+        for (int j = 1; j < QUIZZ_VARIANTS; ++j)
         {
             int k = M.me.rand_to(q.Count);
             qq[j] = q[k];
@@ -381,11 +381,11 @@ public partial class Loader : MonoBehaviour
         // quizz_offset is the button slot that holds the correct answer: qq[0] is the asked model
         // and lands at slot (0 + offset) % 6. With offset 4, qq[0] goes to slot 4 and qq[2] wraps
         // to slot 0.
-        quizz_offset = M.me.rand() % 6;
+        quizz_offset = M.me.rand() % QUIZZ_VARIANTS;
 
-        for (int j = 0; j < 6; ++j)
+        for (int j = 0; j < QUIZZ_VARIANTS; ++j)
         {
-            int k = (j + quizz_offset) % 6;
+            int k = (j + quizz_offset) % QUIZZ_VARIANTS;
             quizz_buttons[k] = qq[j].short_name;
         }
 
@@ -395,7 +395,7 @@ public partial class Loader : MonoBehaviour
 
     private void assign_quizz_buttons()
     {
-        for (int i = 0; i < 6; ++i)
+        for (int i = 0; i < QUIZZ_VARIANTS; ++i)
         {
             // Quiz buttons are expected to be the six consecutive ids starting at the current
             // modal's first element, in the order begin_box created them.
@@ -424,8 +424,8 @@ public partial class Loader : MonoBehaviour
             randomize_quizz();
         }
 
-        string[] btn_args = new string[6];
-        for (int i = 0; i < 6; ++i)
+        string[] btn_args = new string[QUIZZ_VARIANTS];
+        for (int i = 0; i < QUIZZ_VARIANTS; ++i)
             btn_args[i] = i.ToString();
         HUD.me.begin_box("l_quizz", btn_args, 0, C.OWNER_QUIZZ, 400);
         HUD.me.add_custom(C.H.AUTO_ID, 72, 0, 256, 256, quizz_handler, 0, C.OWNER_QUIZZ);
@@ -494,7 +494,7 @@ public partial class Loader : MonoBehaviour
         }
         // Indices above 5 are not answer buttons and are ignored; the finish check above runs
         // first, so any button closes a finished quiz.
-        if (index > 5)
+        if (index >= QUIZZ_VARIANTS)
         {
             Console.echo("** invalid index. ignoring");
             return;
@@ -543,10 +543,10 @@ public partial class Loader : MonoBehaviour
                 Console.echo("** zero button el");
             }
 
-            // The solution event is queued only if none is pending in group 262144, so repeated
+            // The solution event is queued only if none is pending in the loader's group, so repeated
             // wrong clicks do not stack several reveals.
-            if (event_queue_t.me.find_first_by_code(C.CODE.QUIZZ_SOLUTION, 262144u) == 0)
-                event_queue_t.me.add_event(loader_notifier, 1, C.CODE.QUIZZ_SOLUTION, 0,0, 262144, null, 1, 0, NOTIFY_MESSAGE.EVENT_QUEUE);
+            if (event_queue_t.me.find_first_by_code(C.CODE.QUIZZ_SOLUTION, C.EVENTS_GROUP_LOADER) == 0)
+                event_queue_t.me.add_event(loader_notifier, 1, C.CODE.QUIZZ_SOLUTION, 0,0, C.EVENTS_GROUP_LOADER, null, 1, 0, NOTIFY_MESSAGE.EVENT_QUEUE);
         }
     }
 

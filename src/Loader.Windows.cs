@@ -830,7 +830,7 @@ public partial class Loader : MonoBehaviour
 			{
 				// The tutorial is shown by a delayed event 0.75 s later. HUD input stays off until
 				// then.
-				event_queue_t.me.add_event( loader_notifier, 0.75f, C.CODE.SHOW_TUTORIAL, 0, 0, 262144u, null, 1, 0);
+				event_queue_t.me.add_event( loader_notifier, C.TUTORIAL_DELAY, C.CODE.SHOW_TUTORIAL, 0, 0, C.EVENTS_GROUP_LOADER, null, 1, 0);
 				HUD.me.input_enabled = false;
 				break;
 			}
@@ -878,7 +878,7 @@ public partial class Loader : MonoBehaviour
     }
 	
 	/// <summary>
-	/// silent == 0 shows a wait splash first. Social networks that support feature 128 refresh
+	/// silent == 0 shows a wait splash first. Social networks with the refresh-friends feature refresh
 	/// friends themselves; otherwise the server is queried.
 	/// </summary>
 	private void refresh_friends( int silent)
@@ -887,7 +887,7 @@ public partial class Loader : MonoBehaviour
 
 		if ( silent == 0)
 			push_state( LS.ACCESS_ACC);
-		if ( SN != null && SN.feature_supported( 128u))
+		if ( SN != null && SN.feature_supported( C.SOCIAL_FEATURE_REFRESH_FRIENDS))
 			SN.refresh_friends( silent);
 		else
 			query_GET_FRIENDS( silent);
