@@ -120,11 +120,11 @@ public partial class Disasm : BasicGame
             else
             {
                 // Reverse playback reads a different bit range of h_flags than forward playback
-                // does (1792 rather than 28). When none of those bits is set, MARK_FIRE_ALL is
+                // does (1792 rather than 28). When none of those bits is set, DA_MESH_FOLLOW_ROT is
                 // used, and it matches no camera case.
                 opmask = info.h_flags & 1792u;
                 if (opmask == 0)
-                    opmask = MARK_FIRE_ALL;
+                    opmask = C.DA_MESH_FOLLOW_ROT;
             }
 
             // do not touch camera in microdetails
@@ -233,7 +233,7 @@ public partial class Disasm : BasicGame
 		if (reached_goal) // little optimize
 			clear_mesh_selection(false);
 
-        if ((state_flags & MARK_COCK) != 0)
+        if ((state_flags & C.DISASM_STATE_AUTOHINT) != 0)
             activate_hint(false);
 	}
 
@@ -276,7 +276,7 @@ public partial class Disasm : BasicGame
                     if (m == null)
                         continue;
 
-                    if ((m.get_sm_flags() & 8u) == 0 || (m.get_sm_flags() & MARK_FIRE_ALL) != 0)
+                    if ((m.get_sm_flags() & 8u) == 0 || (m.get_sm_flags() & C.MESH_VIRTUAL) != 0)
                         continue;
 
                     if (!m.is_visible(true))
@@ -480,7 +480,7 @@ public partial class Disasm : BasicGame
             if ((info.h_flags & 262144u) != 0)
                 continue;
             
-            if (info.test_sm_flag(MARK_FIRE_ALL))
+            if (info.test_sm_flag(C.MESH_VIRTUAL))
                 continue;
 
             if (is_empty_chain(info, curr_mesh))
@@ -579,7 +579,7 @@ public partial class Disasm : BasicGame
     {
         wireframed_meshes.Clear();
 
-        bool do_add = !((state_flags & MARK_RELOAD) == 0);
+        bool do_add = !((state_flags & C.GAME_STATE_ONEPART) == 0);
         bool can_highlight = can_activate_current || g_mode == GAMEMODE.SUPER_GAME;
 
         if (can_highlight || do_add)
@@ -995,7 +995,7 @@ public partial class Disasm : BasicGame
             check_marks();
         }
 
-        M.SET_FLAG(ref flags, MARK_SHUFFLE, custom_plate_index != 0);
+        M.SET_FLAG(ref flags, C.GAME_FLAG_CUSTOM_22, custom_plate_index != 0);
         configure_hud_elems(false);
     }
 

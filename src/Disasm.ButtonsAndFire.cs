@@ -30,9 +30,9 @@ public partial class Disasm : BasicGame
 			// One bit per array button: button 3 (elem_index 2) gives new_flag 4, so the flag word
 			// holds which element is installed.
 			uint new_flag = 1u<<elem_index;
-			// Without MARK_COCK the array is exclusive, so exactly one element is installed at a
+			// Without ANIM_F_MULTI_ARRAY the array is exclusive, so exactly one element is installed at a
 			// time; with it each element toggles on its own.
-			if (0 == (anim.flags &  MARK_COCK))
+			if (0 == (anim.flags &  C.ANIM_F_MULTI_ARRAY))
 			{
 				if (custom_array_flags[current_arr] == new_flag)
 				{

@@ -547,7 +547,7 @@ public partial class Disasm: BasicGame
 				break;
 			case GAME_STATE.RUNNING:
 			case GAME_STATE.RUNNING_ASM:
-				HUD.me.set_elem_color(C.H.BTN_MULTIHINT, (state_flags & MARK_RELOAD) != 0 ? Color.yellow : HUD.me.default_color);
+				HUD.me.set_elem_color(C.H.BTN_MULTIHINT, (state_flags & C.GAME_STATE_ONEPART) != 0 ? Color.yellow : HUD.me.default_color);
 
 				HUD.me.set_elem_color(C.H.BTN_CASUAL, casual_mode ? Color.green :HUD.me.default_color);
 				HUD.me.set_elem_color(C.H.BTN_XRAY, (state_flags & 2u) != 0 ? Color.green : HUD.me.default_color);
@@ -651,8 +651,8 @@ public partial class Disasm: BasicGame
 					HUD.me.enable_and_set_item_color(C.H.BTN_COCKING, can_cock(), HUD.me.default_color, Color.red);
 					HUD.me.enable_and_set_item_color(C.H.BTN_SHUFFLE, can_shuffle(), HUD.me.default_color, Color.red);
 
-					HUD.me.set_elem_color(C.H.BTN_ROTATE, (state_flags & MARK_FIRE_ALL) != 0 ? Color.yellow : HUD.me.default_color);
-					HUD.me.set_elem_color(C.H.BTN_HOTPARTS, (state_flags & MARK_SHUFFLE) != 0 ? Color.green : HUD.me.default_color);
+					HUD.me.set_elem_color(C.H.BTN_ROTATE, (state_flags & C.GAME_STATE_ROTATE) != 0 ? Color.yellow : HUD.me.default_color);
+					HUD.me.set_elem_color(C.H.BTN_HOTPARTS, (state_flags & C.GAME_STATE_COLOR) != 0 ? Color.green : HUD.me.default_color);
 
 					// fire mode label
 					string fire_mode_str = (flags & 536870912u) != 0 ? "Fire:Burst" : (flags & 524288u) != 0 ? "Fire:Auto" : "Fire:Single";

@@ -163,10 +163,10 @@ public partial class Disasm : BasicGame
                         flags &= ~(1u << 3);
                         show_bullets(false);
 
-                        if((state_flags & MARK_COCK) != 0) {
+                        if((state_flags & C.DISASM_STATE_AUTOHINT) != 0) {
                             activate_hint(false);
                         }
-                        if((state_flags & MARK_RELOAD) != 0) {
+                        if((state_flags & C.GAME_STATE_ONEPART) != 0) {
                             build_wireframed_meshes_list();
                         }
 
@@ -441,7 +441,7 @@ public partial class Disasm : BasicGame
                                 history.Clear();
                                 set_gamestate(GAME_STATE.RUNNING_ASM);
                                 demo_timer = get_demo_timer();
-                                if((state_flags & MARK_COCK) != 0) {
+                                if((state_flags & C.DISASM_STATE_AUTOHINT) != 0) {
                                     activate_hint(false);
                                 }
                                 break;
@@ -926,7 +926,7 @@ public partial class Disasm : BasicGame
 
         if(seq.is_revolver()) {
             // With shuffle marking, the revolver fires only after it has been cocked.
-            if((seq.info_flags2 & MARK_SHUFFLE) != 0) {
+            if((seq.info_flags2 & C.GF2_REV_NO_SHUFFLE) != 0) {
                 return ((flags2 & (1 << 2)) != 0);
             }
             return true;

@@ -89,7 +89,7 @@ public partial class Disasm: BasicGame
 			set_supermeshes_flag("case_", 4194304u, true);
 			set_supermeshes_flag("bullet_", 4194304u, true);
 
-			// After the flags are set above, meshes carrying MARK_FIRE_ALL in h_flags2 have the
+			// After the flags are set above, meshes carrying DA_MESH2_DISABLEXRAYI in h_flags2 have the
 			// flag cleared again, so they stay visible during the xray firing animation.
 			foreach (MeshInfo info in gcic_MeshInfos)
 			{
@@ -97,7 +97,7 @@ public partial class Disasm: BasicGame
 					continue;
 
 				// Detach meshes, that fires up.
-				if ((info.h_flags2 & MARK_FIRE_ALL) != 0)
+				if ((info.h_flags2 & C.DA_MESH2_DISABLEXRAYI) != 0)
 					info.set_sm_flag(4194304u, false);
 			};
 		}
@@ -317,7 +317,7 @@ public partial class Disasm: BasicGame
 				mark_fire_single = true;
 				show_mark_flags &= ~1u;
 			}
-			if ((seq.info_flags & MARK_COCK) == 0)
+			if ((seq.info_flags & C.GF_OP_AUTO) == 0)
 			{
 				mark_fire_auto = true;
 				show_mark_flags &= ~2u;
@@ -352,7 +352,7 @@ public partial class Disasm: BasicGame
 
 			if (seq.is_revolver())
 			{
-				if ((seq.info_flags2 & MARK_SHUFFLE) != 0)
+				if ((seq.info_flags2 & C.GF2_REV_NO_SHUFFLE) != 0)
 				{
 					mark_shuffle = true;
 					show_mark_flags &= ~64u;
@@ -658,7 +658,7 @@ public partial class Disasm: BasicGame
 			if (sm.name.IndexOf("custom_") != 0 || sm.get_action() != null)
 			{
 				bool arrow = sm.test_sm_flag(536870912u);
-				bool fire_all = sm.test_sm_flag(MARK_FIRE_ALL);
+				bool fire_all = sm.test_sm_flag(C.MESH_VIRTUAL);
 				// Arrow-flagged meshes need an Arrow component to be pickable.
 				if (arrow && sm.GetComponent<Arrow>() == null)
 					return;
@@ -711,7 +711,7 @@ public partial class Disasm: BasicGame
 				{
 					// Fire-all meshes get no collider; they are marked and their renderer is
 					// hidden.
-					sm2.set_sm_flag(MARK_FIRE_ALL, true);
+					sm2.set_sm_flag(C.MESH_VIRTUAL, true);
 
 					// Hide renderers for fire all.
 					sm2.renderer.enabled = false;
@@ -1134,9 +1134,9 @@ public partial class Disasm: BasicGame
 			return null;
 
 		if (is_disassembly())
-			return (h.h_flags & MARK_RELOAD) != 0 ? h.af : null;
+			return (h.h_flags & C.DA_MESH_AF_SPEC) != 0 ? h.af : null;
 		else
-			return (h.h_flags & MARK_SHUFFLE) != 0 ? h.af2 : null;
+			return (h.h_flags & C.DA_MESH_AF2_SPEC) != 0 ? h.af2 : null;
 	}
 
 	/// <summary>
@@ -1172,7 +1172,7 @@ public partial class Disasm: BasicGame
 	{
 		HUD.me.set_elem_colors_h(C.H.SNIPER, C.me.red_60, C.me.red_80);
 		
-		HUD.me.animate_scale(109u, 4.0f, 0.25f, MARK_RELOAD);
+		HUD.me.animate_scale(109u, 4.0f, 0.25f, ivy_anim_t.ANIMF_INVERT);
 	}
 
 	public void set_curr_mesh(GameObject mesh)
@@ -1214,8 +1214,8 @@ public partial class Disasm: BasicGame
 				info.show_in_arrow(true);
 		}
 
-		// The wireframe list is rebuilt only while state_flags has no MARK_RELOAD bit.
-		if ((state_flags & MARK_RELOAD) == 0)
+		// The wireframe list is rebuilt only while state_flags has no C.GAME_STATE_ONEPART bit.
+		if ((state_flags & C.GAME_STATE_ONEPART) == 0)
 			build_wireframed_meshes_list();
 		configure_hud_elems(false);
 	}

@@ -195,7 +195,7 @@ public partial class Disasm : BasicGame
   /// </summary>
   public bool is_unload_anim_playing()
   {
-      return (Disasm.me.flags & MARK_UNLOAD) != 0;
+      return (Disasm.me.flags & C.GAME_FLAG_BLOCK_HUD) != 0;
   }
 
   public static bool is_loader()
@@ -356,7 +356,7 @@ public partial class Disasm : BasicGame
         mesh = mr.gameObject.AddComponent<SuperMesh>();
       mesh.SuperMesh_init();
       if (M.is_virtual_name(mesh.name))
-        mesh.set_sm_flag(MARK_FIRE_ALL, true);
+        mesh.set_sm_flag(C.MESH_VIRTUAL, true);
       if (M.is_arrow_name(mesh.name))
       { // arrows are disabled by default
         mesh.set_sm_flag((uint)MESH_INFO_FLAGS.DISABLED, true);      
@@ -688,7 +688,7 @@ public partial class Disasm : BasicGame
     }
 
     // While paused, firing everything or a modal is open, the camera is set to orbit slowly.
-    if (is_game_paused() || (state_flags & MARK_FIRE_ALL) != 0 || HUD.me.get_curr_modal() > 0)
+    if (is_game_paused() || (state_flags & C.GAME_STATE_ROTATE) != 0 || HUD.me.get_curr_modal() > 0)
     {
       orbit_speed = -12;
     }
@@ -708,7 +708,7 @@ public partial class Disasm : BasicGame
 
         // Demo disassembly waits for no animated part, no unload and no pending unload event; the
         // timer is 0.5 s with autofocus on, else 0, so it steps every frame.
-        if (g_mode == GAMEMODE.DEMO && curr_animated_mesh == null && (flags & MARK_UNLOAD) == 0 && !has_game_event(C.CODE.UNLOAD) && is_ingame_state())
+        if (g_mode == GAMEMODE.DEMO && curr_animated_mesh == null && (flags & C.GAME_FLAG_BLOCK_HUD) == 0 && !has_game_event(C.CODE.UNLOAD) && is_ingame_state())
         {
           demo_timer -= M.delta_time();
           if (demo_timer < 0)
@@ -768,7 +768,7 @@ public partial class Disasm : BasicGame
           asm_time.inc(M.delta_time());
         print_game_mode();
 
-        if (g_mode == GAMEMODE.DEMO && (flags & MARK_UNLOAD) == 0)
+        if (g_mode == GAMEMODE.DEMO && (flags & C.GAME_FLAG_BLOCK_HUD) == 0)
         {
           demo_timer -= M.delta_time();
           if (demo_timer < 0)

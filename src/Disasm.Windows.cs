@@ -108,7 +108,7 @@ public partial class Disasm : BasicGame {
                 break;
 
             case GAMEMODE.FIELD_STRIP:
-                M.SET_FLAG(ref state_flags, MARK_COCK, false);		//uncock the gun when field strip is done
+                M.SET_FLAG(ref state_flags, C.DISASM_STATE_AUTOHINT, false);		//no auto hints once the field strip is done
                 if (tutorial_stage() == 0) {
                     HUD.me.message_box(tutorial_title, "mb_tutorial_field_strip2", new string[]{"b_assemblly"}, 0, -1); 
                 } else {
@@ -236,43 +236,43 @@ public partial class Disasm : BasicGame {
                     if (is_loader()) {
                         if (g_mode == GAMEMODE.FIELD_STRIP && !Loader.me.curr_info().have_ach(13)) {		//disable disassembly for first field strip
                             use_hints =		use_back =	use_multi =	use_labels = use_focus = false;
-                            M.SET_FLAG(ref state_flags, MARK_COCK, true);		//cock the gun
+                            M.SET_FLAG(ref state_flags, C.DISASM_STATE_AUTOHINT, true);		//auto hints
                         }
 
                         if (g_mode == GAMEMODE.DISASSEMBLY && !Loader.me.curr_info().have_ach(0)) {	//disable some buttons for first disassembly
                             use_multi = use_back = false; 
-                            M.SET_FLAG(ref state_flags, MARK_RELOAD, true);		//draw wireframe
+                            M.SET_FLAG(ref state_flags, C.GAME_STATE_ONEPART, true);		//draw wireframe
                         }
                     }
 						
                     HUD.me.begin_btn_column(sw-3, ystep, y1, dy1, 1, C.OWNER_DISASM_HUD);
-                    HUD.me.add_btn_to_column(C.H.BTN_PAUSE, 	"b_pause", 			   MARK_RELOAD);
-                    if (use_hints) {				HUD.me.add_btn_to_column(C.H.BTN_HINT, 		 "b_hint",       MARK_RELOAD); }
+                    HUD.me.add_btn_to_column(C.H.BTN_PAUSE, 	"b_pause", 			   HUD.HUDF_FONT_DECO);
+                    if (use_hints) {				HUD.me.add_btn_to_column(C.H.BTN_HINT, 		 "b_hint",       HUD.HUDF_FONT_DECO); }
                     if (g_mode != GAMEMODE.GAME && g_mode != GAMEMODE.SUPER_GAME) { 	//can't xray in game mode
                         if (g_mode == GAMEMODE.DISASSEMBLY) {
-                            if (has_chains()) {		HUD.me.add_btn_to_column(C.H.BTN_CASUAL, 	 "b_casual",         MARK_RELOAD); }
+                            if (has_chains()) {		HUD.me.add_btn_to_column(C.H.BTN_CASUAL, 	 "b_casual",         HUD.HUDF_FONT_DECO); }
                         }
-                        if (use_multi) { 			HUD.me.add_btn_to_column(C.H.BTN_MULTIHINT,  "b_multihint",      MARK_RELOAD); }
+                        if (use_multi) { 			HUD.me.add_btn_to_column(C.H.BTN_MULTIHINT,  "b_multihint",      HUD.HUDF_FONT_DECO); }
                     }
-                    if (use_focus) {				HUD.me.add_btn_to_column(C.H.BTN_FOCUS,	 	 "b_focus",    		   MARK_RELOAD); }
+                    if (use_focus) {				HUD.me.add_btn_to_column(C.H.BTN_FOCUS,	 	 "b_focus",    		   HUD.HUDF_FONT_DECO); }
                     if (g_mode != GAMEMODE.GAME && g_mode != GAMEMODE.SUPER_GAME) { 	//can't xray in game mode
-                        HUD.me.add_btn_to_column(C.H.BTN_XRAY,	 	  "b_xray",       MARK_RELOAD); 	
-                        HUD.me.add_btn_to_column(C.H.BTN_BACK,	 	  "b_revert",     MARK_RELOAD);
-                        if (use_back) {			HUD.me.add_btn_to_column(C.H.BTN_DEPENDSON, 	 "b_levelup",         MARK_RELOAD); }
+                        HUD.me.add_btn_to_column(C.H.BTN_XRAY,	 	  "b_xray",       HUD.HUDF_FONT_DECO); 	
+                        HUD.me.add_btn_to_column(C.H.BTN_BACK,	 	  "b_revert",     HUD.HUDF_FONT_DECO);
+                        if (use_back) {			HUD.me.add_btn_to_column(C.H.BTN_DEPENDSON, 	 "b_levelup",         HUD.HUDF_FONT_DECO); }
                     }
-                    if (use_labels) {			 	 HUD.me.add_btn_to_column(C.H.BTN_LABELS,	 "b_labels",     MARK_RELOAD); 	}
+                    if (use_labels) {			 	 HUD.me.add_btn_to_column(C.H.BTN_LABELS,	 "b_labels",     HUD.HUDF_FONT_DECO); 	}
                     HUD.me.end_btn_column();
 
                     HUD.me.begin_btn_column(sw-3, sh-dy1-3, y1, -dy1, 1, C.OWNER_DISASM_HUD);
-                    HUD.me.add_btn_to_column(C.H.BTN_CLEAR, 	"b_clear", 		   MARK_RELOAD);  
-                    HUD.me.add_btn_to_column(C.H.BTN_ACTIVATE, 	"b_activate",      MARK_RELOAD);  
+                    HUD.me.add_btn_to_column(C.H.BTN_CLEAR, 	"b_clear", 		   HUD.HUDF_FONT_DECO);  
+                    HUD.me.add_btn_to_column(C.H.BTN_ACTIVATE, 	"b_activate",      HUD.HUDF_FONT_DECO);  
                     HUD.me.end_btn_column();
                 } else {
                     HUD.me.begin_btn_column(sw-3, ystep, y1, dy1, 1, C.OWNER_DISASM_HUD);
-                    HUD.me.add_btn_to_column(C.H.BTN_PAUSE, 	"b_pause", 			   MARK_RELOAD);
-                    HUD.me.add_btn_to_column(C.H.BTN_MULTIHINT, "b_multihint",         MARK_RELOAD);
-                    HUD.me.add_btn_to_column(C.H.BTN_XRAY,	 	"b_xray",              MARK_RELOAD); 	
-                    HUD.me.add_btn_to_column(C.H.BTN_LABELS,	 "b_labels",          MARK_RELOAD);
+                    HUD.me.add_btn_to_column(C.H.BTN_PAUSE, 	"b_pause", 			   HUD.HUDF_FONT_DECO);
+                    HUD.me.add_btn_to_column(C.H.BTN_MULTIHINT, "b_multihint",         HUD.HUDF_FONT_DECO);
+                    HUD.me.add_btn_to_column(C.H.BTN_XRAY,	 	"b_xray",              HUD.HUDF_FONT_DECO); 	
+                    HUD.me.add_btn_to_column(C.H.BTN_LABELS,	 "b_labels",          HUD.HUDF_FONT_DECO);
                     HUD.me.end_btn_column();
                 }
 					
@@ -287,46 +287,46 @@ public partial class Disasm : BasicGame {
                 }
 
                 HUD.me.begin_btn_column(sw-3, ystep, y1, dy1, 1, C.OWNER_DISASM_HUD);
-                HUD.me.add_btn_to_column(C.H.BTN_PAUSE, 	"b_pause", 			   	MARK_RELOAD);				
-                HUD.me.add_btn_to_column(C.H.BTN_FOCUS,	 "b_focus",    		   	MARK_RELOAD); 	
-                HUD.me.add_btn_to_column(C.H.BTN_ROTATE, "b_rotate", 			   	MARK_RELOAD);
+                HUD.me.add_btn_to_column(C.H.BTN_PAUSE, 	"b_pause", 			   	HUD.HUDF_FONT_DECO);				
+                HUD.me.add_btn_to_column(C.H.BTN_FOCUS,	 "b_focus",    		   	HUD.HUDF_FONT_DECO); 	
+                HUD.me.add_btn_to_column(C.H.BTN_ROTATE, "b_rotate", 			   	HUD.HUDF_FONT_DECO);
 			
-			    HUD.me.add_btn_to_column(C.H.BTN_SLOW, 	"b_slow", 			   	MARK_RELOAD);				
-                HUD.me.add_btn_to_column(C.H.BTN_XRAY4,	 "b_xray",           		MARK_RELOAD); 	
-                HUD.me.add_btn_to_column(C.H.BTN_HOTPARTS,  "b_hotparts",      		MARK_RELOAD);
+			    HUD.me.add_btn_to_column(C.H.BTN_SLOW, 	"b_slow", 			   	HUD.HUDF_FONT_DECO);				
+                HUD.me.add_btn_to_column(C.H.BTN_XRAY4,	 "b_xray",           		HUD.HUDF_FONT_DECO); 	
+                HUD.me.add_btn_to_column(C.H.BTN_HOTPARTS,  "b_hotparts",      		HUD.HUDF_FONT_DECO);
 
                 if (num_cut_away > 0) {
-                    HUD.me.add_btn_to_column(C.H.BTN_CUTAWAY, 	"b_cutaway",    		MARK_RELOAD); 
+                    HUD.me.add_btn_to_column(C.H.BTN_CUTAWAY, 	"b_cutaway",    		HUD.HUDF_FONT_DECO); 
                 } 
                 HUD.me.end_btn_column();			
 
                 if (is_gun()) { 
                     HUD.me.begin_btn_column(sw-3, sh-dy1-3, y1, -dy1, 1, C.OWNER_DISASM_HUD);
-                    HUD.me.add_btn_to_column(C.H.BTN_FIRE, "b_fire", MARK_RELOAD | (1u << 28)); 
+                    HUD.me.add_btn_to_column(C.H.BTN_FIRE, "b_fire", HUD.HUDF_FONT_DECO | (1u << 28)); 
 						
                     if ((seq.info_flags & (1u << 12)) == 0) {
-                        HUD.me.add_btn_to_column(C.H.BTN_RELOAD, "b_reload", MARK_RELOAD); 
+                        HUD.me.add_btn_to_column(C.H.BTN_RELOAD, "b_reload", HUD.HUDF_FONT_DECO); 
                     }
 						
                     if (!seq.is_revolver()) {
                         if (seq.slide_anim != null && seq.slide_anim.is_valid()) {
-                            HUD.me.add_btn_to_column(C.H.BTN_UNLOAD, "b_unload", MARK_RELOAD); 	
+                            HUD.me.add_btn_to_column(C.H.BTN_UNLOAD, "b_unload", HUD.HUDF_FONT_DECO); 	
                         }
                     } else { 
-                        if ((seq.info_flags2 & MARK_SHUFFLE) == 0) {
-                            HUD.me.add_btn_to_column(C.H.BTN_SHUFFLE, "b_shuffle", MARK_RELOAD); 
+                        if ((seq.info_flags2 & C.GF2_REV_NO_SHUFFLE) == 0) {
+                            HUD.me.add_btn_to_column(C.H.BTN_SHUFFLE, "b_shuffle", HUD.HUDF_FONT_DECO); 
                         }
 						
                         if ((seq.info_flags2 & (1u << 9)) == 0) {
-                            HUD.me.add_btn_to_column(C.H.BTN_COCKING, "b_cocking", MARK_RELOAD); 
+                            HUD.me.add_btn_to_column(C.H.BTN_COCKING, "b_cocking", HUD.HUDF_FONT_DECO); 
                         }
                     }
                     HUD.me.end_btn_column();
                 } 
 				
                 HUD.me.begin_btn_column(3, sh-dy1-3, y1, -dy1, -1, C.OWNER_DISASM_HUD);
-                if ((seq.info_flags & MARK_FIRE_ALL) != 0) {
-                    HUD.me.add_btn_to_column(C.H.BTN_MAGAZINE, curr_magazine_name(), MARK_RELOAD); 
+                if ((seq.info_flags & C.GF_OP_MAGS) != 0) {
+                    HUD.me.add_btn_to_column(C.H.BTN_MAGAZINE, curr_magazine_name(), HUD.HUDF_FONT_DECO); 
                 }
                 for (int i=0; i<C.me.g_custom_flaggs.Length; i++) {
                     custom_flag_t f = C.me.g_custom_flaggs[i]; 
@@ -346,7 +346,7 @@ public partial class Disasm : BasicGame {
                         btn_title = "Fire:Single";
                     }
                     string btn_title2 = HUD.me.get_string(btn_title);
-                    HUD.me.add_btn_to_column(f.btn_id, M.uppercase_sentension(btn_title2), MARK_RELOAD); 
+                    HUD.me.add_btn_to_column(f.btn_id, M.uppercase_sentension(btn_title2), HUD.HUDF_FONT_DECO); 
                 }
                 custom_buttons = HUD.me.end_btn_column();
                 configure_hud_elems(true);
@@ -388,22 +388,22 @@ public partial class Disasm : BasicGame {
 
             HUD.me.delete_by_owner(C.OWNER_DISASM_SCORES);	// a refreshed or filtered list replaces the shown one
             HUD.me.add_custom_list(C.H.LIST_HISCORES, hs_x, 0, hs_w, sh, new hiscores_list_handler_t(), 0, C.OWNER_DISASM_SCORES);
-            HUD.me.add_button(C.H.BTN_CLOSE_HISCORES,   x2, y, fullbtn_h, hs_h, "Close", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y += dy; HUD.me.add_button(C.H.BTN_REFRESH_HISCORES,   x2, y, fullbtn_h, hs_h, "Refresh", MARK_RELOAD, C.OWNER_DISASM_SCORES);
+            HUD.me.add_button(C.H.BTN_CLOSE_HISCORES,   x2, y, fullbtn_h, hs_h, "Close", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y += dy; HUD.me.add_button(C.H.BTN_REFRESH_HISCORES,   x2, y, fullbtn_h, hs_h, "Refresh", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
 				
-            y = sh; y-= dy; HUD.me.add_button(C.H.BTN_HISCORE_DAY,   x2, y, fullbtn_h, hs_h, "Day", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_WEEK,   x2, y, fullbtn_h, hs_h, "Week", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_MONTH,   x2, y, fullbtn_h, hs_h, "Month", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_ALL_TIME, x2, y, fullbtn_h, hs_h, "All Time", MARK_RELOAD, C.OWNER_DISASM_SCORES);
+            y = sh; y-= dy; HUD.me.add_button(C.H.BTN_HISCORE_DAY,   x2, y, fullbtn_h, hs_h, "Day", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_WEEK,   x2, y, fullbtn_h, hs_h, "Week", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_MONTH,   x2, y, fullbtn_h, hs_h, "Month", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_ALL_TIME, x2, y, fullbtn_h, hs_h, "All Time", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
 
              // checkbox filters need to be drawn above the buttons so that buttons can add messages in the right order
-            y-= dy; y-= dy; HUD.me.add_button(C.H.BTN_HISCORE_ANDROID,   x2, y, fullbtn_h, hs_h, "Android", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_IPAD,   x2, y, fullbtn_h, hs_h, "iPad", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_IPHONE,   x2, y, fullbtn_h, hs_h, "iPhone", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_MAC,   x2, y, fullbtn_h, hs_h, "Mac", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_PC, x2, y, fullbtn_h, hs_h, "PC", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_UNITY, x2, y, fullbtn_h, hs_h, "Unity", MARK_RELOAD, C.OWNER_DISASM_SCORES);
-            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_ALL_PLATF, x2, y, fullbtn_h, hs_h, "All Platforms", MARK_RELOAD, C.OWNER_DISASM_SCORES);
+            y-= dy; y-= dy; HUD.me.add_button(C.H.BTN_HISCORE_ANDROID,   x2, y, fullbtn_h, hs_h, "Android", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_IPAD,   x2, y, fullbtn_h, hs_h, "iPad", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_IPHONE,   x2, y, fullbtn_h, hs_h, "iPhone", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_MAC,   x2, y, fullbtn_h, hs_h, "Mac", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_PC, x2, y, fullbtn_h, hs_h, "PC", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_UNITY, x2, y, fullbtn_h, hs_h, "Unity", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
+            y-= dy;         HUD.me.add_button(C.H.BTN_HISCORE_ALL_PLATF, x2, y, fullbtn_h, hs_h, "All Platforms", HUD.HUDF_FONT_DECO, C.OWNER_DISASM_SCORES);
             configure_hud_elems(false);
             break;
 
@@ -434,7 +434,7 @@ public partial class Disasm : BasicGame {
         }
         HUD.me.play_btn_sound();
 
-        if ((a.flags & MARK_SHUFFLE) != 0) {			//shuffling lever -- display states "in a column"
+        if ((a.flags & C.ANIM_F_ARRAY) != 0) {			//shuffling lever -- display states "in a column"
             custom_flag_t f = C.me.custom_flag_by_save_flag(custom_flag);
             M.assert(f != null);
             if (anim_index == current_arr) {
@@ -443,14 +443,14 @@ public partial class Disasm : BasicGame {
             hud_elem_t btn = HUD.me.find_elem(f.btn_id);
             M.assert(btn != null);
             g_current_arr = anim_index;
-            int  starting_pos = (((a.flags & MARK_COCK) != 0) ? 1 : 0);		//for cocking revolvers icon #0 is 6:00
+            int  starting_pos = (((a.flags & C.ANIM_F_MULTI_ARRAY) != 0) ? 1 : 0);		//for cocking revolvers icon #0 is 6:00
             C.H icon_btn_id = C.H.BTN_OP_ARR_1;
-            if ((a.flags & MARK_COCK) != 0) {
+            if ((a.flags & C.ANIM_F_MULTI_ARRAY) != 0) {
                 icon_btn_id++;	//cock only have 2 buttons C.H.BTN_OP_ARR_1 and C.H.BTN_OP_ARR_2
             }
             
             g_num_arr_icons = a.num_icons();
-            if ((a.flags & MARK_COCK) == 0) {
+            if ((a.flags & C.ANIM_F_MULTI_ARRAY) == 0) {
                 g_num_arr_icons--;	//shuffling lever -- display states "in a column", make #1 on top, and #0 at the bottom
             }
 
@@ -461,7 +461,7 @@ public partial class Disasm : BasicGame {
             int y = (int)btn.r.y-((g_num_arr_icons-starting_pos-1)*dy);
             for (int j=starting_pos; j<g_num_arr_icons; j++) {
                 Color c = Color.white;
-                if ((a.flags & MARK_COCK) == 0) {
+                if ((a.flags & C.ANIM_F_MULTI_ARRAY) == 0) {
                     if ((custom_array_flags[g_current_arr] == 0 && j == 0) || custom_array_flags[g_current_arr] == (1<<j)) {
                         c = Color.green;
                     }
@@ -471,7 +471,7 @@ public partial class Disasm : BasicGame {
                     }
                 }
                 string label = a.get_arr_label(j, icon_btn_id);
-                HUD.me.add_button(icon_btn_id, x, y, iw, ih, label, MARK_RELOAD, C.OWNER_DISASM_HUD);
+                HUD.me.add_button(icon_btn_id, x, y, iw, ih, label, HUD.HUDF_FONT_DECO, C.OWNER_DISASM_HUD);
                 HUD.me.set_elem_color(icon_btn_id, c);
                 icon_btn_id++;
                 y += dy;
@@ -481,7 +481,7 @@ public partial class Disasm : BasicGame {
 
         //simple anim
         bool toggle = ((flags & custom_flag) != 0);
-        if (custom_flag == (1u << 27) || custom_flag == Disasm.MARK_SHUFFLE || (a.flags & Disasm.MARK_FIRE_ALL) != 0) {
+        if (custom_flag == (1u << 27) || custom_flag == C.GAME_FLAG_CUSTOM_22 || (a.flags & C.ANIM_F_ALWAYS_FORWARD) != 0) {
             toggle = false;	
         }
         play_operate_anim(a, C.CODE.UNDEFINED, toggle); 
