@@ -1350,7 +1350,7 @@ public class HUD : MonoBehaviour
     {
         List<hud_elem_t> lst = new List<hud_elem_t>();
 
-        if ((flags & 1) != 0)
+        if ((flags & ivy_anim_t.ANIMF_BY_GROUP) != 0)
         {
             foreach (hud_elem_t el in elems)
             {
@@ -1361,7 +1361,7 @@ public class HUD : MonoBehaviour
             }
         }
         else
-        if ((flags & 2) != 0)
+        if ((flags & ivy_anim_t.ANIMF_BY_OWNER) != 0)
         {
             foreach (hud_elem_t el in elems)
             {
@@ -1400,8 +1400,8 @@ public class HUD : MonoBehaviour
         foreach (hud_elem_t el in lst)
         {
             el.anim_scale = new ivy_anim_t(flags);
-            flags &= ~HUDF_FONT_DECO_BOLD_IT;
-            if ((flags & HUDF_MIDDLE) != 0)
+            flags &= ~ivy_anim_t.ANIMF_NOTIFY;
+            if ((flags & ivy_anim_t.ANIMF_RELATIVE) != 0)
             {
                 s += el.scale;
             }
@@ -1425,11 +1425,11 @@ public class HUD : MonoBehaviour
         foreach (hud_elem_t el in lst)
         {
             el.anim_pos = new ivy_anim_t(flags);
-            flags &= ~HUDF_FONT_DECO_BOLD_IT;
+            flags &= ~ivy_anim_t.ANIMF_NOTIFY;
 
             Vector2 v1 = new Vector2(el.r.x, el.r.y);
             Vector2 v2 = new Vector2(x, y);
-            if ((flags & HUDF_MIDDLE) != 0)
+            if ((flags & ivy_anim_t.ANIMF_RELATIVE) != 0)
             {
                 v2 += v1;
             }
@@ -1459,9 +1459,9 @@ public class HUD : MonoBehaviour
             Color v2 = color;
 
             el.anim_color = new ivy_anim_t(flags);
-            flags &= ~HUDF_FONT_DECO_BOLD_IT;
+            flags &= ~ivy_anim_t.ANIMF_NOTIFY;
 
-            if ((flags & HUDF_FONT_MEIRYO) != 0)
+            if ((flags & ivy_anim_t.ANIMF_ALPHAONLY) != 0)
             {
                 v2.r = v1.r;
                 v2.g = v1.g;
@@ -3313,14 +3313,14 @@ public class HUD : MonoBehaviour
         uint el_flags = el.flags;
         anim = null;
 
-        bool erase = ((flags & HUDF_FONT_DECO_BOLD) != 0);
+        bool erase = ((flags & ivy_anim_t.ANIMF_REMOVE) != 0);
         if (erase)
         {
             delete_elem_childs(el.id);
             elems.RemoveAt(i);
         }
 
-        if ((flags & HUDF_FONT_DECO_BOLD_IT) != 0 && code != C.CODE.UNDEFINED)
+        if ((flags & ivy_anim_t.ANIMF_NOTIFY) != 0 && code != C.CODE.UNDEFINED)
         {
             clear_anim_code(code);
             switch (code)
@@ -3986,8 +3986,8 @@ public class HUD : MonoBehaviour
         play_btn_sound();
         if(animations_enabled && anim_en)
         {
-            animate_color(curr_modal_owner, new Color(1, 1, 1, 0), 0.2f, HUDF_FONT_MEIRYO | HUDF_CENTER);
-            el.anim_color.Ct.flags |= HUDF_FONT_DECO_BOLD_IT;
+            animate_color(curr_modal_owner, new Color(1, 1, 1, 0), 0.2f, ivy_anim_t.ANIMF_ALPHAONLY | ivy_anim_t.ANIMF_BY_OWNER);
+            el.anim_color.Ct.flags |= ivy_anim_t.ANIMF_NOTIFY;
             el.anim_color.Ct.code = C.CODE.HUD_POP_MODAL;
         }
         else
@@ -4012,8 +4012,8 @@ public class HUD : MonoBehaviour
         play_btn_sound();
         if (animations_enabled && anim_en)
         {
-            animate_color(curr_modal_owner, new Color(1, 1, 1, 0), 0.2f, HUDF_FONT_MEIRYO | HUDF_CENTER);
-            el.anim_color.Ct.flags |= HUDF_FONT_DECO_BOLD_IT;
+            animate_color(curr_modal_owner, new Color(1, 1, 1, 0), 0.2f, ivy_anim_t.ANIMF_ALPHAONLY | ivy_anim_t.ANIMF_BY_OWNER);
+            el.anim_color.Ct.flags |= ivy_anim_t.ANIMF_NOTIFY;
             el.anim_color.Ct.code = C.CODE.HUD_POP_MODAL;
         }
         else
@@ -4082,8 +4082,8 @@ public class HUD : MonoBehaviour
         play_btn_sound();
         if (animations_enabled && anim_en)
         {
-            animate_color(curr_modal_owner, new Color(1, 1, 1, 0), 0.2f, HUDF_FONT_MEIRYO | HUDF_CENTER);
-            el.anim_color.Ct.flags |= HUDF_FONT_DECO_BOLD_IT;
+            animate_color(curr_modal_owner, new Color(1, 1, 1, 0), 0.2f, ivy_anim_t.ANIMF_ALPHAONLY | ivy_anim_t.ANIMF_BY_OWNER);
+            el.anim_color.Ct.flags |= ivy_anim_t.ANIMF_NOTIFY;
             el.anim_color.Ct.code = C.CODE.HUD_POP_MODAL;
         }
         else
