@@ -872,7 +872,7 @@ public partial class Disasm : BasicGame
                         (uint)SLOWDOWN_LEVEL.LEVEL_3)) != 0)
       return false;
     
-    if (is_custom_flag_active((uint)CUSTOM_MODEL_FLAGS.DETACH_CHAMBERS_BEFORE_FIRE))
+    if (is_custom_flag_active(C.ANIM_F_DISABLE_RECOIL))
       return false;
     
     if (seq.is_revolver())

@@ -356,13 +356,13 @@ public partial class Disasm : BasicGame {
             if (curr_parts_counter != null
             && Loader.me != null
             && Loader.me.get_client() != string.Empty) {
-                hud_elem_t screenshot_img = HUD.me.add_image2(C.H.SCREENSHOT, (int)curr_parts_counter.r.x+2, (int)curr_parts_counter.r.y+1, Loader.me.mini_btns_arr, 8, GUI_DRAW_FLAGS.DRAW_LG_CENTER, C.OWNER_COMMON);
+                hud_elem_t screenshot_img = HUD.me.add_image2(C.H.SCREENSHOT, (int)curr_parts_counter.r.x+2, (int)curr_parts_counter.r.y+1, Loader.me.mini_btns_arr, 8, HUD.HUDF_ACT_AS_BUTTON, C.OWNER_COMMON);
                 screenshot_img.cv_color = Loader.me.cv_mini_color;
                 screenshot_img.cv_color_hover = Loader.me.cv_hover_color;
             }
 
             if (g_mode == GAMEMODE.GAME && Loader.me != null) {	// the sniper mark's picture is the loader's
-                HUD.me.add_image2(C.H.SNIPER, 0,  0, Loader.me.misc_img_arr, 1, GUI_DRAW_FLAGS.DRAW_LG_CENTER, C.OWNER_COMMON);
+                HUD.me.add_image2(C.H.SNIPER, 0,  0, Loader.me.misc_img_arr, 1, HUD.HUDF_ACT_AS_BUTTON, C.OWNER_COMMON);
                 mark_sniper_green(); 
             }
             break; 	//end "running"

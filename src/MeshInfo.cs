@@ -101,7 +101,7 @@ public class MeshInfo : SuperMesh
             // and POS_JUMP stays clear.
             af = M.parse_array<float>( blocks[5], false );
             if ( af != null && af.Length == 2 )
-                h_flags |= (uint)OBJ_FLG.POS_JUMP;
+                h_flags |= C.DA_MESH_AF_SPEC;
             else
                 af = null;
         }
@@ -113,14 +113,14 @@ public class MeshInfo : SuperMesh
         if ( field_num > 7 && blocks[7] != "-" )
         {
             priority = int.Parse( blocks[7] );
-            h_flags |= (uint)OBJ_FLG.HD_MESH_ORDER;
+            h_flags |= C.DA_MESH_PRIORITY;
         }
 
         if ( field_num > 8 )
         {            
             af2 = M.parse_array<float>( blocks[8], false );
             if ( af2 != null && af2.Length == 2 )
-                h_flags |= (uint)OBJ_FLG.ROT_JUMP;
+                h_flags |= C.DA_MESH_AF2_SPEC;
             else
                 af2 = null;
         }
@@ -174,7 +174,7 @@ public class MeshInfo : SuperMesh
             // When none of the letters N, P or R (0x0004, 0x0008, 0x0010) was given, a default is
             // added: 0x0010 for a part with children, 0x0004 for a leaf. This runs after
             // parse_mesh_flags, so explicit letters take precedence.
-            h_flags |= (uint)OBJ_FLG.OVERRIDE_PAU;
+            h_flags |= C.DA_MESH_FOLLOW_AUTO;
             if ( transform.childCount > 0 )
                 h_flags |= 0x0010;
             else
@@ -249,17 +249,17 @@ public class MeshInfo : SuperMesh
                 case 'p':               h_flags |= 0x0200; break;
                 case 'r':               h_flags |= 0x0400; break;
 
-                case '.':               h_flags |= (uint)OBJ_FLG.EM_REACT_ONLY_GIZMO; break;
-                case ':':               h_flags |= (uint)OBJ_FLG.EM_REACT_ONLY_GCS_TC; break;
-                case ',':               h_flags |= (uint)OBJ_FLG.EM_REACT_ONLY_GUTS; break;
-                case ';':               h_flags |= (uint)OBJ_FLG.EM_REACT_ONLY_TECH; break;
-                case '`':               h_flags |= (uint)OBJ_FLG.EM_REACT_ONLY_STRAIGHT; break;
+                case '.':               h_flags |= C.DA_MESH_DOUBLE_RADIUS; break;
+                case ':':               h_flags |= C.DA_MESH_TRIPLE_RADIUS; break;
+                case ',':               h_flags |= C.DA_MESH_HALF_RADIUS; break;
+                case ';':               h_flags |= C.DA_MESH_QUART_RADIUS; break;
+                case '`':               h_flags |= C.DA_MESH_OCT_RADIUS; break;
 
-                case '!':               h_flags |= (uint)OBJ_FLG.EM_GET_UP_ON_GIZMO; break;
-                case '@':               h_flags |= (uint)OBJ_FLG.EM_GET_UP_ON_GCS_TC; break;
-                case '$':               h_flags |= (uint)OBJ_FLG.EM_GET_UP_ON_GUTS; break;
-                case '%':               h_flags |= (uint)OBJ_FLG.EM_GET_UP_ON_TECH; break;
-                case '&':               h_flags |= (uint)OBJ_FLG.EM_GET_UP_ON_STRAIGHT; break;
+                case '!':               h_flags |= C.DA_MESH_DOUBLE_RADIUS_A; break;
+                case '@':               h_flags |= C.DA_MESH_TRIPLE_RADIUS_A; break;
+                case '$':               h_flags |= C.DA_MESH_HALF_RADIUS_A; break;
+                case '%':               h_flags |= C.DA_MESH_QUART_RADIUS_A; break;
+                case '&':               h_flags |= C.DA_MESH_OCT_RADIUS_A; break;
                 case '^':               h_flags |= 0x40000; break;
 
                 // --- multi-level xray level -----
@@ -267,7 +267,7 @@ public class MeshInfo : SuperMesh
                 case 'x': set_sm_flag( (uint)SM_FLG.XRAY_2, true, false ); Disasm.me.set_max_xray_level( 2 ); break;
                 case 'y': set_sm_flag( (uint)SM_FLG.XRAY_3, true, false ); Disasm.me.set_max_xray_level( 3 ); break;
                 case 'z': set_sm_flag( (uint)SM_FLG.XRAY_4, true, false ); Disasm.me.set_max_xray_level( 4 ); break;
-                case 'i': set_sm_flag( (uint)SM_FLG.INV_TREE, true, false ); break;
+                case 'i': set_sm_flag( C.MESH_INVISIBLE, true, false ); break;
                 case 'I': set_sm_flag( (uint)SM_FLG.DET_HVIS, true, false ); break;
                 case 'v': set_sm_flag( (uint)SM_FLG.ARROW_HVIS, true, false ); break;
 
@@ -297,36 +297,36 @@ public class MeshInfo : SuperMesh
     {
         if ( Disasm.me.is_disassembly() )
         {
-            if ( ( h_flags & (uint)OBJ_FLG.EM_REACT_ONLY_GIZMO ) != 0 )
+            if ( ( h_flags & C.DA_MESH_DOUBLE_RADIUS ) != 0 )
                 return 1.5f;
 
-            if ( ( h_flags & (uint)OBJ_FLG.EM_REACT_ONLY_GCS_TC ) != 0 )
+            if ( ( h_flags & C.DA_MESH_TRIPLE_RADIUS ) != 0 )
                 return 2.5f;
 
-            if ( ( h_flags & (uint)OBJ_FLG.EM_REACT_ONLY_GUTS ) != 0 )
+            if ( ( h_flags & C.DA_MESH_HALF_RADIUS ) != 0 )
                 return 0.7f;
 
-            if ( ( h_flags & (uint)OBJ_FLG.EM_REACT_ONLY_TECH ) != 0 )
+            if ( ( h_flags & C.DA_MESH_QUART_RADIUS ) != 0 )
                 return 0.5f;
 
-            if ( ( h_flags & (uint)OBJ_FLG.EM_REACT_ONLY_STRAIGHT ) != 0 )
+            if ( ( h_flags & C.DA_MESH_OCT_RADIUS ) != 0 )
                 return 0.25f;
         }
         else
         {
-            if ( ( h_flags & (uint)OBJ_FLG.EM_GET_UP_ON_GIZMO ) != 0 )
+            if ( ( h_flags & C.DA_MESH_DOUBLE_RADIUS_A ) != 0 )
                 return 1.5f;
 
-            if ( ( h_flags & (uint)OBJ_FLG.EM_GET_UP_ON_GCS_TC ) != 0 )
+            if ( ( h_flags & C.DA_MESH_TRIPLE_RADIUS_A ) != 0 )
                 return 2.5f;
 
-            if ( ( h_flags & (uint)OBJ_FLG.EM_GET_UP_ON_GUTS ) != 0 )
+            if ( ( h_flags & C.DA_MESH_HALF_RADIUS_A ) != 0 )
                 return 0.7f;
 
-            if ( ( h_flags & (uint)OBJ_FLG.EM_GET_UP_ON_TECH ) != 0 )
+            if ( ( h_flags & C.DA_MESH_QUART_RADIUS_A ) != 0 )
                 return 0.5f;
 
-            if ( ( h_flags & (uint)OBJ_FLG.EM_GET_UP_ON_STRAIGHT ) != 0 )
+            if ( ( h_flags & C.DA_MESH_OCT_RADIUS_A ) != 0 )
                 return 0.25f;
         }
 
@@ -361,7 +361,7 @@ public class MeshInfo : SuperMesh
     /// </summary>
     public void highlight_childs()
     {
-        set_sm_flag( (uint)SM_FLG.PICK_ACTIVE, true, false ); 
+        set_sm_flag( C.MESH_HIGHLIGHTED, true, false ); 
 
         foreach ( Transform child_t in this.transform )
         {
@@ -374,7 +374,7 @@ public class MeshInfo : SuperMesh
 
     public void highlight_companions()
     {
-        set_sm_flag( (uint)SM_FLG.PICK_ACTIVE, true, false ); 
+        set_sm_flag( C.MESH_HIGHLIGHTED, true, false ); 
 
         // Each companion is flagged along with its own child tree.
         foreach ( MeshInfo cp in companions )
@@ -386,7 +386,7 @@ public class MeshInfo : SuperMesh
     /// </summary>
     public void highlight_non_detachable()
     {
-        set_sm_flag( (uint)SM_FLG.PICK_ACTIVE, true, false ); 
+        set_sm_flag( C.MESH_HIGHLIGHTED, true, false ); 
 
         foreach ( Transform child_t in this.gameObject.transform )
         {
@@ -810,7 +810,7 @@ public class MeshInfo : SuperMesh
     /// </summary>
     public bool is_mesh_detachable()
     {
-        if ( ( get_sm_flags() & (uint)SM_FLG.PICK_PASSIVE ) != 0 )
+        if ( ( get_sm_flags() & C.MESH_VIRTUAL ) != 0 )
             return false;
 
         if ( ( h_flags & 0x40000 ) != 0 )

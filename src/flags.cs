@@ -9,22 +9,6 @@
 public static class OBJ_FLG
 {
 	public const uint PAU_DETACHED				= C.DA_MESH_DETACHED;
-	public const uint POS_JUMP					= C.DA_MESH_AF_SPEC;		// af (pos) given
-	public const uint ROT_JUMP					= C.DA_MESH_AF2_SPEC;		// af2 (rot) given
-	public const uint OVERRIDE_PAU				= C.DA_MESH_FOLLOW_AUTO;	// follow mode defaulted
-	public const uint HD_MESH_ORDER				= C.DA_MESH_PRIORITY;		// priority given
-
-	// camera radius modifiers: disassembly ones, then the assembly (_A) ones
-	public const uint EM_REACT_ONLY_GIZMO		= C.DA_MESH_DOUBLE_RADIUS;
-	public const uint EM_REACT_ONLY_GCS_TC		= C.DA_MESH_TRIPLE_RADIUS;
-	public const uint EM_REACT_ONLY_GUTS		= C.DA_MESH_HALF_RADIUS;
-	public const uint EM_REACT_ONLY_TECH		= C.DA_MESH_QUART_RADIUS;
-	public const uint EM_REACT_ONLY_STRAIGHT	= C.DA_MESH_OCT_RADIUS;
-	public const uint EM_GET_UP_ON_GIZMO		= C.DA_MESH_DOUBLE_RADIUS_A;
-	public const uint EM_GET_UP_ON_GCS_TC		= C.DA_MESH_TRIPLE_RADIUS_A;
-	public const uint EM_GET_UP_ON_GUTS			= C.DA_MESH_HALF_RADIUS_A;
-	public const uint EM_GET_UP_ON_TECH			= C.DA_MESH_QUART_RADIUS_A;
-	public const uint EM_GET_UP_ON_STRAIGHT		= C.DA_MESH_OCT_RADIUS_A;
 }
 
 /// <summary>
@@ -32,13 +16,10 @@ public static class OBJ_FLG
 /// </summary>
 public static class SM_FLG
 {
-	public const uint PICK_ACTIVE		= C.MESH_HIGHLIGHTED;
-	public const uint PICK_PASSIVE		= C.MESH_VIRTUAL;		// never detached
 	public const uint XRAY_1			= C.MESH_XRAY_1;
 	public const uint XRAY_2			= C.MESH_XRAY_2;
 	public const uint XRAY_3			= C.MESH_XRAY_3;
 	public const uint XRAY_4			= C.MESH_XRAY_4;
-	public const uint INV_TREE			= C.MESH_INVISIBLE;
 	// No code reads the bits below; each has a bit no other sm flag uses.
 	public const uint DET_HVIS			= (1<<5);
 	public const uint ARROW_HVIS		= (1<<6);
@@ -51,7 +32,7 @@ public static class SM_FLG
 /// </summary>
 public static class SM_FLAGS
 {
-	public const uint XRAY						= SM_FLG.PICK_ACTIVE;	// selected materials
+	public const uint XRAY						= C.MESH_HIGHLIGHTED;	// selected materials
 	public const uint XRAY_PICK					= SM_FLG.XRAY_1;
 	public const uint BLINK						= C.MESH_BLINKED;
 	public const uint CAN_CHECK_ON_COLLISION	= (1<<8);				// read by no code
@@ -92,14 +73,6 @@ public static class AA_MODEL_FLAGS
 public static class SEQ_FLG2
 {
 	public const uint NO_MESH_POSTFIXES	= C.GF2_ALIASES_ONLY;
-}
-
-/// <summary>
-/// anim_t.flags bits of the custom animations, the ANIM_F_* flags.
-/// </summary>
-public static class CUSTOM_MODEL_FLAGS
-{
-	public const uint DETACH_CHAMBERS_BEFORE_FIRE	= C.ANIM_F_DISABLE_RECOIL;
 }
 
 /// <summary>
@@ -160,7 +133,3 @@ public static class GUI_FONT_ID
 	public const uint GF_BEBAS	= C.LABEL_STYLE_DISASM;
 }
 
-public static class GUI_DRAW_FLAGS
-{
-	public const uint DRAW_LG_CENTER	= hud_elem_t.FLAGS.TOOLTIPPED;
-}
