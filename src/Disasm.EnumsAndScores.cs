@@ -102,17 +102,6 @@ public partial class Disasm : BasicGame
         ASSEMBLY,
         SUPER_GAME,
     };
-
-    // Achievement indexes (info_t.have_ach): the one each mode awards, and the full set.
-    public static class ACH
-    {
-        public const int INSTANT         = C.ACH_0_DISASM;
-        public const int ASSEMBLY        = C.ACH_1_ASM;
-        public const int THOROUGH        = C.ACH_2_OPER;
-        public const int FREERUNNER      = C.ACH_3_GAME;
-        public const int MULTIFREERUNNER = C.ACH_9_SUPER;
-        public const int SUPERFREERUNNER = C.ACH_12_FULL;
-    };
 };
 
 

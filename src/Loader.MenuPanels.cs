@@ -654,20 +654,20 @@ public partial class Loader : MonoBehaviour {
 						// blink operate button
 						bt_game.user_flags |= (uint)hud_elem_t.U_FLAGS.BLINK_THROB;
 					}
-					if(!info.have_ach(Disasm.ACH.SUPERFREERUNNER)) {
-						if(!info.have_ach(Disasm.ACH.INSTANT)) {
+					if(!info.have_ach(C.ACH_12_FULL)) {
+						if(!info.have_ach(C.ACH_0_DISASM)) {
 							bt_dis.user_flags |= (uint)hud_elem_t.U_FLAGS.BLUR_RED;
 						}
-						if(!info.have_ach(Disasm.ACH.ASSEMBLY)) {
+						if(!info.have_ach(C.ACH_1_ASM)) {
 							bt_as.user_flags |= (uint)hud_elem_t.U_FLAGS.BLUR_RED;
 						}
-						if(!info.have_ach(Disasm.ACH.THOROUGH)) {
+						if(!info.have_ach(C.ACH_2_OPER)) {
 							bt_op.user_flags |= (uint)hud_elem_t.U_FLAGS.BLUR_RED;
 						}
-						if(!info.have_ach(Disasm.ACH.FREERUNNER)) {
+						if(!info.have_ach(C.ACH_3_GAME)) {
 							bt_game.user_flags |= (uint)hud_elem_t.U_FLAGS.BLUR_RED;
 						}
-						if(!info.have_ach(Disasm.ACH.MULTIFREERUNNER)) {
+						if(!info.have_ach(C.ACH_9_SUPER)) {
 							bt_super.user_flags |= (uint)hud_elem_t.U_FLAGS.BLUR_RED;
 						}
 						if(info.new_buttons_parsed) {
