@@ -33,13 +33,13 @@ public class CameraController : MonoBehaviour
     /// </summary>
     void make_virt_pos2()
     {
-        bool is_alt = Input.GetKey(KeyCode.LeftAlt) ||
+        bool alt_or_ctrl = Input.GetKey(KeyCode.LeftAlt) ||
             Input.GetKey(KeyCode.RightAlt) ||
             Input.GetKey(KeyCode.LeftControl) ||
             Input.GetKey(KeyCode.RightControl);
         // Holding Alt or Control turns any drag into the button-1 gesture, even when it began as a
         // left click.
-        if (is_alt) mouse_btn = 1;
+        if (alt_or_ctrl) mouse_btn = 1;
         loc[0].Set(mouse_pos.x, mouse_pos.y);
         if (mouse_btn == 1) 
 			loc[1].Set(mouse_pos.x, -mouse_pos.y);
@@ -56,7 +56,7 @@ public class CameraController : MonoBehaviour
             // yields no movement.
             if (mouse_pos != Vector3.zero)
                 mouse_delta = M.mouse_pos() - mouse_pos;
-            bool mm = mouse_delta != Vector3.zero;
+            bool mouse_moved = mouse_delta != Vector3.zero;
             float dist_m = Vector2.Distance(mouse_pos, M.mouse_pos());
             mouse_pos = M.mouse_pos();
             if (Input.GetMouseButtonDown(0) || Input.GetMouseButtonDown(1) || Input.GetMouseButtonDown(2)) {
@@ -86,7 +86,7 @@ public class CameraController : MonoBehaviour
                     }
                 }
             }
-            if (mm && mouse_btn >= 0) {
+            if (mouse_moved && mouse_btn >= 0) {
                 movement_range += dist_m;
                 make_virt_pos2();
                 ivy_scene.touches_moved(mouse_btn == 0 ? 1 : 2, loc, 255);

@@ -155,8 +155,8 @@ public partial class Disasm : BasicGame
 
 		if (forward)
 		{
-			int ten = num_detached_parts();
-			parts_left.dec(ten);
+			int num_detached = num_detached_parts();
+			parts_left.dec(num_detached);
 
 			print_parts();
 
@@ -258,8 +258,8 @@ public partial class Disasm : BasicGame
         MeshInfo info = curr_mesh ? get_curr_info() : null;
         // info is dereferenced here before the null check on the next line, so this line depends
         // on curr_mesh being set.
-        bool have_futex = (info.h_flags2 & 1024u) != 0 && can_activate_current;
-        if (info != null && !have_futex)
+        bool focus_arrows_only = (info.h_flags2 & 1024u) != 0 && can_activate_current;
+        if (info != null && !focus_arrows_only)
         {
             // если зацеплен - подсветить сам меш
             if (info && (info.h_flags2 & 2u) != 0)
@@ -295,7 +295,7 @@ public partial class Disasm : BasicGame
         if (info != null && can_activate_current)
         {
             // если на шторке - подсветка стрелок
-            if ((info.h_flags & 8388608u) != 0 || have_futex)
+            if ((info.h_flags & 8388608u) != 0 || focus_arrows_only)
             {
                 Arrow arr = is_disassembly() ? info.out_arrow : info.in_arrow;
                 if (arr != null)
@@ -344,11 +344,11 @@ public partial class Disasm : BasicGame
 
 			// The sniper mark is only set when this is the very first hint and there have been no
 			// misses. The check is evaluated before num_hints is incremented.
-			bool is_suicide = num_misses.get_val() == 0 && num_hints.get_val() == 0;
+			bool need_red = num_misses.get_val() == 0 && num_hints.get_val() == 0;
 
 			num_hints.inc(1);
 
-			if (is_suicide)
+			if (need_red)
 				mark_sniper_red();
 
 			if (g_mode == GAMEMODE.GAME)
@@ -419,9 +419,9 @@ public partial class Disasm : BasicGame
 		int dpart = 0;
 		foreach (MeshInfo info in gcic_MeshInfos)
 		{
-			bool c1 = info.is_mesh_detachable();
+			bool detachable = info.is_mesh_detachable();
 			
-			if (!c1)
+			if (!detachable)
 				continue;
 
 			dpart++;
@@ -970,24 +970,24 @@ public partial class Disasm : BasicGame
     {
 
         // turn off existing
-        string curr_barrel_name, next_barrel_name;
+        string curr_plate_name, next_plate_name;
 
-        int next_barrel_index = (custom_plate_index + 1) % max_custom_plates();
+        int next_plate_index = (custom_plate_index + 1) % max_custom_plates();
 
-        if (next_barrel_index != 0)
-            next_barrel_name = "custom_slide_cover_plate_" + next_barrel_index;
+        if (next_plate_index != 0)
+            next_plate_name = "custom_slide_cover_plate_" + next_plate_index;
         else
-            next_barrel_name = "slide_cover_plate";
+            next_plate_name = "slide_cover_plate";
 
         if (custom_plate_index != 0)
-            curr_barrel_name = "custom_slide_cover_plate_" + custom_plate_index;
+            curr_plate_name = "custom_slide_cover_plate_" + custom_plate_index;
         else
-            curr_barrel_name = "slide_cover_plate";
+            curr_plate_name = "slide_cover_plate";
 
-        show_mesh(curr_barrel_name, false);
-        show_mesh(next_barrel_name, true);
+        show_mesh(curr_plate_name, false);
+        show_mesh(next_plate_name, true);
 
-        custom_plate_index = next_barrel_index;
+        custom_plate_index = next_plate_index;
 
         if (seq.custom_anims[(int)C.EQC.RECEIVER_COVER_PLATE_ANIM].arr_marks != null)
         {
@@ -1031,17 +1031,17 @@ public partial class Disasm : BasicGame
 
     bool show_mesh_and_childs(string mesh_name)
     {
-		int ball = 0, count = 0;
+		int find_from = 0, count = 0;
 
 		while(true)
 		{
-			MeshRenderer mesh = find_mesh_by_short_name(mesh_name, ball, true);
+			MeshRenderer mesh = find_mesh_by_short_name(mesh_name, find_from, true);
             if (mesh == null)
 				break;
             
             // The next search starts just after the previous hit, so each matching mesh is shown
             // once and the loop ends when no more are found.
-            ball = find_result_index + 1;
+            find_from = find_result_index + 1;
 
 			bool children_allowed = false;
 

@@ -1015,7 +1015,7 @@ public partial class Disasm : BasicGame
 			}
 			string[] a = s.Split(new []{'\n'});
 			List<string> l = new List<string>(a);
-			bool uber_redundant = false;
+			bool removed_done_line = false;
 			for(int i = l.Count-1; i>=0; --i)
 			{
 				// IndexOf must be above 0, since a match at index 0 would mean the line has no
@@ -1023,11 +1023,11 @@ public partial class Disasm : BasicGame
 				if (l[i].IndexOf("<rt>" + OK) > 0)
 				{
 					l.RemoveAt(i);
-					uber_redundant = true;
+					removed_done_line = true;
 					break;
 				}
 			}
-			if (!uber_redundant)
+			if (!removed_done_line)
 			{
 				l.RemoveAt(l.Count-1);
 			}

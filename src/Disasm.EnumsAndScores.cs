@@ -242,12 +242,12 @@ public class score_t
 
         // Invariant grouping: 1234567 gives "1,234,567", and 0 gives "0".
         score_s = score_i.ToString( "#,0", CultureInfo.InvariantCulture );
-        double timeStapm;
-        if ( !double.TryParse( st[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out timeStapm ) )
+        double time_stamp;
+        if ( !double.TryParse( st[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out time_stamp ) )
             return 3;
 
         DateTime dt = new DateTime( 2001, 1, 1 );
-        dt = dt.AddSeconds( timeStapm );
+        dt = dt.AddSeconds( time_stamp );
         // Month names come from the current culture.
         date = dt.ToString( "MMMM dd, yyyy" );
 

@@ -594,10 +594,10 @@ public partial class Disasm : BasicGame
                         async_notify_param_t ap = (async_notify_param_t)pparam;
                         if(ap.www.error == null) {
                             // Int32.Parse throws if the response body is not a plain integer.
-                            int g_online_version = System.Int32.Parse(ap.www.text);
+                            int online_version = System.Int32.Parse(ap.www.text);
                             // Versions are stored as integers with one decimal digit; see
                             // this_version_str.
-                            if(g_online_version > g_disasm_version) {
+                            if(online_version > g_disasm_version) {
                                 set_gamestate(GAME_STATE.WND_NEW_VERSION);
                             }
                         }

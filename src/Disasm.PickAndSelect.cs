@@ -658,13 +658,13 @@ public partial class Disasm: BasicGame
 			if (sm.name.IndexOf("custom_") != 0 || sm.get_action() != null)
 			{
 				bool arrow = sm.test_sm_flag(536870912u);
-				bool fire_all = sm.test_sm_flag(C.MESH_VIRTUAL);
+				bool is_virtual = sm.test_sm_flag(C.MESH_VIRTUAL);
 				// Arrow-flagged meshes need an Arrow component to be pickable.
 				if (arrow && sm.GetComponent<Arrow>() == null)
 					return;
 
 				SuperMesh sm2 = sm.GetComponent<SuperMesh>();
-				if (fire_all == false)
+				if (is_virtual == false)
 				{
 					bool is_simple = true;
 					// Any non-unit scale or a listed box collider makes the mesh use a bounds box
@@ -768,10 +768,10 @@ public partial class Disasm: BasicGame
 	void load_config()
 	{
 		g_last_frame = 0;
-		TextAsset mytest = a_config;
-		M.assert(mytest != null);
+		TextAsset config = a_config;
+		M.assert(config != null);
 
-		string[] parts = mytest.text.Split(new char[]{'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
+		string[] parts = config.text.Split(new char[]{'\r', '\n'}, StringSplitOptions.RemoveEmptyEntries);
 		foreach (string s in parts)
 		{
 			string str = s.Trim();

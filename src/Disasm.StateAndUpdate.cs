@@ -850,9 +850,9 @@ public partial class Disasm : BasicGame
         continue;
       
       bool custom_active = ((seq.custom_anims[i].flags & flag) != 0);
-      bool syle_active = ((flags & C.me.g_custom_flaggs[i].save_flag) != 0);
+      bool style_active = ((flags & C.me.g_custom_flaggs[i].save_flag) != 0);
 
-      if (custom_active && syle_active)
+      if (custom_active && style_active)
         return true;
     }
 

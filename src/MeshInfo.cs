@@ -79,12 +79,12 @@ public class MeshInfo : SuperMesh
         short_name = M.make_short_name( full_name );
 
         depends_ids = M.parse_int_arr( blocks[2] );
-        int[] _f_ = M.parse_int_arr( blocks[3] );
+        int[] frames = M.parse_int_arr( blocks[3] );
         // Without two frame values both frames stay 0, and has_animation reports false.
-        if ( _f_ != null && _f_.Length >= 2 )
+        if ( frames != null && frames.Length >= 2 )
         {
-            first_frame = _f_[0];
-            last_frame = _f_[1];
+            first_frame = frames[0];
+            last_frame = frames[1];
             Disasm.me.update_last_frame( last_frame, this );
         }
 

@@ -309,13 +309,13 @@ public class Model : MonoBehaviour
     uint flags = SuperMesh.get_sm_flags(t.gameObject);
     // Flag 2048 blocks a mesh and its subtree below the starting level; at level 0 it is still
     // added.
-    bool no_post_transform = (flags & 2048u) != 0;
+    bool disable_all_anims = (flags & 2048u) != 0;
     // Flag 4096 skips only this transform; its children are still visited.
-    bool no_rec = (flags & 4096u) != 0;
-    if( no_post_transform && level>0 )
+    bool disable_self_anim = (flags & 4096u) != 0;
+    if( disable_all_anims && level>0 )
       return;
 
-    if( !no_rec )
+    if( !disable_self_anim )
       CMT.add_mixing_transform(t, false, anim_id);
     
     foreach( Transform child in t.transform )

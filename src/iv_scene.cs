@@ -98,14 +98,14 @@ public class ivy_camera_t
 	void update_absolute()
 	{
         // Degrees to radians.
-        float car = 0.017453292f * orbit;
-        float cat = 0.017453292f * tilt;
+        float orbit_rad = M.DEGTORAD * orbit;
+        float tilt_rad = M.DEGTORAD * tilt;
         
 		// Unit direction from the eye toward pan. Orbit 0 and tilt 0 give (1,0,0), and positive
 		// tilt points it downward, so the eye sits above pan.
-		cam_dir.x = Mathf.Cos(car) * Mathf.Cos(cat);
-		cam_dir.y = Mathf.Sin(-cat);
-		cam_dir.z = Mathf.Sin(-car) * Mathf.Cos(cat);
+		cam_dir.x = Mathf.Cos(orbit_rad) * Mathf.Cos(tilt_rad);
+		cam_dir.y = Mathf.Sin(-tilt_rad);
+		cam_dir.z = Mathf.Sin(-orbit_rad) * Mathf.Cos(tilt_rad);
 
 		// The eye is placed opposite the view direction at distance range; axes are built before
 		// pan is added because they depend only on direction.
