@@ -315,11 +315,11 @@ public class info_t {
       float width = Loader.me.shift_sg_int(16);
       M.rect_extend(ref r3, -width);
       r4.width += 2 * width;
-      float thickness = 30 * Loader.me.get_sg_scale(spidergrid_scale);
-      int quality = (int)(32 * Loader.me.get_sg_scale(spidergrid_scale));
-      M.CLAMP_LO(ref quality, 4);
+      float radius = 30 * Loader.me.get_sg_scale(spidergrid_scale);
+      int segments = (int)(32 * Loader.me.get_sg_scale(spidergrid_scale));
+      M.CLAMP_LO(ref segments, 4);
       Color color = Loader.me.curr_friend_id >= 0 ? C.me.white_50 : C.me.sg_color;
-      HUD.me.draw_rounded_frame(r3, width, thickness, quality, color, Loader.me.get_line2_texture());
+      HUD.me.draw_rounded_frame(r3, width, radius, segments, color, Loader.me.get_line2_texture());
     }
 
     Material m = Loader.me.get_mat_desaturate();
@@ -410,12 +410,12 @@ public class info_t {
                 // Each segment takes an equal share of the frame height, and segments are drawn
                 // bottom-up. For example, a height of 130 with 13 achievements gives a 10 px step
                 // with 9 px bars and a 1 px gap.
-                int maxw = (int)(r4.height / num);
-                int w = maxw - 1;
-                int max_line_h = (int)(r4.height / 10f);
-                M.CLAMP_LO(ref max_line_h, 7);
+                int seg_step = (int)(r4.height / num);
+                int seg_h = seg_step - 1;
+                int bar_w = (int)(r4.height / 10f);
+                M.CLAMP_LO(ref bar_w, 7);
                 int xx = (int)(r4.x + r4.width + 3);
-                int yy = (int)(r4.y + r4.height - w);
+                int yy = (int)(r4.y + r4.height - seg_h);
                 Color bright, dark, complete;
                 if(draw_state == COLORED) {
                   bright = new Color(0,1, 0, 0.6f);
@@ -439,8 +439,8 @@ public class info_t {
                   // Otherwise the first open_num segments are lit, regardless of which
                   // achievements are open.
                   Color col2 = open_num == achs.Length ? complete : (i < open_num ? bright : dark);
-                  HUD.me.draw_rect(xx, yy, max_line_h, w, col2);
-                  yy -= maxw;
+                  HUD.me.draw_rect(xx, yy, bar_w, seg_h, col2);
+                  yy -= seg_step;
                 }
               }
             }

@@ -113,15 +113,15 @@ public class cat_list_handler_t : hud_custom_list_handler_t
 			int DX = (int)((r.width - W)/2);
 			int X = (int)(r.x+DX);
 			HUD.me.draw_rect(X, r.y, 1, r.height, C.me.white_25);
-			int H = lines[N].infos.Count * table_cell_width;
-			int MH = H;
+			int row_w = lines[N].infos.Count * table_cell_width;
+			int border_w = row_w;
 			// The bottom border spans the wider of this row and the next one, so a shorter next
 			// row still gets a closed top edge.
 			if (N < lines.Count-1)
-				M.set_max(ref MH, lines[N+1].infos.Count * table_cell_width);
-			HUD.me.draw_rect(X, r.y+r.height, MH+1, 1, C.me.white_25);
+				M.set_max(ref border_w, lines[N+1].infos.Count * table_cell_width);
+			HUD.me.draw_rect(X, r.y+r.height, border_w+1, 1, C.me.white_25);
 			if (N == 0)
-				HUD.me.draw_rect(X, r.y, H, 1, C.me.white_25);
+				HUD.me.draw_rect(X, r.y, row_w, 1, C.me.white_25);
 
 			const uint flags = 128u;
 

@@ -360,8 +360,8 @@ public class Console : Notifier
 			// In the editor cvars are written as reg lines into the resources file that
 			// exec_bat("cvars") reads at startup; sys_lang is left out there but not in the server
 			// copy.
-			string dir = Application.dataPath + "/resources/console/cvars.txt";
-			using(var outf = new System.IO.StreamWriter(dir))
+			string path = Application.dataPath + "/resources/console/cvars.txt";
+			using(var outf = new System.IO.StreamWriter(path))
 			{
 			    foreach (var cvar in cvars) {
 					if (cvar.get_name()=="sys_lang") continue;
@@ -437,8 +437,8 @@ public class Console : Notifier
 			// A prefixed name not found falls back to the global command of the same name.
 			if (module_used && k < 0) {
 				int ind2 = ll[0].IndexOf(':');
-				string lll = ll[0].Substring(ind2+1);
-				k = commands.BinarySearch(new cmd_t(lll));
+				string cmd_name = ll[0].Substring(ind2+1);
+				k = commands.BinarySearch(new cmd_t(cmd_name));
 			}
 			if (k >= 0) {
 				cmd_t cmd = commands[k];
@@ -710,15 +710,15 @@ public class Console : Notifier
 		}
 		
 		if (display.Count > num_lines) { //draw slider
-			float hx = con_h - 26;
+			float track_h = con_h - 26;
 			// Thumb height is the visible share of the track; offset counts from the bottom, so
-			// position is measured from the top as hw.
-			float hy = hx*num_lines/display.Count;
-			float hz = hx*display_offset/display.Count;
-			float hw = hx - hy - hz;
-			M.CLAMP_LO(ref hw, 0);
+			// position is measured from the top as thumb_y.
+			float thumb_h = track_h*num_lines/display.Count;
+			float thumb_offset = track_h*display_offset/display.Count;
+			float thumb_y = track_h - thumb_h - thumb_offset;
+			M.CLAMP_LO(ref thumb_y, 0);
 			
-			HUD.me.draw_rect(Screen.width-9, hw + (con_h-hx)/2, 6, hy, C.me.white_50);
+			HUD.me.draw_rect(Screen.width-9, thumb_y + (con_h-track_h)/2, 6, thumb_h, C.me.white_50);
 			
 			float rx = Screen.width - 10;
 			float xx = Screen.width - 2;
