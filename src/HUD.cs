@@ -2222,7 +2222,7 @@ public class HUD : MonoBehaviour
                     {
                         break;
                     }
-                    Sub[i].spec_flags |= 1u;
+                    Sub[i].spec_flags |= subtext_t.SF_DONT_BREAK;
                 }
                 // mark succeeding text with RT-flag
                 for (int i = n + 1; i < Sub.Count; i++)
@@ -2231,7 +2231,7 @@ public class HUD : MonoBehaviour
                     {
                         break;
                     }
-                    Sub[i].spec_flags |= 1u;
+                    Sub[i].spec_flags |= subtext_t.SF_DONT_BREAK;
                 }
                 n++;
             }
@@ -2434,7 +2434,7 @@ public class HUD : MonoBehaviour
                             new_x += tw;
                         }
 
-                        if (x + new_x > desired_w && (t.spec_flags & 1u) == 0)
+                        if (x + new_x > desired_w && (t.spec_flags & subtext_t.SF_DONT_BREAK) == 0)
                         {
                             x = 0;
                             y += line_height;

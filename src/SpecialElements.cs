@@ -379,8 +379,8 @@ public class quizz_handler_t : hud_handler_t
 				remain_col = C.me.yellow_80;
 			rr = el.r;
 			rr.height -= 10;
-			HUD.me.draw_string(rr, M.print_time(quizz_time_remain, false), remain_col, 0x00021008);
-			HUD.me.draw_string(rr, score_str, C.me.white_80, 0x00021009);
+			HUD.me.draw_string(rr, M.print_time(quizz_time_remain, false), remain_col, HUD.HUDF_HUGE | HUD.HUDF_BOLD | HUD.HUDF_BOTTOM);
+			HUD.me.draw_string(rr, score_str, C.me.white_80, HUD.HUDF_HUGE | HUD.HUDF_BOLD | HUD.HUDF_BOTTOM | HUD.HUDF_RIGHT);
 		}
 	}
 }
@@ -571,7 +571,7 @@ class achievements_handler_t : hud_handler_t
 		float fx = el.r.x;
 		float fy = el.r.y;
 		
-		bool all = info.have_ach(12);
+		bool all = info.have_ach(C.ACH_12_FULL);
 		
 		Vector3 mouse = M.mouse_pos();
 		

@@ -123,7 +123,7 @@ public class cat_list_handler_t : hud_custom_list_handler_t
 			if (N == 0)
 				HUD.me.draw_rect(X, r.y, row_w, 1, C.me.white_25);
 
-			const uint flags = 128u;
+			const uint flags = HUD.HUDF_FONT_ARIAL_NARROW;
 
 			foreach(info_t i in lines[N].infos)
 			{
@@ -250,8 +250,8 @@ public class cat_list_handler_t : hud_custom_list_handler_t
 		// If the text is wider than the button, flag 128 is added; the table cells use the same
 		// flag for their cut names.
 		if (HUD.me.get_string_size(0, t).x>r.width)
-			flags = 128u;
-		HUD.me.draw_string(r, t, color, 6u | flags, false);
+			flags = HUD.HUDF_FONT_ARIAL_NARROW;
+		HUD.me.draw_string(r, t, color, HUD.HUDF_CENTER | HUD.HUDF_MIDDLE | flags, false);
 	}
 
 	void draw_two_buttons(Rect r, string l1, string l2, string l3)
@@ -347,7 +347,7 @@ public class cat_list_handler_t : hud_custom_list_handler_t
 			break;
 		}
 
-		const uint flags = 593920u;
+		const uint flags = HUD.HUDF_SHADOW | HUD.HUDF_LARGE | HUD.HUDF_BOLD;
 		HUD.me.draw_string(r.x+10+DX, r.y+4, l.name, Color.white, flags);
 
 		draw_divider(r);
@@ -373,7 +373,7 @@ public class cat_list_handler_t : hud_custom_list_handler_t
 		}
 
 		int DX = 0;
-		uint flags = 4096u;
+		uint flags = HUD.HUDF_BOLD;
 
 		if (num_lines > max_lines_for_banner)
 		{
@@ -386,7 +386,7 @@ public class cat_list_handler_t : hud_custom_list_handler_t
 			info.banner.draw(r.x, r.y+3, color);
 			
 			DX = 60;
-			flags = 69632u;
+			flags = HUD.HUDF_LARGE | HUD.HUDF_BOLD;
 			
 			string info_str = info.get_brief_info_cut().cut(0u, (int)(r.width - table_cell_width - DX));
 			HUD.me.draw_string(r.x+table_cell_width+DX, r.y + 28, info.features, C.me.white_80, 0);

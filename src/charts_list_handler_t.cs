@@ -31,14 +31,14 @@ public class charts_list_handler_t : hud_custom_list_handler_t
 
 		Loader.me.IA_flags.draw(r.x, r.y, chart.ccode);
 
-		const uint flags = 528384u;
+		const uint flags = HUD.HUDF_SHADOW | HUD.HUDF_BOLD;
 		HUD.me.draw_string(r.x+18, r.y, chart.name, color, flags);
 		// The flag values differ only in the low bit, which places the score and the game time on
 		// the right side.
-		HUD.me.draw_string(r, chart.score, color, 528385u, false);
+		HUD.me.draw_string(r, chart.score, color, HUD.HUDF_SHADOW | HUD.HUDF_BOLD | HUD.HUDF_RIGHT, false);
 		r.y+=15;
-		HUD.me.draw_string(r, chart.progress, color2, 524288u, false);
-		HUD.me.draw_string(r, chart.game_time, color2, 524289u, false);
+		HUD.me.draw_string(r, chart.progress, color2, HUD.HUDF_SHADOW, false);
+		HUD.me.draw_string(r, chart.game_time, color2, HUD.HUDF_SHADOW | HUD.HUDF_RIGHT, false);
 		
 		// No divider is drawn under the last line.
 		if (n<num_lines-1)

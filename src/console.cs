@@ -657,7 +657,7 @@ public class Console : Notifier
 	void render_p() {
 		
 		if (show_fps > 0) {
-			HUD.me.draw_string(Screen.width - 70, 2, fps_counter.fps_str, C.me.yellow_100, 528384u);
+			HUD.me.draw_string(Screen.width - 70, 2, fps_counter.fps_str, C.me.yellow_100, HUD.HUDF_SHADOW | HUD.HUDF_BOLD);
 		}
 		
 		if (!visible) return;
@@ -696,7 +696,7 @@ public class Console : Notifier
 		
 		if (cmdline_info != string.Empty) {
 			Rect r = new Rect(0, con_h+1, Screen.width, lh);
-			HUD.me.draw_string(r, cmdline_info,  new Color(1,1,0,0.5f), 1, false);
+			HUD.me.draw_string(r, cmdline_info,  new Color(1,1,0,0.5f), HUD.HUDF_RIGHT, false);
 		}
 		
 		int ind = display.Count-1 - display_offset;

@@ -106,12 +106,12 @@ public class  hiscores_list_handler2_t : hud_custom_list_handler_t
 
 		Loader.me.IA_flags.draw(r.x, r.y, score.ccode);
 
-        uint flags = 528384u;
+        uint flags = HUD.HUDF_SHADOW | HUD.HUDF_BOLD;
 		HUD.me.draw_string(r.x+18, r.y, score.name, color, flags);
-		HUD.me.draw_string(r, score.score, color, 528385u, false);
+		HUD.me.draw_string(r, score.score, color, HUD.HUDF_SHADOW | HUD.HUDF_BOLD | HUD.HUDF_RIGHT, false);
 		r.y+=15;
-		HUD.me.draw_string(r, score.time, color2, 524288u, false);
-		HUD.me.draw_string(r, score.date, color2, 524289u, false);
+		HUD.me.draw_string(r, score.time, color2, HUD.HUDF_SHADOW, false);
+		HUD.me.draw_string(r, score.date, color2, HUD.HUDF_SHADOW | HUD.HUDF_RIGHT, false);
 
 		if (n<num_lines-1)
 		{

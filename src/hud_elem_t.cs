@@ -105,7 +105,7 @@ public hud_elem_t(HUD_ELEM _type, C.H _id, int x, int y, int w, int h, string _l
 	r = new Rect(x, y, w, h);
 
 	// Load cached textures
-	if((flags & 0x01000000u) != 0) {
+	if((flags & HUD.HUDF_TEXTURE) != 0) {
 		texture = Resources.Load("objects/common/" + label, typeof(Texture)) as Texture;	
 	}
 
@@ -120,11 +120,11 @@ public hud_elem_t(HUD_ELEM _type, C.H _id, int x, int y, int w, int h, string _l
 		Debug.LogError("*** zero notifier in hud elem");
 
 	if(type == HUD_ELEM.CHECK_BOX) {
-		flags |= 0x0C000000u;
+		flags |= HUD.HUDF_ACT_AS_BUTTON | HUD.HUDF_TOUCH_CAPTURE;
 	}
 
 	if(this.type == HUD_ELEM.BUTTON) {
-		flags |= 0x0C000006u;
+		flags |= HUD.HUDF_ACT_AS_BUTTON | HUD.HUDF_TOUCH_CAPTURE | HUD.HUDF_CENTER | HUD.HUDF_MIDDLE;
 		handler = new hud_btn_handler_t();
 		handler.el = this;
 	}
@@ -155,6 +155,6 @@ public virtual bool is_interactive() {
 		type == HUD_ELEM.CHECK_BOX ||
 		type == HUD_ELEM.CUSTOM_ELEM ||
 		type == HUD_ELEM.CUSTOM_LIST || 
-		0 != (flags & 0x04000000u);
+		0 != (flags & HUD.HUDF_TOUCH_CAPTURE);
 }
 }

@@ -105,15 +105,15 @@ public override void render_button(HUD.BTN_STATE state, hud_elem_t el) {
 	// A label containing '|' is drawn as two lines in the upper and lower halves; text after a
 	// second '|' is dropped.
 	if(-1 == el.label.IndexOf('|')) {
-		HUD.me.draw_string(el.r, el.label, tc, el.flags | 0x80000u, false);
+		HUD.me.draw_string(el.r, el.label, tc, el.flags | HUD.HUDF_SHADOW, false);
 	} else {
 		string[] ss = el.label.Split('|');
 		Rect rr = el.r;
 		rr.height /= 2;
-		HUD.me.draw_string(rr, ss[0], tc, 0x8100Au, false);
+		HUD.me.draw_string(rr, ss[0], tc, HUD.HUDF_SHADOW | HUD.HUDF_BOLD | HUD.HUDF_BOTTOM | HUD.HUDF_CENTER, false);
 		// The second line starts 2 pixels below the first half.
 		rr.y += rr.height + 2;
-		HUD.me.draw_string(rr, ss[1], tc, 0x80002u, false);
+		HUD.me.draw_string(rr, ss[1], tc, HUD.HUDF_SHADOW | HUD.HUDF_CENTER, false);
 	}
 
 	HUD.me.draw_frame(el.r, 1, HUD.me.cv_frame_color.get_color() * cs);
@@ -218,7 +218,7 @@ public override void render_button(HUD.BTN_STATE state, hud_elem_t el) {
 	// The shadow and text here ignore the element's alpha, unlike the base gradient renderer.
 	HUD.me.draw_rect(el.r.x + 3, el.r.y + 3, el.r.width, el.r.height, C.me.black_40);
 	gr[istate].draw_vertical(el.r, el.get_color());
-	HUD.me.draw_string(el.r, el.label, HUD.me.cv_mb_text_color.get_color(), el.flags | 0x80000u, false);
+	HUD.me.draw_string(el.r, el.label, HUD.me.cv_mb_text_color.get_color(), el.flags | HUD.HUDF_SHADOW, false);
 	HUD.me.draw_frame(el.r, 1, HUD.me.cv_frame_color.get_color());
 
 }

@@ -13,7 +13,7 @@ internal class specs_table_formatter_t : formatter_t
 		switch (column) {
         // Column -1 gets color2 plus flag 4096; column 0 gets color1; other columns are left as
         // they are.
-        case -1: color = color2; flags |= 4096u; break;
+        case -1: color = color2; flags |= HUD.HUDF_BOLD; break;
         case  0: color = color1; break;
 		}
 	}
