@@ -610,30 +610,30 @@ public partial class Loader : MonoBehaviour
 	{
 		switch ( text_rect_tutorial_stage ) {
 		case 6:
-			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_6w" ), 20, 30, 200, Color.yellow, 524288, C.OWNER_COMMON );
+			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_6w" ), 20, 30, 200, Color.yellow, HUD.HUDF_SHADOW, C.OWNER_COMMON );
 			show_bouncing_arrow_for_info( 1, true );
 			break;
 		case 7:
-			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_7w" ), 20, 30, 200, Color.yellow, 524288, C.OWNER_COMMON );
+			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_7w" ), 20, 30, 200, Color.yellow, HUD.HUDF_SHADOW, C.OWNER_COMMON );
 			if ( spidergrid_selected != 1 )
 				show_bouncing_arrow_for_info( 1, true );
 			break;
 		case 8:
-			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_8w" ), 20, 30, 200, Color.yellow, 524288, C.OWNER_COMMON );
+			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_8w" ), 20, 30, 200, Color.yellow, HUD.HUDF_SHADOW, C.OWNER_COMMON );
 			if ( spidergrid_selected != 1 )
 				show_bouncing_arrow_for_info( 1, true );
 			break;
 		case 10:
-			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_10w" ), 20, 30, 200, Color.yellow, 524288, C.OWNER_COMMON );
+			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_10w" ), 20, 30, 200, Color.yellow, HUD.HUDF_SHADOW, C.OWNER_COMMON );
 			break;
 		case 11:
-			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_11w" ), 20, 30, 200, Color.yellow, 524288, C.OWNER_COMMON );
+			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_11w" ), 20, 30, 200, Color.yellow, HUD.HUDF_SHADOW, C.OWNER_COMMON );
 			break;
 		case 12:
-			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_12w" ), 20, 30, 200, Color.yellow, 524288, C.OWNER_COMMON );
+			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_12w" ), 20, 30, 200, Color.yellow, HUD.HUDF_SHADOW, C.OWNER_COMMON );
 			break;
 		case 13:
-			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_13w" ), 20, 30, 200, Color.yellow, 524288, C.OWNER_COMMON );
+			HUD.me.add_text_rect( C.H.TUTORIAL_WAIT_TEXT, HUD.me.get_string( "mb_tutorial_13w" ), 20, 30, 200, Color.yellow, HUD.HUDF_SHADOW, C.OWNER_COMMON );
 			if ( spidergrid_selected != 6 )
 				show_bouncing_arrow_for_info( 6, true );
 			break;

@@ -184,7 +184,7 @@ public partial class Loader : MonoBehaviour
 
 		// background
 		HUD.me.add_gradient(C.H.AUTO_ID, w1, tinfo_h, w - w1, h - tinfo_h - 20, cat_gradient, 0u, C.OWNER_CATALOGUE);
-		HUD.me.add_rect(C.H.AUTO_ID, 0, tinfo_h, w1, Screen.height - tinfo_h - 20, cv_panel_color, 134217728u, C.OWNER_CATALOGUE);
+		HUD.me.add_rect(C.H.AUTO_ID, 0, tinfo_h, w1, Screen.height - tinfo_h - 20, cv_panel_color, HUD.HUDF_ACT_AS_BUTTON, C.OWNER_CATALOGUE);
 
 		vertical_bevel_left(w1, tinfo_h, Screen.height - 20 - tinfo_h, C.OWNER_CATALOGUE);
 
@@ -272,7 +272,7 @@ public partial class Loader : MonoBehaviour
 
 		// manufacturer icon
 		hud_elem_t el;
-		el = HUD.me.add_image2(C.H.AUTO_ID, 4, 4, manufact_arr, mi.manufact_image(), 134217728u, C.OWNER_MODEL_INFO);
+		el = HUD.me.add_image2(C.H.AUTO_ID, 4, 4, manufact_arr, mi.manufact_image(), HUD.HUDF_ACT_AS_BUTTON, C.OWNER_MODEL_INFO);
 		el.f_color_hover = Color.white;
 
 		// flags highlight - optimization & compatibility with UnityWeb
@@ -448,7 +448,7 @@ public partial class Loader : MonoBehaviour
 
 	void configure_purchases()
 	{
-		bool ok = HUD.me.begin_box("mb_purchases_title", new string[] { "b_close" }, 0x400000, C.OWNER_PURCHASES, 400);
+		bool ok = HUD.me.begin_box("mb_purchases_title", new string[] { "b_close" }, HUD.HUDF_MSG_BOX, C.OWNER_PURCHASES, 400);
 
 		if (!ok)
 		{
@@ -521,7 +521,7 @@ public partial class Loader : MonoBehaviour
 		string type = inf.is_shooting_range() ? "shooting" : "model";
 
 		string name = HUD.me.find_first_by_owner(C.OWNER_CATALOGUE) != null ? "cat_mb_new_" + type : "mb_new_" + type;
-		bool ok = HUD.me.begin_box(name, news_dialog_buttons(), 0x400000, C.OWNER_NEW_MODEL, 400);
+		bool ok = HUD.me.begin_box(name, news_dialog_buttons(), HUD.HUDF_MSG_BOX, C.OWNER_NEW_MODEL, 400);
 		if (!ok)
 		{
 			return;
@@ -637,31 +637,31 @@ public partial class Loader : MonoBehaviour
 
 	private void configure_register()
 	{
-		HUD.me.begin_box("register_title", new string[] { "reg_b_register", "reg_b_cancel" }, 4194304u, C.OWNER_REGISTER, 400);
+		HUD.me.begin_box("register_title", new string[] { "reg_b_register", "reg_b_cancel" }, HUD.HUDF_MSG_BOX, C.OWNER_REGISTER, 400);
 		HUD.me.box.body_border_y *= 3;
 
 		int cy = 0;
 
-		hud_elem_t s1 = HUD.me.add_label(C.H.AUTO_ID, 0, cy, -1, -1, "reg_name", HUD.me.box.text_color, 0x80000u, HUD.me.get_curr_modal());
-		hud_elem_t s2 = HUD.me.add_label(C.H.AUTO_ID, 0, HUD.me.box.inc_y(ref cy), -1, -1, "reg_email", HUD.me.box.text_color, 0x80000u, HUD.me.get_curr_modal());
-		hud_elem_t s3 = HUD.me.add_label(C.H.AUTO_ID, 0, HUD.me.box.inc_y(ref cy), -1, -1, "reg_pass1", HUD.me.box.text_color, 0x80000u, HUD.me.get_curr_modal());
-		hud_elem_t s4 = HUD.me.add_label(C.H.AUTO_ID, 0, HUD.me.box.inc_y(ref cy), -1, -1, "reg_pass2", HUD.me.box.text_color, 0x80000u, HUD.me.get_curr_modal());
+		hud_elem_t s1 = HUD.me.add_label(C.H.AUTO_ID, 0, cy, -1, -1, "reg_name", HUD.me.box.text_color, HUD.HUDF_SHADOW, HUD.me.get_curr_modal());
+		hud_elem_t s2 = HUD.me.add_label(C.H.AUTO_ID, 0, HUD.me.box.inc_y(ref cy), -1, -1, "reg_email", HUD.me.box.text_color, HUD.HUDF_SHADOW, HUD.me.get_curr_modal());
+		hud_elem_t s3 = HUD.me.add_label(C.H.AUTO_ID, 0, HUD.me.box.inc_y(ref cy), -1, -1, "reg_pass1", HUD.me.box.text_color, HUD.HUDF_SHADOW, HUD.me.get_curr_modal());
+		hud_elem_t s4 = HUD.me.add_label(C.H.AUTO_ID, 0, HUD.me.box.inc_y(ref cy), -1, -1, "reg_pass2", HUD.me.box.text_color, HUD.HUDF_SHADOW, HUD.me.get_curr_modal());
 		int mx_w = 10 + (int)Mathf.Max(Mathf.Max(s1.r.width, s2.r.width), Mathf.Max(s3.r.width, s4.r.width));
 
 		int rx = 400 - mx_w;
 		cy = 0;
-		reg_name_el = new hud_elem_t(HUD_ELEM.TEXT_FIELD, C.H.AUTO_ID, mx_w, cy, rx, -1, reg_name_str, 536870912u, HUD.me.get_curr_modal());
+		reg_name_el = new hud_elem_t(HUD_ELEM.TEXT_FIELD, C.H.AUTO_ID, mx_w, cy, rx, -1, reg_name_str, HUD.HUDF_LOGIN_BOX, HUD.me.get_curr_modal());
 		HUD.me.add_elem(reg_name_el);
-		reg_email_el = new hud_elem_t(HUD_ELEM.TEXT_FIELD, C.H.AUTO_ID, mx_w, HUD.me.box.inc_y(ref cy), rx, -1, reg_email_str, 536870912u, HUD.me.get_curr_modal());
+		reg_email_el = new hud_elem_t(HUD_ELEM.TEXT_FIELD, C.H.AUTO_ID, mx_w, HUD.me.box.inc_y(ref cy), rx, -1, reg_email_str, HUD.HUDF_LOGIN_BOX, HUD.me.get_curr_modal());
 		HUD.me.add_elem(reg_email_el);
-		reg_pass_el = new hud_elem_t(HUD_ELEM.PASS_FIELD, C.H.AUTO_ID, mx_w, HUD.me.box.inc_y(ref cy), rx, -1, reg_pass_str, 536870912u, HUD.me.get_curr_modal());
+		reg_pass_el = new hud_elem_t(HUD_ELEM.PASS_FIELD, C.H.AUTO_ID, mx_w, HUD.me.box.inc_y(ref cy), rx, -1, reg_pass_str, HUD.HUDF_LOGIN_BOX, HUD.me.get_curr_modal());
 		HUD.me.add_elem(reg_pass_el);
-		reg_pass_el2 = new hud_elem_t(HUD_ELEM.PASS_FIELD, C.H.AUTO_ID, mx_w, HUD.me.box.inc_y(ref cy), rx, -1, reg_pass2_str, 536870912u, HUD.me.get_curr_modal());
+		reg_pass_el2 = new hud_elem_t(HUD_ELEM.PASS_FIELD, C.H.AUTO_ID, mx_w, HUD.me.box.inc_y(ref cy), rx, -1, reg_pass2_str, HUD.HUDF_LOGIN_BOX, HUD.me.get_curr_modal());
 		HUD.me.add_elem(reg_pass_el2);
 
 		HUD.me.focused_control = reg_name_el;
 
-		reg_check_el = new hud_elem_t(HUD_ELEM.CHECK_BOX, C.H.SUBSCRIBE, mx_w - 4, HUD.me.box.inc_y(ref cy), -1, -1, "reg_subscribe", 537395200u, HUD.me.get_curr_modal());
+		reg_check_el = new hud_elem_t(HUD_ELEM.CHECK_BOX, C.H.SUBSCRIBE, mx_w - 4, HUD.me.box.inc_y(ref cy), -1, -1, "reg_subscribe", HUD.HUDF_LOGIN_BOX | HUD.HUDF_SHADOW, HUD.me.get_curr_modal());
 		reg_check_el.check = true;
 		reg_check_el.f_color = HUD.me.box.text_color;
 		HUD.me.add_elem(reg_check_el);
@@ -771,7 +771,7 @@ public class friend_handler_t : hud_handler_t
 		if (curr)
 		{
 			textcolor = Color.white;
-			f |= 4096u;
+			f |= HUD.HUDF_BOLD;
 		}
 		GUI.color = textcolor;
 		GUI.DrawTexture(r, t);
@@ -796,7 +796,7 @@ public class friend_handler_t : hud_handler_t
 		HUD.me.draw_string(el.r.x, el.r.y, text, tc, f);
 		r = el.r;
 		r.y += r.height - 13;
-		HUD.me.draw_string(r, sc, tc, f | 1u, false);
+		HUD.me.draw_string(r, sc, tc, f | HUD.HUDF_RIGHT, false);
 	}
 
 	public override void handle_press()

@@ -1013,12 +1013,12 @@ public partial class Loader : MonoBehaviour {
 	//-----------------------------------------------------------------------------
 
 	public void add_top_panel(int height, uint owner, cvar_t c) {
-		HUD.me.add_rect(C.H.AUTO_ID, 0, 0, Screen.width, height, c, 0x08000000, owner);
+		HUD.me.add_rect(C.H.AUTO_ID, 0, 0, Screen.width, height, c, HUD.HUDF_ACT_AS_BUTTON, owner);
 		horiz_bevel_bottom(0, height - 1, Screen.width, owner);
 	}
 
 	public void add_bottom_panel(int height, uint owner, cvar_t c) {
-		HUD.me.add_rect(C.H.AUTO_ID, 0, Screen.height - height, Screen.width, height, c, 0x08000000, owner);
+		HUD.me.add_rect(C.H.AUTO_ID, 0, Screen.height - height, Screen.width, height, c, HUD.HUDF_ACT_AS_BUTTON, owner);
 		horiz_bevel_top(0, Screen.height - height, Screen.width, owner);
 	}
 

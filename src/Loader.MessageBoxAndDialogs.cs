@@ -452,14 +452,14 @@ public partial class Loader : MonoBehaviour
 
 	public void configure_cat_search()
 	{
-		if( !HUD.me.begin_box( "cat_search_title", new string[]{ "cat_b_search", "b_cancel" }, 0x400000, C.OWNER_CAT_SEARCH, 400 ) )
+		if( !HUD.me.begin_box( "cat_search_title", new string[]{ "cat_b_search", "b_cancel" }, HUD.HUDF_MSG_BOX, C.OWNER_CAT_SEARCH, 400 ) )
 			return;
 		
 		HUD.me.box.mb_width = 400;
 
-		hud_elem_t label = HUD.me.add_label( C.H.AUTO_ID, 0, 0, 0, 0, "cat_search_prompt", HUD.me.box.text_color, 0x880000, C.OWNER_CAT_SEARCH );
-		hud_elem_t field = HUD.me.add_text_field( C.H.CAT_SEARCH_FIELD, 0, (int)label.r.height + 5, HUD.me.box.mb_width, 20, "", Color.white, 0x800000, C.OWNER_CAT_SEARCH );
-		HUD.me.add_label( C.H.AUTO_ID, 0, (int)label.r.height + 25, 0, 10, " ", HUD.me.box.text_color, 0x880000, C.OWNER_CAT_SEARCH );
+		hud_elem_t label = HUD.me.add_label( C.H.AUTO_ID, 0, 0, 0, 0, "cat_search_prompt", HUD.me.box.text_color, HUD.HUDF_INPUT_BOX | HUD.HUDF_SHADOW, C.OWNER_CAT_SEARCH );
+		hud_elem_t field = HUD.me.add_text_field( C.H.CAT_SEARCH_FIELD, 0, (int)label.r.height + 5, HUD.me.box.mb_width, 20, "", Color.white, HUD.HUDF_INPUT_BOX, C.OWNER_CAT_SEARCH );
+		HUD.me.add_label( C.H.AUTO_ID, 0, (int)label.r.height + 25, 0, 10, " ", HUD.me.box.text_color, HUD.HUDF_INPUT_BOX | HUD.HUDF_SHADOW, C.OWNER_CAT_SEARCH );
 		
 		HUD.me.focused_control = field;
 		
@@ -480,17 +480,17 @@ public partial class Loader : MonoBehaviour
 
 	public void configure_settings()
 	{
-		if( !HUD.me.begin_box( "sett_title", new string[]{ "b_save", "b_cancel" }, 0x400000, C.OWNER_SETTINGS, 400 ) )
+		if( !HUD.me.begin_box( "sett_title", new string[]{ "b_save", "b_cancel" }, HUD.HUDF_MSG_BOX, C.OWNER_SETTINGS, 400 ) )
 			return;
 
 		HUD.me.box.mb_width = 400;
 		HUD.me.box.body_border_x *= 2;
 		HUD.me.box.body_border_y *= 2;
 
-		sett_fullscreen   		= new hud_elem_t( HUD_ELEM.CHECK_BOX, C.H.AUTO_ID, 0,  0, -1, -1, "sett_fullscreen"  , 0x80000, C.OWNER_SETTINGS ); sett_fullscreen  .check = Screen.fullScreen; sett_fullscreen.f_color = HUD.me.box.text_color; HUD.me.add_elem( sett_fullscreen   );
-		sett_autofocus    		= new hud_elem_t( HUD_ELEM.CHECK_BOX, C.H.AUTO_ID, 0, 25, -1, -1, "sett_autofocus"   , 0x80000, C.OWNER_SETTINGS ); sett_autofocus  .check = cv_autofocus.get_int() != 0; sett_autofocus.f_color = HUD.me.box.text_color; HUD.me.add_elem( sett_autofocus    );
-		sett_playsounds	 		= new hud_elem_t( HUD_ELEM.CHECK_BOX, C.H.AUTO_ID, 0, 50, -1, -1, "sett_playsounds"  , 0x80000, C.OWNER_SETTINGS ); sett_playsounds .check = HUD.me.cv_playsounds.get_int() != 0; sett_playsounds.f_color = HUD.me.box.text_color; HUD.me.add_elem( sett_playsounds 	);
-		sett_playmusic   		= new hud_elem_t( HUD_ELEM.CHECK_BOX, C.H.AUTO_ID, 0, 75, -1, -1, "sett_playmusic"   , 0x80000, C.OWNER_SETTINGS ); sett_playmusic  .check = HUD.me.cv_playmusic.get_int() != 0; sett_playmusic.f_color = HUD.me.box.text_color; HUD.me.add_elem( sett_playmusic    );
+		sett_fullscreen   		= new hud_elem_t( HUD_ELEM.CHECK_BOX, C.H.AUTO_ID, 0,  0, -1, -1, "sett_fullscreen"  , HUD.HUDF_SHADOW, C.OWNER_SETTINGS ); sett_fullscreen  .check = Screen.fullScreen; sett_fullscreen.f_color = HUD.me.box.text_color; HUD.me.add_elem( sett_fullscreen   );
+		sett_autofocus    		= new hud_elem_t( HUD_ELEM.CHECK_BOX, C.H.AUTO_ID, 0, 25, -1, -1, "sett_autofocus"   , HUD.HUDF_SHADOW, C.OWNER_SETTINGS ); sett_autofocus  .check = cv_autofocus.get_int() != 0; sett_autofocus.f_color = HUD.me.box.text_color; HUD.me.add_elem( sett_autofocus    );
+		sett_playsounds	 		= new hud_elem_t( HUD_ELEM.CHECK_BOX, C.H.AUTO_ID, 0, 50, -1, -1, "sett_playsounds"  , HUD.HUDF_SHADOW, C.OWNER_SETTINGS ); sett_playsounds .check = HUD.me.cv_playsounds.get_int() != 0; sett_playsounds.f_color = HUD.me.box.text_color; HUD.me.add_elem( sett_playsounds 	);
+		sett_playmusic   		= new hud_elem_t( HUD_ELEM.CHECK_BOX, C.H.AUTO_ID, 0, 75, -1, -1, "sett_playmusic"   , HUD.HUDF_SHADOW, C.OWNER_SETTINGS ); sett_playmusic  .check = HUD.me.cv_playmusic.get_int() != 0; sett_playmusic.f_color = HUD.me.box.text_color; HUD.me.add_elem( sett_playmusic    );
 
 		List< string > lang_list = new List< string >();
 		
@@ -523,7 +523,7 @@ public partial class Loader : MonoBehaviour
 	{
 		// The title and buttons depend on whose account is shown: edit and purchases appear only
 		// for the player's own non-social account.
-		if( !HUD.me.begin_box( HUD.me.get_string( "acc_title" ) + " '" + acc_info().name + "'", SN == null && curr_friend_id < 0 ? new string[]{ "acc_edit_account", "acc_purchases", "b_close" } : new string[]{ "b_close" }, 0x400000, C.OWNER_ACCOUNT, 400 ) )
+		if( !HUD.me.begin_box( HUD.me.get_string( "acc_title" ) + " '" + acc_info().name + "'", SN == null && curr_friend_id < 0 ? new string[]{ "acc_edit_account", "acc_purchases", "b_close" } : new string[]{ "b_close" }, HUD.HUDF_MSG_BOX, C.OWNER_ACCOUNT, 400 ) )
 			return;
 
 		account_shown = true;
@@ -749,7 +749,7 @@ public partial class Loader : MonoBehaviour
 		C.H[] buy = new C.H[]{ C.H.BUY_EXP_1, C.H.BUY_CR_1, C.H.BUY_EXP_2, C.H.BUY_CR_2, C.H.BUY_EXP_3, C.H.BUY_CR_3, C.H.BUY_EXP_4, C.H.BUY_MAP, C.H.BUY_LIFETIME };
 		string[] name = new string[]{ "b_buy_exp_1", "b_buy_cr_1", "b_buy_exp_2", "b_buy_cr_2", "b_buy_exp_3", "b_buy_cr_3", "b_buy_exp_4", "b_buy_map", "b_buy_lifetime" };
 		
-		if( !HUD.me.begin_box( HUD.me.get_string( "shop_title" ), new string[]{ "b_close" }, 0x400000, C.OWNER_STORE, 400 ) )
+		if( !HUD.me.begin_box( HUD.me.get_string( "shop_title" ), new string[]{ "b_close" }, HUD.HUDF_MSG_BOX, C.OWNER_STORE, 400 ) )
 			return;
 
 		int dy = 0;

@@ -34,10 +34,10 @@ public partial class Loader : MonoBehaviour
 				if ( tell_points < 100)
 					tell_points = 100;
 				string tt = string.Format( HUD.me.get_string( "b_tell"), tell_points);
-				HUD.me.begin_box( label, new string[]{ "b_close"}, 4194304u, C.OWNER_PRIZE_FOR_POST);
+				HUD.me.begin_box( label, new string[]{ "b_close"}, HUD.HUDF_MSG_BOX, C.OWNER_PRIZE_FOR_POST);
 				Vector2 sz = HUD.me.box.body_text( t);
 				Console.echo( "HUD.me.box.mb_width = " + HUD.me.box.mb_width);
-				hud_elem_t btn = HUD.me.add_button( C.H.TELL, 5, (int)sz.y, (int)(sz.x - 10), 40, tt, 4194304u, C.OWNER_PRIZE_FOR_POST);
+				hud_elem_t btn = HUD.me.add_button( C.H.TELL, 5, (int)sz.y, (int)(sz.x - 10), 40, tt, HUD.HUDF_MSG_BOX, C.OWNER_PRIZE_FOR_POST);
 				HUD.me.add_label( C.H.AUTO_ID, 0, (int)(btn.r.y + btn.r.height), 10, 15, string.Empty, Color.white, 0, C.OWNER_PRIZE_FOR_POST);
 				btn.hud_renderer = HUD.me.mb_green_buttons_renderer;
 				HUD.me.end_box();

@@ -97,10 +97,10 @@ public class Loader_Notifier : Notifier {
                 // The state stack is printed only in the editor or in debug mode.
                 if (Application.isEditor || Loader.me.get_is_debug()) {
                     int ty = 20;
-                    HUD.me.draw_string(2, ty, Loader.me.get_state().ToString(), C.me.white_100, 0x80000u);
+                    HUD.me.draw_string(2, ty, Loader.me.get_state().ToString(), C.me.white_100, HUD.HUDF_SHADOW);
                     ty += 20;
                     foreach (Loader.LS ls in Loader.me.LS_stack) {
-                        HUD.me.draw_string(2, ty, ls.ToString(), C.me.white_100, 0x80000u);
+                        HUD.me.draw_string(2, ty, ls.ToString(), C.me.white_100, HUD.HUDF_SHADOW);
                         ty += 20;
                     }
                 }
@@ -199,7 +199,7 @@ public class loader_hud_renderer_1_t : hud_renderer_t {
             }
         }
         // Bit 0x2 is cleared from the element flags before drawing text.
-        uint flags = el.flags & ~0x2u;
+        uint flags = el.flags & ~HUD.HUDF_CENTER;
         Color text_color = ((int) state == 0) ? C.me.white_65 : Color.white;
         bool disabled = ((el.user_flags & E_USER_FLAGS.DISABLED) != 0);
         if (disabled) {
@@ -212,7 +212,7 @@ public class loader_hud_renderer_1_t : hud_renderer_t {
             boiler_t b = (boiler_t) el.user_cargo;
             b.update(M.delta_time());
             b.render(gr_boiler);
-            flags |= 0x80000u;
+            flags |= HUD.HUDF_SHADOW;
             text_color = Color.white;
         }
         switch (state) {
@@ -245,10 +245,10 @@ public class loader_hud_renderer_1_t : hud_renderer_t {
         if (el.label.Contains("|")) {
             string[] l2 = el.label.Split('|');
             rr.height = rr.height / 2;
-            flags = flags & ~0xFu;
-            HUD.me.draw_string(rr, l2[0].ToUpper(), text_color, flags | 0x8u);
+            flags = flags & ~HUD.HUDF_ALIGN_MASK;
+            HUD.me.draw_string(rr, l2[0].ToUpper(), text_color, flags | HUD.HUDF_BOTTOM);
             rr.y += rr.height;
-            HUD.me.draw_string(rr, l2[1], text_color, (flags & ~0x7C000u) | 0x8000u);
+            HUD.me.draw_string(rr, l2[1], text_color, (flags & ~HUD.HUDF_FONT_SIZE_MASK) | HUD.HUDF_SMALL);
         } else {
             HUD.me.draw_string(rr, el.label.ToUpper(), text_color, flags);
         }
@@ -378,7 +378,7 @@ public class loader_news_renderer_t : hud_renderer_t {
         Rect r = el.r;
         string l1 = el.label;
         string l2 = string.Empty;
-        uint f = 0x4u;
+        uint f = HUD.HUDF_MIDDLE;
         // A two-part label halves the line height and switches the first line's flag from 0x4 to
         // 0x8.
         if (l1.Contains("|")) {
@@ -386,11 +386,11 @@ public class loader_news_renderer_t : hud_renderer_t {
             l1 = l[0];
             l2 = l[1];
             r.height *= 0.5f;
-            f = 0x8u;
+            f = HUD.HUDF_BOTTOM;
         }
         Color text_color = (si == 0) ? C.me.white_90 : Color.white;
         text_color.a *= el.f_color.a;
-        HUD.me.draw_string(r, l1, text_color, f | 0x2u | 0x80000u | 0x1000u);
+        HUD.me.draw_string(r, l1, text_color, f | HUD.HUDF_CENTER | HUD.HUDF_SHADOW | HUD.HUDF_BOLD);
         if (l2 != string.Empty) {
             r.y += r.height;
             HUD.me.draw_string(r, l2, text_color, 0x88006u);
