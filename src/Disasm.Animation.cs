@@ -754,7 +754,7 @@ public partial class Disasm : BasicGame
 
     private void enable_xray(bool enable)
     {
-        M.SET_FLAG(ref state_flags, 2u, enable);
+        M.SET_FLAG(ref state_flags, C.DISASM_STATE_XRAY, enable);
 
         filter_operate_meshes();
 

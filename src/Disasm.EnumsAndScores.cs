@@ -172,13 +172,13 @@ public class hiscores_list_handler_t : hud_custom_list_handler_t
         Disasm.me.IA_flags.draw( r.x, r.y, score.ccode );
         
         // The name starts 18 px in, after the country flag drawn at the line's left edge.
-        HUD.me.draw_string( r.x + 18, r.y, score.name, main_color, 528384 /*left,top*/ );
+        HUD.me.draw_string( r.x + 18, r.y, score.name, main_color, HUD.HUDF_SHADOW | HUD.HUDF_BOLD /*left,top*/ );
 
 
         // Keeps 30 px on the right for the platform icon. The same 30 px are added back for the
         // separator at the bottom.
         r.width -= 30;
-        HUD.me.draw_string( r, score.score_s, main_color, 528385 /*right,top*/ );
+        HUD.me.draw_string( r, score.score_s, main_color, HUD.HUDF_SHADOW | HUD.HUDF_BOLD | HUD.HUDF_RIGHT /*right,top*/ );
 
         if ( score.platform_i >= 0 )
         {
@@ -189,8 +189,8 @@ public class hiscores_list_handler_t : hud_custom_list_handler_t
 
         // The second row, with time and date, sits 15 px below the name row.
         r.y += 15;
-        HUD.me.draw_string( r, score.time, hints_color, 524288 /*left,bot*/ );
-        HUD.me.draw_string( r, score.date, hints_color, 524289 /*right,bot*/ );
+        HUD.me.draw_string( r, score.time, hints_color, HUD.HUDF_SHADOW /*left,bot*/ );
+        HUD.me.draw_string( r, score.date, hints_color, HUD.HUDF_SHADOW | HUD.HUDF_RIGHT /*right,bot*/ );
 
         
 

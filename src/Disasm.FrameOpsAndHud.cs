@@ -74,7 +74,7 @@ public partial class Disasm: BasicGame
 				if ((flags & 131072u) != 0) {
 					break;
 				}
-				if ((state_flags & 2u) != 0) {
+				if ((state_flags & C.DISASM_STATE_XRAY) != 0) {
 					break;
 				}
 				if (seq.is_revolver() && cyl.is_empty_chamber()) {
@@ -499,15 +499,15 @@ public partial class Disasm: BasicGame
 	public void print_slowdown_btn() {
 		string label = HUD.me.get_string("b_slow");
 		bool slow = false;
-		if ((state_flags & 1u) != 0) {
+		if ((state_flags & C.DISASM_STATE_SLOW) != 0) {
 			label += " x2";
 			slow = true;
 		}
-		else if ((state_flags & 4u) != 0) {
+		else if ((state_flags & C.DISASM_STATE_SLOW2) != 0) {
 			label += " x10";
 			slow = true;
 		}
-		else if ((state_flags & 8u) != 0) {
+		else if ((state_flags & C.DISASM_STATE_SLOW3) != 0) {
 			label += " x50";
 			slow = true;
 		}
@@ -518,7 +518,7 @@ public partial class Disasm: BasicGame
 	public void print_xray4_btn() {
 		string label = HUD.me.get_string("b_xray");
 		Color c = HUD.me.default_color;
-		if ((state_flags & 2u) != 0) {
+		if ((state_flags & C.DISASM_STATE_XRAY) != 0) {
 			label += (" " + xray_level);
 			c = Color.green;
 		}
@@ -550,10 +550,10 @@ public partial class Disasm: BasicGame
 				HUD.me.set_elem_color(C.H.BTN_MULTIHINT, (state_flags & C.GAME_STATE_ONEPART) != 0 ? Color.yellow : HUD.me.default_color);
 
 				HUD.me.set_elem_color(C.H.BTN_CASUAL, casual_mode ? Color.green :HUD.me.default_color);
-				HUD.me.set_elem_color(C.H.BTN_XRAY, (state_flags & 2u) != 0 ? Color.green : HUD.me.default_color);
+				HUD.me.set_elem_color(C.H.BTN_XRAY, (state_flags & C.DISASM_STATE_XRAY) != 0 ? Color.green : HUD.me.default_color);
 
 				HUD.me.set_elem_color(C.H.BTN_BACK, can_revert_action() ? HUD.me.default_color : new Color(1, 1, 1, 0.5f));
-				HUD.me.set_elem_color(C.H.BTN_LABELS, (flags2 & 8u) != 0 ? Color.cyan : HUD.me.default_color);
+				HUD.me.set_elem_color(C.H.BTN_LABELS, (flags2 & C.DISASM2_LABELS) != 0 ? Color.cyan : HUD.me.default_color);
 
 				HUD.me.show_elem(C.H.BTN_ACTIVATE, can_activate_current || (curr_mesh != null && g_mode == GAMEMODE.SUPER_GAME));
 				HUD.me.show_elem(C.H.BTN_CLEAR, curr_mesh != null);
@@ -657,7 +657,7 @@ public partial class Disasm: BasicGame
 					// fire mode label
 					string fire_mode_str = (flags & 536870912u) != 0 ? "Fire:Burst" : (flags & 524288u) != 0 ? "Fire:Auto" : "Fire:Single";
 					HUD.me.set_elem_label(C.H.BTN_OP_AUTO, HUD.me.get_string(fire_mode_str));
-					HUD.me.set_elem_color(C.H.BTN_CUTAWAY, ((state_flags & 256u) != 0) ? Color.red : HUD.me.default_color);
+					HUD.me.set_elem_color(C.H.BTN_CUTAWAY, ((state_flags & C.DISASM_STATE_CUTAWAY) != 0) ? Color.red : HUD.me.default_color);
 
 					if (do_configure_marks) {
 						configure_marks();

@@ -148,7 +148,7 @@ public partial class Disasm : BasicGame
 
                         if(seq.is_revolver()) {
                             // Clearing bit 2 lets the revolver be cocked again.
-                            flags2 &= ~(1u << 2);                                           // revolver est acceptable a nouveau pour cock
+                            flags2 &= ~C.DISASM2_REV_COCKED;                                           // revolver est acceptable a nouveau pour cock
                             finish_cylinder_rotation();
                             configure_hud_elems(false);
                         }
@@ -160,7 +160,7 @@ public partial class Disasm : BasicGame
 
                     case C.CODE.UNLOAD_FINISHED:
 
-                        flags &= ~(1u << 3);
+                        flags &= ~C.GAME_FLAG_BLOCK_HUD;
                         show_bullets(false);
 
                         if((state_flags & C.DISASM_STATE_AUTOHINT) != 0) {
@@ -184,7 +184,7 @@ public partial class Disasm : BasicGame
                         // Bit 2 of flags2 marks the revolver as cocked; it blocks another cock,
                         // shuffle or reload, lets fire proceed when shuffle marking is set, and is
                         // cleared again when firing finishes.
-                        flags2 |= 4;                                    // cock ok
+                        flags2 |= C.DISASM2_REV_COCKED;                                    // cock ok
                         // Each completed cock advances the chamber index by one, wrapping at the
                         // cylinder's bullet count.
                         cyl.pos = (cyl.pos + 1) % seq.get_max_bullets();
@@ -200,7 +200,7 @@ public partial class Disasm : BasicGame
 
                     case C.CODE.CRANE_CLOSE_FINISHED:
 
-                        flags2 &= ~2u;
+                        flags2 &= ~C.DISASM2_CYL_SHUFFLE;
                         configure_hud_elems(false);
                     break;
                 }
@@ -868,7 +868,7 @@ public partial class Disasm : BasicGame
         }
 
         // Bit 1 of flags2 is set while the crane is open and the cylinder is being shuffled.
-        if((flags2 & (1u << 1)) != 0) {
+        if((flags2 & C.DISASM2_CYL_SHUFFLE) != 0) {
             return true;
         }
 
@@ -879,7 +879,7 @@ public partial class Disasm : BasicGame
         if(is_transport_state())
             return false;
 
-        if((flags2 & (1 << 2)) != 0) {
+        if((flags2 & C.DISASM2_REV_COCKED) != 0) {
             return false;
         }
 
@@ -890,7 +890,7 @@ public partial class Disasm : BasicGame
         if(is_transport_state())
             return false;
 
-        if((flags2 & (1 << 2)) != 0) {
+        if((flags2 & C.DISASM2_REV_COCKED) != 0) {
             return false;
         }
 
@@ -901,7 +901,7 @@ public partial class Disasm : BasicGame
         if(is_transport_state())
             return false;
 
-        if((flags2 & (1 << 2)) != 0) {
+        if((flags2 & C.DISASM2_REV_COCKED) != 0) {
             return false;
         }
 
@@ -927,7 +927,7 @@ public partial class Disasm : BasicGame
         if(seq.is_revolver()) {
             // With shuffle marking, the revolver fires only after it has been cocked.
             if((seq.info_flags2 & C.GF2_REV_NO_SHUFFLE) != 0) {
-                return ((flags2 & (1 << 2)) != 0);
+                return ((flags2 & C.DISASM2_REV_COCKED) != 0);
             }
             return true;
         }

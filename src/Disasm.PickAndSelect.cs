@@ -131,7 +131,7 @@ public partial class Disasm: BasicGame
 		cyl.reset();
 
 		state_flags = 0;
-		flags2 &= ~(2u | 8u);
+		flags2 &= ~(C.DISASM2_CYL_SHUFFLE | C.DISASM2_LABELS);
 		detach_frame = 0;
 		num_hints.set_val(0);
 		num_misses.set_val(0);
@@ -478,7 +478,7 @@ public partial class Disasm: BasicGame
 
 	void handle_lbutton_down()
 	{
-		if ((flags & 8u) != 0)
+		if ((flags & C.GAME_FLAG_BLOCK_HUD) != 0)
 			return;
 
 		Vector3 pos = M.mouse_pos();
@@ -564,7 +564,7 @@ public partial class Disasm: BasicGame
 
 		// Check disabled press on left button.
 		//
-		if ((flags & 8u) != 0 || has_game_event(C.CODE.UNLOAD))
+		if ((flags & C.GAME_FLAG_BLOCK_HUD) != 0 || has_game_event(C.CODE.UNLOAD))
 			return;
 
 		// Check too much camera movenet.

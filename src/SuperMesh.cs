@@ -75,7 +75,7 @@ public class SuperMesh : MonoBehaviour {
             }
             if (blink_count > 1) {
                 sm_flags &= ~SM_FLAGS.BLINK;
-                renderer.materials = get_materials((Disasm.me.is_state_flag(64u)) ? SMF_MATS_SELECTED : SMF_MATS_ORIGINAL);
+                renderer.materials = get_materials((Disasm.me.is_state_flag(C.DISASM_STATE_HOTPARTS)) ? SMF_MATS_SELECTED : SMF_MATS_ORIGINAL);
             }
         }
     }
@@ -325,7 +325,7 @@ public class SuperMesh : MonoBehaviour {
                         get_materials(SMF_MATS_ORIGINAL);
                         // State flag 2 looks like global x-ray mode: a flagged part then uses the
                         // x-ray-selected set instead of the selected one.
-                        renderer.materials = Disasm.me.is_state_flag(2u) ? get_materials(SMF_MATS_XRAY_SEL) : get_materials(SMF_MATS_SELECTED);
+                        renderer.materials = Disasm.me.is_state_flag(C.DISASM_STATE_XRAY) ? get_materials(SMF_MATS_XRAY_SEL) : get_materials(SMF_MATS_SELECTED);
                         break;
                     case SM_FLAGS.XRAY_PICK:
                         break;
@@ -342,7 +342,7 @@ public class SuperMesh : MonoBehaviour {
                 sm_flags &= ~f;
                 switch (f) {
                     case SM_FLAGS.XRAY:		// switch to original material
-                        renderer.materials = Disasm.me.is_state_flag(2u) ? get_materials(SMF_MATS_XRAY) : get_materials(SMF_MATS_ORIGINAL);
+                        renderer.materials = Disasm.me.is_state_flag(C.DISASM_STATE_XRAY) ? get_materials(SMF_MATS_XRAY) : get_materials(SMF_MATS_ORIGINAL);
                         break;
                     case SM_FLAGS.XRAY_PICK:
                         break;

@@ -42,26 +42,26 @@ public class Disasm_Notifier : Notifier {
             // Editor-only debug output of the current state and then the stack, listed from top to
             // bottom, 20 px apart.
             int y = 20;
-            HUD.me.draw_string(2, y, Disasm.me.GS.ToString(), C.me.white_100, 524288u);
+            HUD.me.draw_string(2, y, Disasm.me.GS.ToString(), C.me.white_100, HUD.HUDF_SHADOW);
             y += 20;
             for (int i = Disasm.me.GS_depth - 1; i >= 0; --i)
             {
-                HUD.me.draw_string(2, y, Disasm.me.GS_stack[i].ToString(), C.me.white_100, 524288u);
+                HUD.me.draw_string(2, y, Disasm.me.GS_stack[i].ToString(), C.me.white_100, HUD.HUDF_SHADOW);
                 y += 20;
             }
         }
 
         // Labels are drawn only when flag 8 is set and no modal window is open.
-        if (Disasm.me.is_flag2(8u) && HUD.me.get_curr_modal() <= 0)
+        if (Disasm.me.is_flag2(C.DISASM2_LABELS) && HUD.me.get_curr_modal() <= 0)
             Disasm.me.render_labels();
 
     }
 
     public override bool is_slowed_down()
     {
-        // Slow motion needs OPERATE mode, state flag 13 and the RUNNING state all together.
+        // Slow motion needs OPERATE mode, a slow-motion state flag and the RUNNING state together.
         return Disasm.me.g_mode == Disasm.GAMEMODE.OPERATE &&
-            Disasm.me.is_state_flag(13u) &&
+            Disasm.me.is_state_flag(C.DISASM_STATE_SLOW | C.DISASM_STATE_SLOW2 | C.DISASM_STATE_SLOW3) &&
             Disasm.me.GS == BasicGame.GAME_STATE.RUNNING;
     }
 }
@@ -92,7 +92,7 @@ public class disasm_hud_renderer_1_t : hud_renderer_t
         Color lc = cv_label_color.get_color();
         // Disabled buttons get their label at a quarter of the alpha.
         if (state == HUD.BTN_STATE.DISABLED) lc.a *= 0.25f;
-        HUD.me.draw_string(el.r, el.label, lc, el.flags | 524288u, false);
+        HUD.me.draw_string(el.r, el.label, lc, el.flags | HUD.HUDF_SHADOW, false);
         HUD.me.draw_frame(el.r, 1, HUD.me.cv_frame_color.get_color());
     }
 }

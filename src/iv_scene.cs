@@ -327,7 +327,7 @@ public class ivy_viewport_t : ivy_camera_t
 
 		GL.Begin(GL.LINES);
 		// The grid is drawn at half strength while state flag 2 is set.
-		float df = (Disasm.me.is_state_flag(2)) ? 0.5f : 1.0f;
+		float df = (Disasm.me.is_state_flag(C.DISASM_STATE_XRAY)) ? 0.5f : 1.0f;
 		GL.Color(df * grid_color);
 		
 		for (int i=0; i<grid_num_points; i++)
