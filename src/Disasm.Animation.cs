@@ -96,7 +96,7 @@ public partial class Disasm : BasicGame
 		
 		// Setting bit 1 of h_flags2 turns off easing, so the mesh plays linearly. The goal frame
 		// itself is never eased, which keeps the clamped endpoint exact.
-		if (!reached_goal && (info.h_flags2 & 1u) == 0)
+		if (!reached_goal && (info.h_flags2 & C.DA_MESH2_NO_SMOOTH) == 0)
 			dest_frame = M.smooth_step_r(DA_frame, info.first_frame, info.last_frame);
 
 		// Frame ops run between the previous integer frame and the eased frame, so ops on frames
@@ -116,13 +116,12 @@ public partial class Disasm : BasicGame
             uint opmask;
 
             if (forward)
-                opmask = info.h_flags & 28u;
+                opmask = info.h_flags & C.DA_MESH_FOLLOW;
             else
             {
-                // Reverse playback reads a different bit range of h_flags than forward playback
-                // does (1792 rather than 28). When none of those bits is set, DA_MESH_FOLLOW_ROT is
-                // used, and it matches no camera case.
-                opmask = info.h_flags & 1792u;
+                // Reverse playback reads the ASM_FOLLOW bits of h_flags instead of the FOLLOW bits.
+                // When none of those bits is set, DA_MESH_FOLLOW_ROT is used.
+                opmask = info.h_flags & C.DA_MESH_ASM_FOLLOW;
                 if (opmask == 0)
                     opmask = C.DA_MESH_FOLLOW_ROT;
             }
@@ -131,12 +130,12 @@ public partial class Disasm : BasicGame
             if (cv_autofocus.get_int() == 1)
                 switch (opmask)
                 {
-                    case 4: break;
-                    case 256: break;
-                    case 8: case 512:
+                    case C.DA_MESH_FOLLOW_NON: break;
+                    case C.DA_MESH_ASM_FOLLOW_NON: break;
+                    case C.DA_MESH_FOLLOW_PAN: case C.DA_MESH_ASM_FOLLOW_PAN:
                         CameraController.me.ivy_scene.set_panv(highlighted_sphere().center);
                         break;
-                    case 16: case 1024:
+                    case C.DA_MESH_FOLLOW_ROT: case C.DA_MESH_ASM_FOLLOW_ROT:
                         CameraController.me.ivy_scene.set_abs_target(highlighted_sphere().center);
                         break;
                     default: break;
@@ -201,17 +200,17 @@ public partial class Disasm : BasicGame
 				if ((m.get_sm_flags() & 8u) == 0)
 					continue;
 
-				if ((m.h_flags & 1u) == 0)
+				if ((m.h_flags & C.DA_MESH_DETACHED) == 0)
 					continue;
 
 				if (m.last_frame > m.first_frame && m.have_parent(curr_mesh))
 					continue;
 
-				m.h_flags &= ~1u;
+				m.h_flags &= ~C.DA_MESH_DETACHED;
 			}
 
 			info = get_curr_info();
-			info.h_flags &= ~1u;
+			info.h_flags &= ~C.DA_MESH_DETACHED;
             
             // detach_frame is bumped so that the h_detach_frame checks in num_detached_parts no
             // longer match parts detached in earlier steps.
@@ -258,11 +257,11 @@ public partial class Disasm : BasicGame
         MeshInfo info = curr_mesh ? get_curr_info() : null;
         // info is dereferenced here before the null check on the next line, so this line depends
         // on curr_mesh being set.
-        bool focus_arrows_only = (info.h_flags2 & 1024u) != 0 && can_activate_current;
+        bool focus_arrows_only = (info.h_flags2 & C.DA_MESH2_FOCUSARROWSONLY) != 0 && can_activate_current;
         if (info != null && !focus_arrows_only)
         {
             // если зацеплен - подсветить сам меш
-            if (info && (info.h_flags2 & 2u) != 0)
+            if (info && (info.h_flags2 & C.DA_MESH2_SOLO_BOX) != 0)
             {
                 if (update_sphere)
                     bs.resize_mesh(curr_mesh);
@@ -295,7 +294,7 @@ public partial class Disasm : BasicGame
         if (info != null && can_activate_current)
         {
             // если на шторке - подсветка стрелок
-            if ((info.h_flags & 8388608u) != 0 || focus_arrows_only)
+            if ((info.h_flags & C.DA_MESH_FOCUSARROWS) != 0 || focus_arrows_only)
             {
                 Arrow arr = is_disassembly() ? info.out_arrow : info.in_arrow;
                 if (arr != null)
@@ -373,7 +372,7 @@ public partial class Disasm : BasicGame
         List<MeshInfo> infos = new List<MeshInfo>();
         foreach (MeshInfo info in gcic_MeshInfos)
         {
-            if (chained_only && (info.h_flags2 & 512u) == 0)
+            if (chained_only && (info.h_flags2 & C.DA_MESH2_CHAINED) == 0)
                 continue;
 
             if (!MeshInfo.can_activate_mesh(info.gameObject, 0))
@@ -477,7 +476,7 @@ public partial class Disasm : BasicGame
         int dparts = 0;
 		foreach (MeshInfo info in gcic_MeshInfos)
 		{
-            if ((info.h_flags & 262144u) != 0)
+            if ((info.h_flags & C.DA_MESH_NON_DETACH) != 0)
                 continue;
             
             if (info.test_sm_flag(C.MESH_VIRTUAL))
@@ -494,7 +493,7 @@ public partial class Disasm : BasicGame
                 continue;
 
             // revert state set in highlight calc section
-			if ((info.h_flags & 1u) != 0)
+			if ((info.h_flags & C.DA_MESH_DETACHED) != 0)
 			{
                 // A flagged part counts only if it was detached in the current detach_frame, so
                 // leftovers from earlier steps are excluded.
@@ -740,7 +739,7 @@ public partial class Disasm : BasicGame
         for (SuperMesh p = sm.get_parent(); p != null && (f & exceptions) == 0; p = p.get_parent())
         {
             MeshInfo pinfo = p.GetComponent<MeshInfo>();
-            if (pinfo != null && (pinfo.h_flags2 & 2048u) != 0)	// HACK with Vals rear sight
+            if (pinfo != null && (pinfo.h_flags2 & C.DA_MESH2_XRAY_CHILDS) != 0)	// HACK with Vals rear sight
 				f |= p.get_sm_flags();
 
             if ((p.get_sm_flags() & 62914560u) != 0)

@@ -1214,7 +1214,7 @@ public partial class Disasm : BasicGame
 			{
 				if (0 == (C.H_FLAG_DISPLAY_LABEL & mi.h_flags))
 					continue;
-				if ((mi.h_flags2 & 32u) != 0)
+				if ((mi.h_flags2 & C.DA_MESH2_NO3DTEXT) != 0)
 					continue;
 				if (null != curr_animated_mesh)
 				{

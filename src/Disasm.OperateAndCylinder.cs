@@ -1054,7 +1054,7 @@ public partial class Disasm : BasicGame
 
     bool has_chains() {
         foreach(MeshInfo mi in gcic_MeshInfos) {
-            if((mi.h_flags2 & (1u << 9)) != 0 || mi.chains_ids != null) {
+            if((mi.h_flags2 & C.DA_MESH2_CHAINED) != 0 || mi.chains_ids != null) {
                 return true;
             }
         }

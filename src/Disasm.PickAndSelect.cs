@@ -210,7 +210,7 @@ public partial class Disasm: BasicGame
 
 				foreach (MeshInfo info in gcic_MeshInfos)
 				{
-					if ((info.h_flags & 4096u) != 0)
+					if ((info.h_flags & C.DA_MESH_DISABLE_ANIMS) != 0)
 						info.set_sm_flag(2048u, true);
 				}
 
@@ -1036,7 +1036,7 @@ public partial class Disasm: BasicGame
 
 		hide_mesh(c, false, i.auto_show_childs());
 
-		i.h_flags &= ~1u;
+		i.h_flags &= ~C.DA_MESH_DETACHED;
 
 		// Do animate.
 		play_animation(curr_mesh, -1);
@@ -1099,16 +1099,16 @@ public partial class Disasm: BasicGame
 		else
 			underscored_group = MeshInfo.is_detached(mesh) && !MeshInfo.has_attachable_childs(mesh) || mesh.name[0] == '_';
 
-		if ((info.h_flags & 2u) != 0 && underscored_group)
+		if ((info.h_flags & C.DA_MESH_SOLID) != 0 && underscored_group)
 			info.highlight_childs();
 
 		// Companions highlight.
 		//
-		if ((info.h_flags & 1048576u) != 0)
+		if ((info.h_flags & C.DA_MESH_COMPANIONS) != 0)
 		{
 			bool dis = is_disassembly();
 			// When disassembling, companions are highlighted only while h_flags bit 1 is clear.
-			if (dis == false || (info.h_flags & 1u) == 0)
+			if (dis == false || (info.h_flags & C.DA_MESH_DETACHED) == 0)
 				info.highlight_companions();
 		}
 

@@ -169,16 +169,16 @@ public class MeshInfo : SuperMesh
         }
 
         // --- set detachabled flag ---
-        if ( ( h_flags & 0x001C ) == 0 )
+        if ( ( h_flags & C.DA_MESH_FOLLOW ) == 0 )
         {
             // When none of the letters N, P or R (0x0004, 0x0008, 0x0010) was given, a default is
             // added: 0x0010 for a part with children, 0x0004 for a leaf. This runs after
             // parse_mesh_flags, so explicit letters take precedence.
             h_flags |= C.DA_MESH_FOLLOW_AUTO;
             if ( transform.childCount > 0 )
-                h_flags |= 0x0010;
+                h_flags |= C.DA_MESH_FOLLOW_ROT;
             else
-                h_flags |= 0x0004;
+                h_flags |= C.DA_MESH_FOLLOW_NON;
         }
     }
 
@@ -216,38 +216,38 @@ public class MeshInfo : SuperMesh
         {
             switch ( flags_str[i] )
             {
-                case 'm':               h_flags2 |= 0x0001; break;
-                case '<':               h_flags2 |= 0x0002; break;
-                case '>':               h_flags2 |= 0x0004; break;
-                case ')':               h_flags2 |= 0x0008; break;
-                case 'X':               h_flags2 |= 0x0010; break;
-                case 't':               h_flags2 |= 0x0020; break;
+                case 'm':               h_flags2 |= C.DA_MESH2_NO_SMOOTH; break;
+                case '<':               h_flags2 |= C.DA_MESH2_SOLO_BOX; break;
+                case '>':               h_flags2 |= C.DA_MESH2_SOLO_BOX2; break;
+                case ')':               h_flags2 |= C.DA_MESH2_SHOWALLCHILDS; break;
+                case 'X':               h_flags2 |= C.DA_MESH2_DISABLEXRAYI; break;
+                case 't':               h_flags2 |= C.DA_MESH2_NO3DTEXT; break;
 
-                case 'S':               h_flags |= 0x0002; break;
-                case 'C':               h_flags |= 0x100000; break;
-                case 'E':               h_flags |= 0x200000; break;
-                case 'H':               h_flags |= 0x400000; break;
+                case 'S':               h_flags |= C.DA_MESH_SOLID; break;
+                case 'C':               h_flags |= C.DA_MESH_COMPANIONS; break;
+                case 'E':               h_flags |= C.DA_MESH_SEPARATE; break;
+                case 'H':               h_flags |= C.DA_MESH_COMPHOST; break;
                 // 'h' only logs a warning and sets no flag.
                 case 'h':               Debug.LogWarning( "DA_MESH_HIDEDETACHED: " + name + " not supported on Unity" ); break;
-                case 'c':               h_flags |= 0x2000000; break;
-                case 'A':               h_flags |= 0x800000; break;
-                case 'o':               h_flags2 |= 0x0080; break;
-                case '?':               h_flags2 |= 0x0040; break;
-                case '*':               h_flags2 |= 0x0100; break;
-                case 'k':               h_flags2 |= 0x0200; break;
-                case 'l':               h_flags2 |= 0x0400; break;
-                case 'u':               h_flags2 |= 0x0800; break;
+                case 'c':               h_flags |= C.DA_MESH_HIDEDETACHED2; break;
+                case 'A':               h_flags |= C.DA_MESH_FOCUSARROWS; break;
+                case 'o':               h_flags2 |= C.DA_MESH2_HIGHLIGHTED_BOX; break;
+                case '?':               h_flags2 |= C.DA_MESH2_DISABLE_ANIMS_BURST; break;
+                case '*':               h_flags2 |= C.DA_MESH2_DISABLE_ANIMS_SINGLE; break;
+                case 'k':               h_flags2 |= C.DA_MESH2_CHAINED; break;
+                case 'l':               h_flags2 |= C.DA_MESH2_FOCUSARROWSONLY; break;
+                case 'u':               h_flags2 |= C.DA_MESH2_XRAY_CHILDS; break;
 
-                case 'f':               h_flags2 |= 0x1000; break;
+                case 'f':               h_flags2 |= C.DA_MESH2_FIELD_STRIP; break;
 
-                case '#':               h_flags |= 0x1000; break;
-                case 'F':               h_flags |= 0x0080; break;
-                case 'N':               h_flags |= 0x0004; break;
-                case 'P':               h_flags |= 0x0008; break;
-                case 'R':               h_flags |= 0x0010; break;
-                case 'n':               h_flags |= 0x0100; break;
-                case 'p':               h_flags |= 0x0200; break;
-                case 'r':               h_flags |= 0x0400; break;
+                case '#':               h_flags |= C.DA_MESH_DISABLE_ANIMS; break;
+                case 'F':               h_flags |= C.DA_MESH_FULL_ANIM; break;
+                case 'N':               h_flags |= C.DA_MESH_FOLLOW_NON; break;
+                case 'P':               h_flags |= C.DA_MESH_FOLLOW_PAN; break;
+                case 'R':               h_flags |= C.DA_MESH_FOLLOW_ROT; break;
+                case 'n':               h_flags |= C.DA_MESH_ASM_FOLLOW_NON; break;
+                case 'p':               h_flags |= C.DA_MESH_ASM_FOLLOW_PAN; break;
+                case 'r':               h_flags |= C.DA_MESH_ASM_FOLLOW_ROT; break;
 
                 case '.':               h_flags |= C.DA_MESH_DOUBLE_RADIUS; break;
                 case ':':               h_flags |= C.DA_MESH_TRIPLE_RADIUS; break;
@@ -260,7 +260,7 @@ public class MeshInfo : SuperMesh
                 case '$':               h_flags |= C.DA_MESH_HALF_RADIUS_A; break;
                 case '%':               h_flags |= C.DA_MESH_QUART_RADIUS_A; break;
                 case '&':               h_flags |= C.DA_MESH_OCT_RADIUS_A; break;
-                case '^':               h_flags |= 0x40000; break;
+                case '^':               h_flags |= C.DA_MESH_NON_DETACH; break;
 
                 // --- multi-level xray level -----
                 case 'g': set_sm_flag( (uint)SM_FLG.XRAY_1, true, false ); Disasm.me.set_max_xray_level( 1 ); break;
@@ -348,7 +348,7 @@ public class MeshInfo : SuperMesh
     public void set_detached( bool check )
     {
         // In FIELD_STRIP, only parts carrying 'f' (h_flags2 0x1000) are marked detached.
-        if ( ( Disasm.me.g_mode == Disasm.GAMEMODE.FIELD_STRIP ) && ( ( h_flags2 & 0x1000 ) == 0 ) )
+        if ( ( Disasm.me.g_mode == Disasm.GAMEMODE.FIELD_STRIP ) && ( ( h_flags2 & C.DA_MESH2_FIELD_STRIP ) == 0 ) )
             return;
 
         h_flags |= (uint)OBJ_FLG.PAU_DETACHED;
@@ -393,7 +393,7 @@ public class MeshInfo : SuperMesh
             GameObject child_o = child_t.gameObject;
             MeshInfo child_info = child_o.GetComponent<MeshInfo>();
             if ( !child_info ) continue;
-            if ( ( child_info.h_flags & 0x40000 ) == 0 ) continue;
+            if ( ( child_info.h_flags & C.DA_MESH_NON_DETACH ) == 0 ) continue;
             child_info.highlight_non_detachable();
         }
     }
@@ -426,7 +426,7 @@ public class MeshInfo : SuperMesh
     /// </summary>
     public bool is_attachable()
     {
-        if ( ( h_flags & 0x200000 ) != 0 )
+        if ( ( h_flags & C.DA_MESH_SEPARATE ) != 0 )
         {
             GameObject parent_mesh = transform.parent.gameObject;
             MeshInfo parent_info = parent_mesh.GetComponent<MeshInfo>();
@@ -451,7 +451,7 @@ public class MeshInfo : SuperMesh
     {
         // ')' always allows showing. Otherwise the name must start with '_' and every child must
         // be hidden. A part with no children passes.
-        if ( ( h_flags2 & 8 ) != 0 )    return true;		// ( show all childs )
+        if ( ( h_flags2 & C.DA_MESH2_SHOWALLCHILDS ) != 0 )    return true;		// ( show all childs )
         if ( this.name[0] != '_' )      return false;
         
         foreach ( Transform child_t in this.gameObject.transform )
@@ -480,7 +480,7 @@ public class MeshInfo : SuperMesh
     /// </summary>
     public GameObject find_chained_host()
     {
-        if ( ( h_flags2 & 0x0200 ) == 0 )
+        if ( ( h_flags2 & C.DA_MESH2_CHAINED ) == 0 )
             return null;
 
         foreach ( MeshInfo e in this.depend_meshes )
@@ -490,7 +490,7 @@ public class MeshInfo : SuperMesh
             if ( e.is_detached() )
                 continue;
 
-            if ( ( e.h_flags2 & 0x0200 ) != 0 )
+            if ( ( e.h_flags2 & C.DA_MESH2_CHAINED ) != 0 )
             {
                 GameObject host = e.find_chained_host();
                 if ( host )
@@ -546,7 +546,7 @@ public class MeshInfo : SuperMesh
 
 
             // FIELD_STRIP also requires 'f' on every part checked that has dependencies.
-            if ( Disasm.me.g_mode == Disasm.GAMEMODE.FIELD_STRIP && ( info.h_flags2 & 0x1000 ) == 0 )
+            if ( Disasm.me.g_mode == Disasm.GAMEMODE.FIELD_STRIP && ( info.h_flags2 & C.DA_MESH2_FIELD_STRIP ) == 0 )
                 return false;
 
 
@@ -623,7 +623,7 @@ public class MeshInfo : SuperMesh
 
             // A '^' part is never chosen itself. Its parent becomes the host and the walk
             // continues from there.
-            if ( ( info.h_flags & 0x40000 ) != 0 )
+            if ( ( info.h_flags & C.DA_MESH_NON_DETACH ) != 0 )
             {
                 // special case 
                 mesh = mesh.transform.parent.gameObject;
@@ -637,8 +637,8 @@ public class MeshInfo : SuperMesh
                 // In disassembly a detached part stops the walk unless it carries 'H' (0x400000)
                 // or 'E' (0x200000).
                 if ( is_detached( mesh ) &&
-                     ( info.h_flags & 0x400000 ) == 0 &&
-                     ( info.h_flags & 0x200000 ) == 0 )
+                     ( info.h_flags & C.DA_MESH_COMPHOST ) == 0 &&
+                     ( info.h_flags & C.DA_MESH_SEPARATE ) == 0 )
                 {
                     break;
                 }
@@ -648,26 +648,26 @@ public class MeshInfo : SuperMesh
                 // In assembly a part with attachable children stops the walk, unless it is a
                 // detached 'E' part.
                 bool hide = false;
-                if ( ( info.h_flags & 0x200000 ) != 0 && is_detached( mesh ) )
+                if ( ( info.h_flags & C.DA_MESH_SEPARATE ) != 0 && is_detached( mesh ) )
                     hide = true;
 
                 if ( !hide && has_attachable_childs( mesh ) )
                     break;
             }
 
-            if ( ( info.h_flags & 0x0002 ) != 0 )
+            if ( ( info.h_flags & C.DA_MESH_SOLID ) != 0 )
             {
                 host = mesh;
                 // An 'S' part that is also 'E' ends the walk here while attached, and always in
                 // assembly.
-                if ( ( info.h_flags & 0x200000 ) != 0 &&
+                if ( ( info.h_flags & C.DA_MESH_SEPARATE ) != 0 &&
                      ( !Disasm.me.is_disassembly() || !is_detached( mesh ) ) )
                 {
                     break;
                 }
             }
 
-            if ( ( info.h_flags & 0x400000 ) != 0 )
+            if ( ( info.h_flags & C.DA_MESH_COMPHOST ) != 0 )
             {
                 // An 'H' part continues from the 'S' part that lists it as a companion, not from
                 // its transform parent.
@@ -722,7 +722,7 @@ public class MeshInfo : SuperMesh
 
         // An attached 'E' part stays selected itself. Any other part is replaced by its host when
         // one exists.
-        if ( ( mi.h_flags & 0x200000 ) == 0 || ( mi.h_flags & (uint)OBJ_FLG.PAU_DETACHED ) != 0 )
+        if ( ( mi.h_flags & C.DA_MESH_SEPARATE ) == 0 || ( mi.h_flags & (uint)OBJ_FLG.PAU_DETACHED ) != 0 )
         {
             GameObject host = find_host( m );
             if ( host )
@@ -736,7 +736,7 @@ public class MeshInfo : SuperMesh
         if ( Disasm.me.is_casual_mode() && Disasm.me.is_disassembly() )
         {
             mi = m.GetComponent<MeshInfo>();
-            if ( ( mi.h_flags2 & 0x0200 ) != 0 )
+            if ( ( mi.h_flags2 & C.DA_MESH2_CHAINED ) != 0 )
             {
                 Debug.Log( "Chained flag present: " + mi.name );
                 if ( !can_activate_mesh( m ) )
@@ -787,7 +787,7 @@ public class MeshInfo : SuperMesh
             GameObject m = r.gameObject;
             MeshInfo info = m.GetComponent<MeshInfo>();
             if ( info == null ) continue;
-            if ( ( info.h_flags & 0x0002 ) == 0 ) continue;
+            if ( ( info.h_flags & C.DA_MESH_SOLID ) == 0 ) continue;
             int idx = info.companions.IndexOf( m_info );
             if ( idx >= 0 ) 
                 return m;
@@ -813,13 +813,13 @@ public class MeshInfo : SuperMesh
         if ( ( get_sm_flags() & C.MESH_VIRTUAL ) != 0 )
             return false;
 
-        if ( ( h_flags & 0x40000 ) != 0 )
+        if ( ( h_flags & C.DA_MESH_NON_DETACH ) != 0 )
             return false;
 
         // In FIELD_STRIP a part without 'f' is detachable only if it is not animated and its
         // nearest ancestor that carries 'f' or is animated carries 'f'. The cast requires every
         // ancestor to be a MeshInfo.
-        if ( Disasm.me.g_mode == Disasm.GAMEMODE.FIELD_STRIP && ( h_flags2 & 0x1000 ) == 0 )
+        if ( Disasm.me.g_mode == Disasm.GAMEMODE.FIELD_STRIP && ( h_flags2 & C.DA_MESH2_FIELD_STRIP ) == 0 )
         {
             if ( has_animation() )
                 return false;
@@ -828,7 +828,7 @@ public class MeshInfo : SuperMesh
             {
                 MeshInfo mi = ( MeshInfo ) sm;
 
-                if ( ( mi.h_flags2 & 0x1000 ) != 0 )
+                if ( ( mi.h_flags2 & C.DA_MESH2_FIELD_STRIP ) != 0 )
                     return true;
 
                 if ( mi.has_animation() )
