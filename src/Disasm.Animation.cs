@@ -197,7 +197,7 @@ public partial class Disasm : BasicGame
 
 				// The loop clears bit 1 of h_flags on every highlighted mesh, except meshes that
 				// still animate and hang under curr_mesh.
-				if ((m.get_sm_flags() & 8u) == 0)
+				if ((m.get_sm_flags() & C.MESH_HIGHLIGHTED) == 0)
 					continue;
 
 				if ((m.h_flags & C.DA_MESH_DETACHED) == 0)
@@ -275,7 +275,7 @@ public partial class Disasm : BasicGame
                     if (m == null)
                         continue;
 
-                    if ((m.get_sm_flags() & 8u) == 0 || (m.get_sm_flags() & C.MESH_VIRTUAL) != 0)
+                    if ((m.get_sm_flags() & C.MESH_HIGHLIGHTED) == 0 || (m.get_sm_flags() & C.MESH_VIRTUAL) != 0)
                         continue;
 
                     if (!m.is_visible(true))
@@ -489,7 +489,7 @@ public partial class Disasm : BasicGame
                 continue;
             }
 
-            if ((info.get_sm_flags() & 8u) == 0)
+            if ((info.get_sm_flags() & C.MESH_HIGHLIGHTED) == 0)
                 continue;
 
             // revert state set in highlight calc section
@@ -589,7 +589,7 @@ public partial class Disasm : BasicGame
                 if (!sm)
                     continue;
 
-                bool hasf = can_highlight && (info.get_sm_flags() & 8u) != 0;
+                bool hasf = can_highlight && (info.get_sm_flags() & C.MESH_HIGHLIGHTED) != 0;
 
                 if (!hasf && do_add) // special maneuvers for m16
                 {
@@ -724,15 +724,15 @@ public partial class Disasm : BasicGame
     public bool is_mesh_suitable_for_xray(SuperMesh sm, int i)
     {
 		uint f = sm.get_sm_flags();
-		uint exceptions = 4194304u; // always hidden
+		uint exceptions = C.MESH_XRAY_1; // always hidden
 		// Each xray level above 1 adds one more flag to the hidden set, so a higher level hides
 		// more meshes.
 		if (xray_level > 1)
-			exceptions |= 8388608u;
+			exceptions |= C.MESH_XRAY_2;
 		if (xray_level > 2)
-			exceptions |= 16777216u;
+			exceptions |= C.MESH_XRAY_3;
 		if (xray_level > 3)
-			exceptions |= 33554432u;
+			exceptions |= C.MESH_XRAY_4;
 		            
         // Parent flags are merged only through parents that have bit 2048 set in h_flags2. The
         // walk stops at the first parent that carries any xray level bit (mask 62914560).
@@ -742,7 +742,7 @@ public partial class Disasm : BasicGame
             if (pinfo != null && (pinfo.h_flags2 & C.DA_MESH2_XRAY_CHILDS) != 0)	// HACK with Vals rear sight
 				f |= p.get_sm_flags();
 
-            if ((p.get_sm_flags() & 62914560u) != 0)
+            if ((p.get_sm_flags() & (C.MESH_XRAY_1 | C.MESH_XRAY_2 | C.MESH_XRAY_3 | C.MESH_XRAY_4)) != 0)
                 break;
         }
 
@@ -876,7 +876,7 @@ public partial class Disasm : BasicGame
 
     void process_load_mag_op(bool is_empty_reload)
     {
-        set_supermesh_flag("top_bullets", 2048u, false, false);
+        set_supermesh_flag("top_bullets", C.MESH_DISABLE_ALL_ANIMS, false, false);
 
         if ((flags & 262144u) != 0)
         {

@@ -554,7 +554,7 @@ public partial class Disasm : BasicGame
 			{
 				// Meshes with this flag are cutaway copies, named after the original plus a
 				// four-character suffix that is dropped to find the original.
-				if (sm.test_sm_flag(67108864u))
+				if (sm.test_sm_flag(C.MESH_CUT_AWAY))
 				{
 					string orig_name = sm.name.Substring(0, sm.name.Length-4);
 					MeshRenderer orig = find_mesh_by_short_name(orig_name, 0, true);

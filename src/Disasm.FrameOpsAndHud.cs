@@ -371,10 +371,10 @@ public partial class Disasm: BasicGame
 				toggle_textures(srec, false);
 				break;
 			case C.FRAME_OP.MESH_ANIM_ENABLE:
-				set_supermesh_flag(srec.param, 2048u, false, false);
+				set_supermesh_flag(srec.param, C.MESH_DISABLE_ALL_ANIMS, false, false);
 				break;
 			case C.FRAME_OP.MESH_ANIM_DISABLE:
-				set_supermesh_flag(srec.param, 2048u, true, false);
+				set_supermesh_flag(srec.param, C.MESH_DISABLE_ALL_ANIMS, true, false);
 				break;
 			case C.FRAME_OP.MESH_MATERIAL:
 				Debug.LogError("Frame OP not implemented: " + srec.op + " at frame: " + srec.frame + " with param: " + srec.param);

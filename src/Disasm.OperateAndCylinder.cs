@@ -689,7 +689,7 @@ public partial class Disasm : BasicGame
         filter_operate_meshes();
 
         if((a.flags & (1u << 3)) != 0) {
-            set_supermesh_flag("top_bullets", 1u << 11, true, false);
+            set_supermesh_flag("top_bullets", C.MESH_DISABLE_ALL_ANIMS, true, false);
         }
 
         return fa;
@@ -1130,10 +1130,10 @@ public partial class Disasm : BasicGame
                         switch(flag_value) {
                             // X-ray flags raise xray_max_level to the highest level used by any
                             // mesh; it never lowers.
-                            case 1u << 22: M.set_max(ref xray_max_level, 1); break;
-                            case 1u << 23: M.set_max(ref xray_max_level, 2); break;
-                            case 1u << 24: M.set_max(ref xray_max_level, 3); break;
-                            case 1u << 25: M.set_max(ref xray_max_level, 4); break;
+                            case C.MESH_XRAY_1: M.set_max(ref xray_max_level, 1); break;
+                            case C.MESH_XRAY_2: M.set_max(ref xray_max_level, 2); break;
+                            case C.MESH_XRAY_3: M.set_max(ref xray_max_level, 3); break;
+                            case C.MESH_XRAY_4: M.set_max(ref xray_max_level, 4); break;
                         }
                     }
                 }

@@ -37,7 +37,7 @@ public partial class Disasm: BasicGame
 		if ((seq.op_mag_flags(custom_mag_index) & 1) != 0)
 		{
 			string mag_name = seq.op_mag_name(custom_mag_index);
-			set_supermesh_flag(mag_name, 458752u, false, true);
+			set_supermesh_flag(mag_name, C.MESH_INTERNAL | C.MESH_INTERNAL_ALWAYS | C.MESH_INTERNAL_HIDDEN, false, true);
 		}
 
 		// Store mesh references.
@@ -50,7 +50,7 @@ public partial class Disasm: BasicGame
 		// exactly these two objects; that method animates the bullets alone when mag_assembly_mesh
 		// is not found.
 		if (mag_assembly_mesh != null)
-			mag_assembly_mesh.GetComponent<SuperMesh>().set_sm_flag(2048u, true);
+			mag_assembly_mesh.GetComponent<SuperMesh>().set_sm_flag(C.MESH_DISABLE_ALL_ANIMS, true);
 	}
 
 	private void setup_xray_i_flags()
@@ -63,8 +63,8 @@ public partial class Disasm: BasicGame
 			//
 			for (int i = 0; i < 6; ++i)
 			{
-				set_supermesh_flag("case_" + (i+1), 4194304u, true, true);
-				set_supermesh_flag("bullet_" + (i+1), 4194304u, true, true);
+				set_supermesh_flag("case_" + (i+1), C.MESH_XRAY_1, true, true);
+				set_supermesh_flag("bullet_" + (i+1), C.MESH_XRAY_1, true, true);
 			}
 			return;
 		}
@@ -77,28 +77,28 @@ public partial class Disasm: BasicGame
 			// At least 'case_1' always must have the same behaviour,
 			// because it's used in frame gap setup.
 			//
-			set_supermesh_flag("case_1", 4194304u, true, true);
-			set_supermesh_flag(mag_name, 4194304u, true, true);
+			set_supermesh_flag("case_1", C.MESH_XRAY_1, true, true);
+			set_supermesh_flag(mag_name, C.MESH_XRAY_1, true, true);
 
 			// Clear flag for anims.
-			set_supermesh_flag(mag_name, 4194304u, false, false);
+			set_supermesh_flag(mag_name, C.MESH_XRAY_1, false, false);
 	
 			if (is_model("m60"))
-				set_supermeshes_flag("polySurface", 4194304u, false, false);
+				set_supermeshes_flag("polySurface", C.MESH_XRAY_1, false, false);
 	
-			set_supermeshes_flag("case_", 4194304u, true);
-			set_supermeshes_flag("bullet_", 4194304u, true);
+			set_supermeshes_flag("case_", C.MESH_XRAY_1, true);
+			set_supermeshes_flag("bullet_", C.MESH_XRAY_1, true);
 
 			// After the flags are set above, meshes carrying DA_MESH2_DISABLEXRAYI in h_flags2 have the
 			// flag cleared again, so they stay visible during the xray firing animation.
 			foreach (MeshInfo info in gcic_MeshInfos)
 			{
-				if ((info.get_sm_flags() & 4194304u) == 0)
+				if ((info.get_sm_flags() & C.MESH_XRAY_1) == 0)
 					continue;
 
 				// Detach meshes, that fires up.
 				if ((info.h_flags2 & C.DA_MESH2_DISABLEXRAYI) != 0)
-					info.set_sm_flag(4194304u, false);
+					info.set_sm_flag(C.MESH_XRAY_1, false);
 			};
 		}
 	}
@@ -123,7 +123,7 @@ public partial class Disasm: BasicGame
 		// Restore some invisible meshes (it was some of this game stuff).
 		debris_manager_t.me.clear();
 		foreach (SuperMesh sm in gcic_SuperMeshes)
-			sm.set_visible(!sm.test_sm_flag(536870912u) && !sm.test_sm_flag(67108864u));
+			sm.set_visible(!sm.test_sm_flag(C.MESH_ARROW) && !sm.test_sm_flag(C.MESH_CUT_AWAY));
 
 		casual_mode = false;
 		chain_mesh = null;
@@ -155,7 +155,7 @@ public partial class Disasm: BasicGame
 		highligted_meshes.Clear();
 		wireframed_meshes.Clear();
 		curr_mesh = null;
-		set_supermesh_flags(8u, false, 0xFFFFFFFF);
+		set_supermesh_flags(C.MESH_HIGHLIGHTED, false, 0xFFFFFFFF);
 
 		event_queue_t.me.clean();
 		reset_model_frame(0, null, 1);
@@ -165,7 +165,7 @@ public partial class Disasm: BasicGame
 
 		// Turn off custom meshes.
 		foreach (SuperMesh sm in gcic_SuperMeshes)
-			sm.set_sm_flag(2048u, sm.name.IndexOf("custom_") == 0);
+			sm.set_sm_flag(C.MESH_DISABLE_ALL_ANIMS, sm.name.IndexOf("custom_") == 0);
 
 		// Perform some game type stuff.
 		switch (g_mode)
@@ -211,7 +211,7 @@ public partial class Disasm: BasicGame
 				foreach (MeshInfo info in gcic_MeshInfos)
 				{
 					if ((info.h_flags & C.DA_MESH_DISABLE_ANIMS) != 0)
-						info.set_sm_flag(2048u, true);
+						info.set_sm_flag(C.MESH_DISABLE_ALL_ANIMS, true);
 				}
 
 				set_bullets_to_max();
@@ -253,7 +253,7 @@ public partial class Disasm: BasicGame
 				{
 					// The flag is cleared on all magazines before op_show_magazine sets it on the
 					// chosen one only.
-					set_supermesh_flag(seq.op_mag_name(i), 2048u, false);
+					set_supermesh_flag(seq.op_mag_name(i), C.MESH_DISABLE_ALL_ANIMS, false);
 				}
 			}
 
@@ -651,13 +651,13 @@ public partial class Disasm: BasicGame
 		if (sm != null)
 		{
 			// Meshes with the top sm flag get no collider, and neither do their children.
-			if (sm.test_sm_flag(2147483648u))
+			if (sm.test_sm_flag(C.MESH_IGNORE_BOX))
 				return;
 
 			// Meshes named "custom_..." get a collider only if they carry an action.
 			if (sm.name.IndexOf("custom_") != 0 || sm.get_action() != null)
 			{
-				bool arrow = sm.test_sm_flag(536870912u);
+				bool arrow = sm.test_sm_flag(C.MESH_ARROW);
 				bool is_virtual = sm.test_sm_flag(C.MESH_VIRTUAL);
 				// Arrow-flagged meshes need an Arrow component to be pickable.
 				if (arrow && sm.GetComponent<Arrow>() == null)
@@ -1081,7 +1081,7 @@ public partial class Disasm: BasicGame
 		set_curr_mesh(mesh);
 
 		// Highlight current mesh.
-		info.set_sm_flag(8u, true);
+		info.set_sm_flag(C.MESH_HIGHLIGHTED, true);
 
 		// Special cases.
 		//
@@ -1145,7 +1145,7 @@ public partial class Disasm: BasicGame
 	public void clear_mesh_selection(bool simulate = false)
 	{
 		highligted_meshes.Clear();
-		set_supermesh_flags(8u, false);
+		set_supermesh_flags(C.MESH_HIGHLIGHTED, false);
 
 		if (curr_mesh && !simulate)
 		{

@@ -307,11 +307,11 @@ public class Model : MonoBehaviour
 
     // else check
     uint flags = SuperMesh.get_sm_flags(t.gameObject);
-    // Flag 2048 blocks a mesh and its subtree below the starting level; at level 0 it is still
-    // added.
-    bool disable_all_anims = (flags & 2048u) != 0;
-    // Flag 4096 skips only this transform; its children are still visited.
-    bool disable_self_anim = (flags & 4096u) != 0;
+    // MESH_DISABLE_ALL_ANIMS blocks a mesh and its subtree below the starting level; at level 0 it
+    // is still added.
+    bool disable_all_anims = (flags & C.MESH_DISABLE_ALL_ANIMS) != 0;
+    // MESH_DISABLE_SELF_ANIM skips only this transform; its children are still visited.
+    bool disable_self_anim = (flags & C.MESH_DISABLE_SELF_ANIM) != 0;
     if( disable_all_anims && level>0 )
       return;
 
