@@ -869,7 +869,7 @@ public partial class Disasm : BasicGame
 
     string make_flash_name(string name)
     {
-        if ((flags & 65536u) != 0) return name + "_ext";
+        if ((flags & C.DISASM_CUSTOM_BARREL_EXT) != 0) return name + "_ext";
         else if (custom_barrel_index > 0) return name + custom_barrel_index.ToString();
         else return name;
     }
@@ -878,9 +878,9 @@ public partial class Disasm : BasicGame
     {
         set_supermesh_flag("top_bullets", C.MESH_DISABLE_ALL_ANIMS, false, false);
 
-        if ((flags & 262144u) != 0)
+        if ((flags & C.DISASM_CUSTOM_CHANGE_MAG) != 0)
         {
-            flags &= ~262144u;
+            flags &= ~C.DISASM_CUSTOM_CHANGE_MAG;
             op_show_magazine();
         }
 
@@ -961,7 +961,7 @@ public partial class Disasm : BasicGame
             check_marks();
         }
 
-        M.SET_FLAG(ref flags, 134217728u, custom_barrel_index != 0);
+        M.SET_FLAG(ref flags, C.DISASM_CUSTOM_BARREL, custom_barrel_index != 0);
         configure_hud_elems(false);
     }
 

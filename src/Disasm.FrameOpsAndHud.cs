@@ -34,7 +34,7 @@ public partial class Disasm: BasicGame
 				}
 			}
 			
-			if ((seq.info_flags2 & 2u) == 0) {
+			if ((seq.info_flags2 & C.GF2_HARDANIMEVENTS) == 0) {
 				if (srec.anim != string.Empty) {
 					if (srec.anim != anim_name) {
 						continue;
@@ -71,7 +71,7 @@ public partial class Disasm: BasicGame
 				play_mag_bullets_anim(bam, anim_name);
 				break;
 			case C.FRAME_OP.FLASH: {
-				if ((flags & 131072u) != 0) {
+				if ((flags & C.DISASM_CUSTOM_SUPPRESSOR) != 0) {
 					break;
 				}
 				if ((state_flags & C.DISASM_STATE_XRAY) != 0) {
@@ -294,7 +294,7 @@ public partial class Disasm: BasicGame
 				if (skip_sounds) {
 					break;
 				}
-				if ((flags & 131072u) != 0) {
+				if ((flags & C.DISASM_CUSTOM_SUPPRESSOR) != 0) {
 					break;
 				}
 				if (seq.is_revolver()) {
@@ -320,7 +320,7 @@ public partial class Disasm: BasicGame
 				if (skip_sounds) {
 					break;
 				}
-				if ((flags & 131072u) == 0) {
+				if ((flags & C.DISASM_CUSTOM_SUPPRESSOR) == 0) {
 					break;
 				}
 				HUD.me.play_sound(srec.param);
@@ -609,10 +609,10 @@ public partial class Disasm: BasicGame
 						uint conflicts = anim_def.conflicts;
 						uint requires = anim_def.requires;
 
-						if ((anim_def.flags & 4u) != 0 && num_bullets == 0) {
+						if ((anim_def.flags & C.ANIM_F_DISABLE_IF_NO_BULLETS) != 0 && num_bullets == 0) {
 							conflicts = UInt32.MaxValue;
 						}
-						if ((anim_def.flags & 32u) != 0 && num_bullets > 0) {
+						if ((anim_def.flags & C.ANIM_F_DISABLE_IF_BULLETS) != 0 && num_bullets > 0) {
 							conflicts = UInt32.MaxValue;
 						}
 
@@ -630,7 +630,7 @@ public partial class Disasm: BasicGame
 						Color c = HUD.me.default_color;
 						uint act_flag = btn_rec.save_flag;
 						if (j == 3) {
-							act_flag |= 536870912u;
+							act_flag |= C.DISASM_CUSTOM_BURSTFIRE;
 						}
 
 						if (anim_def.anim_icons[1] != anim_def.anim_icons[0] && (flags & act_flag) != 0) { // this anim has several states
@@ -655,7 +655,7 @@ public partial class Disasm: BasicGame
 					HUD.me.set_elem_color(C.H.BTN_HOTPARTS, (state_flags & C.GAME_STATE_COLOR) != 0 ? Color.green : HUD.me.default_color);
 
 					// fire mode label
-					string fire_mode_str = (flags & 536870912u) != 0 ? "Fire:Burst" : (flags & 524288u) != 0 ? "Fire:Auto" : "Fire:Single";
+					string fire_mode_str = (flags & C.DISASM_CUSTOM_BURSTFIRE) != 0 ? "Fire:Burst" : (flags & C.DISASM_CUSTOM_AUTOMATIC) != 0 ? "Fire:Auto" : "Fire:Single";
 					HUD.me.set_elem_label(C.H.BTN_OP_AUTO, HUD.me.get_string(fire_mode_str));
 					HUD.me.set_elem_color(C.H.BTN_CUTAWAY, ((state_flags & C.DISASM_STATE_CUTAWAY) != 0) ? Color.red : HUD.me.default_color);
 
@@ -683,7 +683,7 @@ public partial class Disasm: BasicGame
 				continue;
 			}
 			anim_t anim_def = seq.custom_anims[j];
-			if ((anim_def.flags & 1024u) != 0) {
+			if ((anim_def.flags & C.ANIM_F_NO_BLOCK_REQ) != 0) {
 				continue;
 			}
 			if ((flag & anim_def.requires) != 0) {

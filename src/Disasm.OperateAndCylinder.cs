@@ -152,7 +152,7 @@ public partial class Disasm : BasicGame
                             finish_cylinder_rotation();
                             configure_hud_elems(false);
                         }
-                        if((seq.info_flags & (1u << 12)) != 0 && fa != null && fa.anim_name == "fire_last") {
+                        if((seq.info_flags & C.GF_MINIGUN) != 0 && fa != null && fa.anim_name == "fire_last") {
                             add_game_event(0, C.CODE.MINIGUN_FIRE_LAST, null, 1, 0f, NOTIFY_MESSAGE.EVENT_QUEUE);
                         }
                     }
@@ -688,7 +688,7 @@ public partial class Disasm : BasicGame
         ivy_frame_anim_t fa = add_frame_anim(a.anim_name, a.anim_meshes, a.first, a.last, 1, fps, code, owner, NOTIFY_MESSAGE.FRAMEANIM_FINISHED);
         filter_operate_meshes();
 
-        if((a.flags & (1u << 3)) != 0) {
+        if((a.flags & C.ANIM_F_DISABLE_BULLETSANIM) != 0) {
             set_supermesh_flag("top_bullets", C.MESH_DISABLE_ALL_ANIMS, true, false);
         }
 
@@ -810,7 +810,7 @@ public partial class Disasm : BasicGame
 
         // The spin direction is taken from bit 0 of info_flags2, so the stored chamber index
         // follows the same way the cylinder turns.
-        int sign                 = (seq.info_flags2 & 1) != 0 ? 1 : -1;
+        int sign                 = (seq.info_flags2 & C.GF2_REVOLVER_INV) != 0 ? 1 : -1;
         // Adding m before the modulo keeps the result non-negative when sign is -1; e.g. m = 6,
         // pos = 1, n = 20 gives (6 + 1 - 2) % 6 = 5.
         cyl.pos                  = (m + cyl.pos + sign * (n % m)) % m;
@@ -860,9 +860,9 @@ public partial class Disasm : BasicGame
         // Transport state: a custom animation marked with bit 0 is in its active state, or flags
         // bit 30 is set; while it holds, cock, shuffle, reload, fire and slide are all refused.
         if( (
-             (((flags & (1u << 20)) != 0) && ((seq.custom_anims[0].flags & 1) != 0))
-          || (((flags & (1u << 10)) != 0) && ((seq.custom_anims[5].flags & 1) != 0))
-          ||  ((flags & (1u << 30)) != 0))
+             (((flags & C.DISASM_CUSTOM_STOCK) != 0) && ((seq.custom_anims[0].flags & C.ANIM_F_STOCK_TRANSPORT) != 0))
+          || (((flags & C.DISASM_CUSTOM_STOCK2) != 0) && ((seq.custom_anims[5].flags & C.ANIM_F_STOCK_TRANSPORT) != 0))
+          ||  ((flags & C.DISASM_CUSTOM_SAFETY) != 0))
         ) {
             return true;
         }
@@ -907,7 +907,7 @@ public partial class Disasm : BasicGame
 
         // Reload is allowed only on an empty weapon, unless info_flags bit 2 allows reloading at
         // any count.
-        if(num_bullets == 0 || (seq.info_flags & (1 << 2)) != 0) {
+        if(num_bullets == 0 || (seq.info_flags & C.GF_OP_ANY_RELOAD) != 0) {
             return true;
         }
 

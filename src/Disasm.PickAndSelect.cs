@@ -276,7 +276,7 @@ public partial class Disasm: BasicGame
 			rewind_frame_anim(seq.custom_anims[0]);
 			rewind_frame_anim(seq.custom_anims[16]);
 			// Burst weapons rewind custom animation 13; others rewind 3.
-			if ((seq.info_flags & 536870912u) != 0)
+			if ((seq.info_flags & C.GF_OP_BURST) != 0)
 				rewind_frame_anim(seq.custom_anims[13]);
 			else
 				rewind_frame_anim(seq.custom_anims[3]);
@@ -322,7 +322,7 @@ public partial class Disasm: BasicGame
 				mark_fire_auto = true;
 				show_mark_flags &= ~2u;
 			}
-			if ((seq.info_flags & 536870912u) == 0)
+			if ((seq.info_flags & C.GF_OP_BURST) == 0)
 			{
 				mark_fire_burst = true;
 				show_mark_flags &= ~4u;
@@ -332,7 +332,7 @@ public partial class Disasm: BasicGame
 				mark_unload = true;
 				show_mark_flags &= ~8u;
 			}
-			if ((seq.info_flags & 4096u) != 0)
+			if ((seq.info_flags & C.GF_MINIGUN) != 0)
 			{
 				mark_fire_all = true;
 				mark_reload = true;
@@ -344,7 +344,7 @@ public partial class Disasm: BasicGame
 				mark_fire_all = true;
 				show_mark_flags &= ~16u;
 			}
-			if ((seq.info_flags & 2u) != 0)
+			if ((seq.info_flags & C.INFO_FLAG_AUTO_ONLY) != 0)
 			{
 				mark_fire_auto = true;
 				show_mark_flags &= ~2u;
@@ -357,7 +357,7 @@ public partial class Disasm: BasicGame
 					mark_shuffle = true;
 					show_mark_flags &= ~64u;
 				}
-				if ((seq.info_flags2 & 512u) != 0)
+				if ((seq.info_flags2 & C.GF2_REV_NO_COCKING) != 0)
 				{
 					mark_cock = true;
 					show_mark_flags &= ~128u;

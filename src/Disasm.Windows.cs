@@ -304,7 +304,7 @@ public partial class Disasm : BasicGame {
                     HUD.me.begin_btn_column(sw-3, sh-dy1-3, y1, -dy1, 1, C.OWNER_DISASM_HUD);
                     HUD.me.add_btn_to_column(C.H.BTN_FIRE, "b_fire", HUD.HUDF_FONT_DECO | (1u << 28)); 
 						
-                    if ((seq.info_flags & (1u << 12)) == 0) {
+                    if ((seq.info_flags & C.GF_MINIGUN) == 0) {
                         HUD.me.add_btn_to_column(C.H.BTN_RELOAD, "b_reload", HUD.HUDF_FONT_DECO); 
                     }
 						
@@ -317,7 +317,7 @@ public partial class Disasm : BasicGame {
                             HUD.me.add_btn_to_column(C.H.BTN_SHUFFLE, "b_shuffle", HUD.HUDF_FONT_DECO); 
                         }
 						
-                        if ((seq.info_flags2 & (1u << 9)) == 0) {
+                        if ((seq.info_flags2 & C.GF2_REV_NO_COCKING) == 0) {
                             HUD.me.add_btn_to_column(C.H.BTN_COCKING, "b_cocking", HUD.HUDF_FONT_DECO); 
                         }
                     }
@@ -333,7 +333,7 @@ public partial class Disasm : BasicGame {
                     if (f.btn_id == C.H.NONE) {		//may happen if custom_flag was cleared later
                         continue; 
                     }
-                    if (f.btn_id == C.H.BTN_OP_AUTO && (seq.info_flags & 2u) != 0) {
+                    if (f.btn_id == C.H.BTN_OP_AUTO && (seq.info_flags & C.INFO_FLAG_AUTO_ONLY) != 0) {
                         continue;
                     }
                     anim_t a = seq.custom_anims[i];
@@ -481,11 +481,11 @@ public partial class Disasm : BasicGame {
 
         //simple anim
         bool toggle = ((flags & custom_flag) != 0);
-        if (custom_flag == (1u << 27) || custom_flag == C.GAME_FLAG_CUSTOM_22 || (a.flags & C.ANIM_F_ALWAYS_FORWARD) != 0) {
+        if (custom_flag == C.DISASM_CUSTOM_BARREL || custom_flag == C.GAME_FLAG_CUSTOM_22 || (a.flags & C.ANIM_F_ALWAYS_FORWARD) != 0) {
             toggle = false;	
         }
         play_operate_anim(a, C.CODE.UNDEFINED, toggle); 
-        if ((a.flags & (1u << 9)) == 0) {
+        if ((a.flags & C.ANIM_F_NO_STATE) == 0) {
             M.TOGGLE_FLAG(ref flags, custom_flag);
         }
 	

@@ -119,13 +119,13 @@ public class ModelSeq
         int n = 1;
         if ((info_flags & HUD.IF_MAG) != 0)
         {
-            if ((info_flags & 0x100u) != 0)
+            if ((info_flags & C.GF_OP_2_MAGS) != 0)
                 n = 2;
-            else if ((info_flags & 0x200u) != 0)
+            else if ((info_flags & C.GF_OP_3_MAGS) != 0)
                 n = 3;
-            else if ((info_flags & 0x400u) != 0)
+            else if ((info_flags & C.GF_OP_4_MAGS) != 0)
                 n = 4;
-            else if ((info_flags & 0x200000u) != 0)
+            else if ((info_flags & C.GF_OP_5_MAGS) != 0)
                 n = 5;
         }
         return n;
