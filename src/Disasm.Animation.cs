@@ -876,7 +876,7 @@ public partial class Disasm : BasicGame
 
     void process_load_mag_op(bool is_empty_reload)
     {
-        set_supermesh_flag("top_bullets", C.MESH_DISABLE_ALL_ANIMS, false, false);
+        set_supermesh_flag(C.TOP_BULLETS_NAME, C.MESH_DISABLE_ALL_ANIMS, false, false);
 
         if ((flags & C.DISASM_CUSTOM_CHANGE_MAG) != 0)
         {
@@ -917,9 +917,9 @@ public partial class Disasm : BasicGame
         debris_t dd = new debris_t(
                 gobj,
                 sp,
-                seq.shell_dir[ind] * M.me.variation(10f) * 40f * (is_slow ? 1f : seq.shell_speed_coeff),
+                seq.shell_dir[ind] * M.me.variation(10f) * C.SHELL_SPEED * (is_slow ? 1f : seq.shell_speed_coeff),
                 seq.shell_axis[ind],
-                seq.shell_life_coeff * 1.25f,
+                seq.shell_life_coeff * C.SHELL_LIFETIME,
                 M.me.variation(10f) * seq.shell_ang_speed,
                 80f);
 

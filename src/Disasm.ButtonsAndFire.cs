@@ -1194,7 +1194,7 @@ public partial class Disasm : BasicGame
 		update_burst_anim_filter(true);
 		play_operate_anim(anim, C.CODE.RELOAD_FINISHED);
 		// The top bullets are hidden from the start of the reload.
-		set_supermesh_flag("top_bullets", C.SF_INVISIBLE, true);
+		set_supermesh_flag(C.TOP_BULLETS_NAME, C.SF_INVISIBLE, true);
 	}
 
 	public void filter_operate_meshes()

@@ -14,7 +14,7 @@ public partial class Disasm : BasicGame
     {
         // Events whose numeric value is zero are dropped for every action except "fire", which
         // reacts to all events.
-        if ( (int)ev == 0 && action != "fire" ) 
+        if ( ev == BTN_EVENT.DOWN && action != "fire" ) 
             return;
 
         bool can_ss = true;

@@ -90,7 +90,7 @@ public partial class Disasm: BasicGame
 					flash_popup_mr.GetComponent<SuperMesh>().set_visible(true);
 					SuperMesh flash_popup_mesh = flash_popup_mr.GetComponent<SuperMesh>();
 					flash_popup_mesh.set_angle_x(M.me.randf(0f, 360.0f));
-					add_game_event(0.05f, C.CODE.HIDE_FLASH, srec, 1, 0, NOTIFY_MESSAGE.EVENT_QUEUE);
+					add_game_event(C.FLASH_INTERVAL, C.CODE.HIDE_FLASH, srec, 1, 0, NOTIFY_MESSAGE.EVENT_QUEUE);
 				}
 				}
 				break;
@@ -674,7 +674,7 @@ public partial class Disasm: BasicGame
 	}
 
 	private bool check_dependant_activated(uint flag) {
-		for (int j = 0; j < 22; ++j) {
+		for (int j = 0; j < C.MAX_CUSTOM_ANIMS; ++j) {
 			custom_flag_t btn_rec = C.me.g_custom_flaggs[j];
 			if (btn_rec.save_flag == flag) {
 				continue;

@@ -689,7 +689,7 @@ public partial class Disasm : BasicGame
         filter_operate_meshes();
 
         if((a.flags & C.ANIM_F_DISABLE_BULLETSANIM) != 0) {
-            set_supermesh_flag("top_bullets", C.MESH_DISABLE_ALL_ANIMS, true, false);
+            set_supermesh_flag(C.TOP_BULLETS_NAME, C.MESH_DISABLE_ALL_ANIMS, true, false);
         }
 
         return fa;

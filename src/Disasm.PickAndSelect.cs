@@ -178,7 +178,7 @@ public partial class Disasm: BasicGame
 				print_parts();
 				mark_sniper_green();
 
-				add_game_event(0.75f, C.CODE.UNLOAD);
+				add_game_event(C.UNLOAD_DELAY, C.CODE.UNLOAD);
 				// Returning to RUNNING makes is_disassembly report disassembly again after an
 				// assembly run.
 				if (GS == GAME_STATE.RUNNING_ASM)
@@ -188,7 +188,7 @@ public partial class Disasm: BasicGame
 			case GAMEMODE.DEMO:
 
 				print_parts();
-				add_game_event(0.75f, C.CODE.UNLOAD);
+				add_game_event(C.UNLOAD_DELAY, C.CODE.UNLOAD);
 				demo_timer = get_demo_timer();
 			break;
 
@@ -197,7 +197,7 @@ public partial class Disasm: BasicGame
 				print_parts();
 				// run_unload lets a caller reset these modes without queuing the unload event.
 				if (run_unload)
-					add_game_event(0.75f, C.CODE.UNLOAD);
+					add_game_event(C.UNLOAD_DELAY, C.CODE.UNLOAD);
 			break;
 
 			case GAMEMODE.ASSEMBLY:
@@ -1172,7 +1172,7 @@ public partial class Disasm: BasicGame
 	{
 		HUD.me.set_elem_colors_h(C.H.SNIPER, C.me.red_60, C.me.red_80);
 		
-		HUD.me.animate_scale(109u, 4.0f, 0.25f, ivy_anim_t.ANIMF_INVERT);
+		HUD.me.animate_scale((uint)C.H.SNIPER, 4.0f, 0.25f, ivy_anim_t.ANIMF_INVERT);
 	}
 
 	public void set_curr_mesh(GameObject mesh)

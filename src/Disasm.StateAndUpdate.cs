@@ -87,7 +87,7 @@ public partial class Disasm : BasicGame
   public int g_current_arr = -1;
   public int saved_arr = -0;
 
-  private uint[] custom_array_flags = new uint[22];
+  private uint[] custom_array_flags = new uint[C.MAX_CUSTOM_ANIMS];
 
   cyl_params_t cyl = new cyl_params_t();
 
@@ -545,7 +545,7 @@ public partial class Disasm : BasicGame
   
   float get_demo_timer()
   {
-    return (cv_autofocus.get_int() > 0) ? 0.5f : 0f;
+    return (cv_autofocus.get_int() > 0) ? C.DEMO_TIMER : 0f;
   }
 
   public void do_Update()
@@ -690,7 +690,7 @@ public partial class Disasm : BasicGame
     // While paused, firing everything or a modal is open, the camera is set to orbit slowly.
     if (is_game_paused() || (state_flags & C.GAME_STATE_ROTATE) != 0 || HUD.me.get_curr_modal() > 0)
     {
-      orbit_speed = -12;
+      orbit_speed = C.AUTO_ORBIT_SPEED;
     }
 
     update_animation();
@@ -844,7 +844,7 @@ public partial class Disasm : BasicGame
   /// </summary>
   bool is_custom_flag_active(uint flag)
   {
-    for (int i = 0; i < 22; ++i)
+    for (int i = 0; i < C.MAX_CUSTOM_ANIMS; ++i)
     {
       if (seq.custom_anims[i] == null)
         continue;

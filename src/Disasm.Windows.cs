@@ -152,7 +152,7 @@ public partial class Disasm : BasicGame {
                 if (!is_loader()) {
                     float coef = 1 - total_time.get_val_f()/(60*C.MAX_TIME(total_parts.get_val()));
                     M.CLAMP_LO(ref coef, 0.1f); 
-                    game_score = (int)(coef*150000);
+                    game_score = (int)(coef*C.MAX_SCORE);
                     text2 += "\n "+String.Format(HUD.me.get_string("mb_your_score"), M.print_number(game_score));
                 }
 
@@ -234,12 +234,12 @@ public partial class Disasm : BasicGame {
                     bool use_focus   = true;						
 
                     if (is_loader()) {
-                        if (g_mode == GAMEMODE.FIELD_STRIP && !Loader.me.curr_info().have_ach(13)) {		//disable disassembly for first field strip
+                        if (g_mode == GAMEMODE.FIELD_STRIP && !Loader.me.curr_info().have_ach(C.ACH_13_FIELD_STRIP)) {		//disable disassembly for first field strip
                             use_hints =		use_back =	use_multi =	use_labels = use_focus = false;
                             M.SET_FLAG(ref state_flags, C.DISASM_STATE_AUTOHINT, true);		//auto hints
                         }
 
-                        if (g_mode == GAMEMODE.DISASSEMBLY && !Loader.me.curr_info().have_ach(0)) {	//disable some buttons for first disassembly
+                        if (g_mode == GAMEMODE.DISASSEMBLY && !Loader.me.curr_info().have_ach(C.ACH_0_DISASM)) {	//disable some buttons for first disassembly
                             use_multi = use_back = false; 
                             M.SET_FLAG(ref state_flags, C.GAME_STATE_ONEPART, true);		//draw wireframe
                         }

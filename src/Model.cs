@@ -568,8 +568,8 @@ public class anim_t
   public int first, last;
   public int icon_row, icon_col;
   public int custom_index;
-  public int[] anim_icons = new int[8];
-  public int[] arr_first = new int[8], arr_last = new int[8];
+  public int[] anim_icons = new int[C.MAX_CUSTOM_ICONS];
+  public int[] arr_first = new int[C.MAX_CUSTOM_ICONS], arr_last = new int[C.MAX_CUSTOM_ICONS];
   public int times_played;
   public float fps;
   public float manbullet_fps;
@@ -617,13 +617,13 @@ public class anim_t
   {
     int ret = 0;
     // Icons are counted up to the first zero entry, at most 8.
-    for (; ret < 8 && anim_icons[ret] != 0; ret++) ;
+    for (; ret < C.MAX_CUSTOM_ICONS && anim_icons[ret] != 0; ret++) ;
     return ret;
   }
 
   public int find_icon_index(int img)
   {
-    for (int i = 0; i < 8; i++)
+    for (int i = 0; i < C.MAX_CUSTOM_ICONS; i++)
       if (anim_icons[i] == img)
         return i;
     return -1;

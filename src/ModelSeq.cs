@@ -20,7 +20,7 @@ public class ModelSeq
         slide_anim, slide_2_anim, slide_last_anim;
     public anim_t
         rev_sa_cocking, rev_sa_cocking0, rev_sa_fire, rev_crane_open, rev_crane_close;
-    public anim_t[] custom_anims = new anim_t[22];
+    public anim_t[] custom_anims = new anim_t[C.MAX_CUSTOM_ANIMS];
     public int max_bullets;
     public int mag_anim_first;
     public int mag_anim_frames;
@@ -48,7 +48,7 @@ public class ModelSeq
     public float fire_interval;
     public int first_frame_offset;
 
-    public mag_info_t[] info_mags = new mag_info_t[5];
+    public mag_info_t[] info_mags = new mag_info_t[C.MAX_MAGS];
 
     public bool is_revolver()
     {

@@ -30,8 +30,8 @@ public class ivy_camera_t
 		ax_up = new Vector3(0, 0, 0);
 		ax_right = new Vector3(0, 0, 0);
 
-		anim_pan = new ivy_anim_t(8);
-		anim_otr = new ivy_anim_t(8);
+		anim_pan = new ivy_anim_t(ivy_anim_t.ANIMF_SMOOTH);
+		anim_otr = new ivy_anim_t(ivy_anim_t.ANIMF_SMOOTH);
 
 		update_absolute();		
 	}
@@ -473,7 +473,7 @@ public class ivy_scene_t : ivy_viewport_t
 	/// <summary>
 	/// Only the low four control bits are replaced; higher bits are kept.
 	/// </summary>
-	public void enable_controls(uint f)	{ scene_flags &= 0xFFFFFFF0; scene_flags |= f; }
+	public void enable_controls(uint f)	{ scene_flags &= ~SCENE_CTRL_FULL; scene_flags |= f; }
 	public void set_scene_flag(uint f, bool b) { M.SET_FLAG(ref scene_flags, f, b); }
 	public int get_num_touches() { return num_touches; }
 
