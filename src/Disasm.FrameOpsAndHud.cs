@@ -304,7 +304,7 @@ public partial class Disasm: BasicGame
 					}
 					cyl.chambers &= ~(1u << cyl.pos);
 
-					int cyl_bullet_index = (int)cyl.pos + 1;
+					int cyl_bullet_index = cyl.pos + 1;
 					show_mesh("bullet_" + cyl_bullet_index, false);
 					show_mesh("case_" + cyl_bullet_index, true);
 					num_bullets--;

@@ -806,7 +806,7 @@ public partial class Disasm : BasicGame
         cyl.shuffle_time        = 0;
         // At 500 degrees per second, a 20-chamber spin of 60 degrees each (1200 degrees) lasts 2.4
         // seconds.
-        cyl.shuffle_duration    = (float)cyl.shuffle_angle / angular_speed;
+        cyl.shuffle_duration    = cyl.shuffle_angle / angular_speed;
 
         // The spin direction is taken from bit 0 of info_flags2, so the stored chamber index
         // follows the same way the cylinder turns.

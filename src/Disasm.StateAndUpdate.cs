@@ -533,13 +533,13 @@ public partial class Disasm : BasicGame
     
     foreach (KeyValuePair<KeyCode, C.H> p in dict)
     {
-      if (HUD.me.find_elem((C.H)p.Value) == null)
+      if (HUD.me.find_elem(p.Value) == null)
         continue;
 
       if (Input.GetKeyDown(p.Key))
-        handle_hud_btn((C.H)p.Value, BTN_EVENT.DOWN);
+        handle_hud_btn(p.Value, BTN_EVENT.DOWN);
       if (Input.GetKeyUp(p.Key))
-        handle_hud_btn((C.H)p.Value, BTN_EVENT.UP);
+        handle_hud_btn(p.Value, BTN_EVENT.UP);
     }
   }
   

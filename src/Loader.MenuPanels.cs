@@ -440,7 +440,7 @@ public partial class Loader : MonoBehaviour {
 		hud_elem_t friend_btn;
 		for(int i = 0; i < how_many; i++) {
 			friend_btn = HUD.me.add_custom(
-				(C.H)(C.H.FRIENDS_ICO1+i)
+				C.H.FRIENDS_ICO1+i
 				,x,fy+2
 				,64,91
 				,new friend_handler_t(i)

@@ -399,7 +399,7 @@ public partial class Loader : MonoBehaviour
         {
             // Quiz buttons are expected to be the six consecutive ids starting at the current
             // modal's first element, in the order begin_box created them.
-            HUD.me.set_elem_label((C.H)(HUD.me.get_curr_modal_first() + i), quizz_buttons[i]);
+            HUD.me.set_elem_label(HUD.me.get_curr_modal_first() + i, quizz_buttons[i]);
         }
     }
     private void configure_quizz()

@@ -522,7 +522,7 @@ public class M
 		{
 			if (!q_p_0 && !q_p_1 && q_dot < 0.0f)
 			{
-				f.x = (float)Mathf.Asin(vec2_cross(p_vec2, q_vec2));
+				f.x = Mathf.Asin(vec2_cross(p_vec2, q_vec2));
 				return GESTURE2_ROTATE;
 			}
 
@@ -553,7 +553,7 @@ public class M
 		
 		if (!q_p_0)
 		{
-			f.x = (float)Mathf.Asin(vec2_cross(p_vec2, q_vec2));
+			f.x = Mathf.Asin(vec2_cross(p_vec2, q_vec2));
 			return p_stable ? GESTURE2_SCREW0 : GESTURE2_SCREW1;
 		}
 
@@ -1309,7 +1309,7 @@ public class M
     public static UnityEngine.Vector3 mouse_pos()
     {
         if (!HUD.me.input_enabled)
-            return (UnityEngine.Vector3)new UnityEngine.Vector2(-1, -1);
+            return new UnityEngine.Vector2(-1, -1);
 
         UnityEngine.Vector3 mouse = UnityEngine.Input.mousePosition;
         mouse.y = UnityEngine.Screen.height - mouse.y;

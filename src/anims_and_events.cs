@@ -291,7 +291,7 @@ public class ivy_filter2 {
 		for(int i=0;i<num;i++) {
 			result = result + vals[i];
 		}
-		result = result / (float)num;
+		result = result / num;
 		return result;
 	}
 	public void reset() {

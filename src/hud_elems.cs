@@ -993,7 +993,7 @@ public class gradient_t
             entry_t e2 = entries[i + 1];
             if (M.INSIDE(percent, e1.percent, e2.percent))
             {
-                float f = ((float)(percent - e1.percent) / (float)(e2.percent - e1.percent));
+                float f = ((percent - e1.percent) / (e2.percent - e1.percent));
                 Color c = e1.get_color() * (1 - f) + e2.get_color() * f;
                 add_entry(percent, c);
                 break;
@@ -1021,7 +1021,7 @@ public class gradient_t
         {
             // Percents are mirrored here and resorted after the loop, so entries stay in
             // ascending order.
-            entries[i].percent = (float)(100 - entries[i].percent);
+            entries[i].percent = 100 - entries[i].percent;
         }
         entries.Sort();
     }
@@ -1115,7 +1115,7 @@ public class gradient_t
         {
             entry_t E = entries[i];
 
-            float y = r.y + ((float)E.percent / 100 * r.height);
+            float y = r.y + (E.percent / 100 * r.height);
             // Entry colour is tinted by the draw colour, so alpha fades the whole gradient.
             Color c = E.get_color() * color;
 
@@ -1140,7 +1140,7 @@ public class gradient_t
         {
             entry_t E = entries[i];
 
-            float x = r.x + ((float)E.percent / 100 * r.width);
+            float x = r.x + (E.percent / 100 * r.width);
             Color c = E.get_color() * color;
 
             GL.Color(c);
