@@ -49,7 +49,7 @@ public class MenuJobsTests
 		Start s = Start.guest();
 		s.run("click 790 690", "frames 20");	// Model 3, hidden: the full price
 		Assert.True(s.shows("mb_new_model") && s.shows("Unlock: 4,000 points"));
-		// no second unlock button for a model without a second price (its click threw)
+		// no second unlock button for a model without a second price
 		Assert.False(s.shows("b_new_model_unlock_reg"));
 		s.run("click \"Unlock: 4,000 points\"", "frames 20");
 		Assert.True(s.shows("mb_no_funds"));

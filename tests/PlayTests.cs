@@ -44,7 +44,7 @@ public class PlayTests
 		s.activate("barrel", "spring", "slide", "magazine");
 		Assert.True(s.shows("mb_tutorial_field_strip3"));
 		s.run("click \"b_continue\"", "frames 30");
-		Assert.Equal(1 << 13, achs());
+		Assert.Equal(1 << C.ACH_13_FIELD_STRIP, achs());
 		Assert.Equal(50, PlayerPrefs.GetInt("acc_score"));
 		Assert.Equal(1, PlayerPrefs.GetInt("acc_tutorial_stage"));
 	}
@@ -60,7 +60,7 @@ public class PlayTests
 		Assert.True(s.shows("mb_disasm_finish_text2"));
 		s.run("click \"b_back\"", "frames 30");
 		Assert.True(s.shows("'ach_0_title'"));
-		Assert.Equal(1, achs());
+		Assert.Equal(1 << C.ACH_0_DISASM, achs());
 		s.run("click \"b_ok\"", "frames 10", "key BackQuote", "frames 3");
 		Assert.True(s.shows("misses = 1"));
 		Assert.True(s.shows("score 250  points 250"));
@@ -78,7 +78,7 @@ public class PlayTests
 		s.activate(ASM);
 		Assert.True(s.shows("mb_asm_finish_text1"));
 		s.run("click \"b_back\"", "frames 30");
-		Assert.Equal(2, achs());
+		Assert.Equal(1 << C.ACH_1_ASM, achs());
 	}
 
 	[Fact]
@@ -98,7 +98,7 @@ public class PlayTests
 		Assert.True(s.shows("Disassembly "));
 		s.run("click \"b_close\"", "frames 30");
 		// the game and its three times; no no-hint achievement
-		Assert.Equal(1 << 3 | 1 << 6 | 1 << 7 | 1 << 8, achs());
+		Assert.Equal(1 << C.ACH_3_GAME | 1 << C.ACH_6_TIME1 | 1 << C.ACH_7_TIME2 | 1 << C.ACH_8_TIME3, achs());
 		Assert.True(s.shows("score 1,650"));
 	}
 
@@ -111,7 +111,7 @@ public class PlayTests
 		Assert.True(s.shows("mb_super_failed_title"));
 		s.run("click \"b_restart\"", "frames 60");
 		super_game_to_its_end(s);
-		Assert.Equal(1 << 9 | 1 << 10, achs());
+		Assert.Equal(1 << C.ACH_9_SUPER | 1 << C.ACH_10_SNIPER, achs());
 	}
 
 	[Fact]
@@ -125,7 +125,7 @@ public class PlayTests
 		Assert.True(s.shows("l_bullets: 1/2"));
 		s.run("click \"Safety\"", "frames 30", "click \"Extra1\"", "frames 5", "click \"Semi\"", "frames 60");
 		Assert.True(s.shows("mb_oper_learned"));
-		Assert.Equal(1 << 2, achs());
+		Assert.Equal(1 << C.ACH_2_OPER, achs());
 		s.run("click \"b_oper_continue\"", "frames 10", "key O", "key S", "key X", "frames 5");
 		Assert.True(Disasm.me.is_state_flag(C.GAME_STATE_ROTATE));
 		Assert.True(s.shows("b_slow x2") && s.shows("b_xray 1"));
