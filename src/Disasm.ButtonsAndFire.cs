@@ -373,7 +373,7 @@ public partial class Disasm : BasicGame
 					{
 						// Custom slot 15 holds the extra burst animation. It is given its own
 						// owner so do_fire does not cut it short.
-						anim_t extra = seq.custom_anims[13+2];
+						anim_t extra = seq.custom_anims[C.CUSTOM_ANIM_INDEX_BURST_EXTRA];
 						if (null != extra && extra.is_valid())
 						{
 							play_operate_anim(extra, C.CODE.BURST_EXTRA_FINISHED, false, C.me.OWNER_BURST_EXTRA);
@@ -705,7 +705,7 @@ public partial class Disasm : BasicGame
 			// on/off toggle.
 			if (max_custom_barrels() > 2)
 			{
-				anim_t barrels = seq.custom_anims[11];
+				anim_t barrels = seq.custom_anims[C.CUSTOM_ANIM_INDEX_BARREL];
 				if (null == barrels || !barrels.is_valid())
 				{
 					break;
@@ -725,7 +725,7 @@ public partial class Disasm : BasicGame
 			}
 			if (max_custom_plates() > 2)
 			{
-				anim_t op = seq.custom_anims[21];
+				anim_t op = seq.custom_anims[C.CUSTOM_ANIM_INDEX_PLATE];
 				if (null == op || !op.is_valid())
 				{
 					break;
@@ -768,21 +768,21 @@ public partial class Disasm : BasicGame
 				switch(seq.info_burst_seq)
 				{
 				case 0:
-					// Three-phase cycle: phase 0 plays slot 14 with no flag, phase 1 plays slot 13
-					// with burst-extra, phase 2 plays slot 3 with auto.
+					// Three-phase cycle: phase 0 plays BURST_0 with no flag, phase 1 plays BURST_1
+					// with burst-extra, phase 2 plays BURST_2 with auto.
 					burst_phase = ((burst_phase+1)%3);
 					switch(burst_phase)
 					{
 					case 0:
-						custom_index = 13+1;
+						custom_index = C.CUSTOM_ANIM_INDEX_BURST_0;
 						new_flag = 0;
 						break;
 					case 1:
-						custom_index = 13;
+						custom_index = C.CUSTOM_ANIM_INDEX_BURST_1;
 						new_flag = C.GAME_FLAG_BURST_EXTRA;
 						break;
 					case 2:
-						custom_index = 3;
+						custom_index = C.CUSTOM_ANIM_INDEX_BURST_2;
 						new_flag = C.GAME_FLAG_CUSTOM_4;
 						break;
 					}
@@ -794,19 +794,19 @@ public partial class Disasm : BasicGame
 					switch(burst_phase)
 					{
 					case 0:
-						custom_index = 13+1; // magazine
+						custom_index = C.CUSTOM_ANIM_INDEX_BURST_0; // magazine
 						new_flag = 0;
 						break;
 					case 1:
-						custom_index = 13;   // burst 30
+						custom_index = C.CUSTOM_ANIM_INDEX_BURST_1;   // burst 30
 						new_flag = C.GAME_FLAG_CUSTOM_4;
 						break;
 					case 2:
-						custom_index = 3; // burst 20
+						custom_index = C.CUSTOM_ANIM_INDEX_BURST_2; // burst 20
 						new_flag = C.GAME_FLAG_BURST_EXTRA;
 						break;
 					case 3:
-						custom_index = 13+4;   // fullburst
+						custom_index = C.CUSTOM_ANIM_INDEX_BURST_3;   // fullburst
 						new_flag = C.GAME_FLAG_CUSTOM_4;
 						break;
 					}
@@ -897,13 +897,13 @@ public partial class Disasm : BasicGame
 
 	int max_custom_barrels()
 	{
-		anim_t anim = seq.custom_anims[11];
+		anim_t anim = seq.custom_anims[C.CUSTOM_ANIM_INDEX_BARREL];
 		return anim.num_icons();
 	}
 
 	int max_custom_plates()
 	{
-		anim_t anim = seq.custom_anims[21];
+		anim_t anim = seq.custom_anims[C.CUSTOM_ANIM_INDEX_PLATE];
 		return anim.num_icons();
 	}
 

@@ -860,8 +860,8 @@ public partial class Disasm : BasicGame
         // Transport state: a custom animation marked with bit 0 is in its active state, or flags
         // bit 30 is set; while it holds, cock, shuffle, reload, fire and slide are all refused.
         if( (
-             (((flags & C.DISASM_CUSTOM_STOCK) != 0) && ((seq.custom_anims[0].flags & C.ANIM_F_STOCK_TRANSPORT) != 0))
-          || (((flags & C.DISASM_CUSTOM_STOCK2) != 0) && ((seq.custom_anims[5].flags & C.ANIM_F_STOCK_TRANSPORT) != 0))
+             (((flags & C.DISASM_CUSTOM_STOCK) != 0) && ((seq.custom_anims[C.CUSTOM_ANIM_INDEX_STOCK].flags & C.ANIM_F_STOCK_TRANSPORT) != 0))
+          || (((flags & C.DISASM_CUSTOM_STOCK2) != 0) && ((seq.custom_anims[C.CUSTOM_ANIM_INDEX_STOCK2].flags & C.ANIM_F_STOCK_TRANSPORT) != 0))
           ||  ((flags & C.DISASM_CUSTOM_SAFETY) != 0))
         ) {
             return true;

@@ -273,16 +273,16 @@ public partial class Disasm: BasicGame
 				execute_frame_ops(anim.first, anim.anim_name, false, anim.fps);
 			
 			// rewind 'press in'
-			rewind_frame_anim(seq.custom_anims[0]);
-			rewind_frame_anim(seq.custom_anims[16]);
-			// Burst weapons rewind custom animation 13; others rewind 3.
+			rewind_frame_anim(seq.custom_anims[C.CUSTOM_ANIM_INDEX_STOCK]);
+			rewind_frame_anim(seq.custom_anims[C.CUSTOM_ANIM_INDEX_SAFETY]);
+			// Burst weapons rewind the burst-fire animation; others rewind the auto-fire one.
 			if ((seq.info_flags & C.GF_OP_BURST) != 0)
-				rewind_frame_anim(seq.custom_anims[13]);
+				rewind_frame_anim(seq.custom_anims[C.CUSTOM_ANIM_INDEX_BURST_FIRE]);
 			else
-				rewind_frame_anim(seq.custom_anims[3]);
+				rewind_frame_anim(seq.custom_anims[C.CUSTOM_ANIM_INDEX_AUTO_FIRE]);
 
-			rewind_frame_anim(seq.custom_anims[4]);
-			rewind_frame_anim(seq.custom_anims[9]);
+			rewind_frame_anim(seq.custom_anims[C.CUSTOM_ANIM_INDEX_SCOPE]);
+			rewind_frame_anim(seq.custom_anims[C.CUSTOM_ANIM_INDEX_BIPOD]);
 
 			filter_operate_meshes();
 
