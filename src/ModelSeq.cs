@@ -658,7 +658,7 @@ public class ModelSeq
             frame_op_t op = new frame_op_t();
             op.anim = sec_name;
             op.op = C.me.parse_frame_op(pp[0]);
-            if (op.op == 0)
+            if (op.op == C.FRAME_OP.INVALID)
             {
                 Debug.LogError("*** unknown frame op " + pp[0]);
                 M.assert(false);

@@ -461,7 +461,7 @@ public class ivy_scene_t : ivy_viewport_t
 		// -999 lies far in the past, so the 0.5 s time checks pass at once.
 		untouch_time = gesture_time = -999;
 		num_touches = 0;
-		gesture2 = 1;
+		gesture2 = M.GESTURE2_UNKNOWN;
 		touches = new Vector2[8];
 		start_touches = new Vector2[8];
 		scene_flags = SCENE_CTRL_FULL;
@@ -498,7 +498,7 @@ public class ivy_scene_t : ivy_viewport_t
 		uint touched = 0;
 
 		// gestures locked
-		if ((gestures_mask & 1024) != 0)
+		if ((gestures_mask & M.GESTURE_HUD) != 0)
 			return touched;
 
 		// some frames speedup/slowdown smoothing
@@ -556,17 +556,17 @@ public class ivy_scene_t : ivy_viewport_t
 				Vector2 spd = new Vector2(0, 0);
 				uint type = M.gesture2_type(touches, v, ref spd);
 				
-				// Type 512 drops the whole move, and the touches are not stored as the previous
-				// positions.
-				if (type == 512)
+				// A too-small gesture drops the whole move, and the touches are not stored as the
+				// previous positions.
+				if (type == M.GESTURE2_TOOSMALL)
 					return touched;
 
 				switch (type)
 				{
-				case 16:
+				case M.GESTURE2_ROTATE:
 					// ignore pan on finger up direction
 					break;
-				case 4:		// pan
+				case M.GESTURE2_SCROLL:		// pan
 					if ((scene_flags & SCENE_CTRL_PAN) == 0)
 						break;
 
@@ -589,13 +589,13 @@ public class ivy_scene_t : ivy_viewport_t
 						touched = 4;
 					}
 					break;
-				case 8:		// pinch
-				case 128:
-				case 256:
+				case M.GESTURE2_ZOOM:		// pinch
+				case M.GESTURE2_SPRING0:
+				case M.GESTURE2_SPRING1:
 					if ((scene_flags & SCENE_CTRL_ZOOM) == 0)
 						break;
 
-					type = 8;
+					type = M.GESTURE2_ZOOM;
 					gesture2 = type;
 					gesture_time = M.get_time();
 
