@@ -694,14 +694,14 @@ public class M
 
 		List<string> res = new List<string>();
 
-		string dlt = string.Empty;
+		string quoted = string.Empty;
 
 		for (int i = 0; i < parts.Length; i++)
 		{
 			string s = parts[i];
 			int p = s.IndexOf('"');
 
-			if (dlt == string.Empty)
+			if (quoted == string.Empty)
 			{
 				if (p < 0)
 				{
@@ -713,12 +713,12 @@ public class M
 					{
 						Debug.LogWarning("*** wrong syntax in '" + str + "' error #1");
 					}
-					dlt = s.Substring(1);
-					int f = dlt.IndexOf('"');
+					quoted = s.Substring(1);
+					int f = quoted.IndexOf('"');
 					if (f > 0)
 					{
-						res.Add(dlt.Substring(0, f));
-						dlt = string.Empty;
+						res.Add(quoted.Substring(0, f));
+						quoted = string.Empty;
 					}
 				}
 			}
@@ -726,7 +726,7 @@ public class M
 			{
 				if (p < 0)
 				{
-					dlt = dlt + " " + s;
+					quoted = quoted + " " + s;
 				}
 				else
 				{
@@ -734,14 +734,14 @@ public class M
 					{
 						Debug.LogWarning("*** wrong syntax in '" + str + "' error #2");
 					}
-					dlt = dlt + " " + s.Substring(0, p);
-					res.Add(dlt);
-					dlt = string.Empty;
+					quoted = quoted + " " + s.Substring(0, p);
+					res.Add(quoted);
+					quoted = string.Empty;
 				}
 			}
 		}
 
-		if (dlt != string.Empty)
+		if (quoted != string.Empty)
 		{
 			Debug.LogWarning("*** wrong syntax in '" + str + "' error #3");
 		}

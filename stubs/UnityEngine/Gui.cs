@@ -244,20 +244,20 @@ namespace UnityEngine
 			var o = new System.IO.MemoryStream();
 			o.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 }, 0, 8);
 			byte[] ihdr = new byte[13];
-			be(ihdr, 0, (uint)w); be(ihdr, 4, (uint)h); ihdr[8] = 8; ihdr[9] = 2;
+			put_u32_be(ihdr, 0, (uint)w); put_u32_be(ihdr, 4, (uint)h); ihdr[8] = 8; ihdr[9] = 2;
 			chunk(o, "IHDR", ihdr); chunk(o, "IDAT", z.ToArray()); chunk(o, "IEND", new byte[0]);
 			return o.ToArray();
 		}
-		static void be(byte[] b, int i, uint v) { b[i] = (byte)(v >> 24); b[i + 1] = (byte)(v >> 16); b[i + 2] = (byte)(v >> 8); b[i + 3] = (byte)v; }
+		static void put_u32_be(byte[] b, int i, uint v) { b[i] = (byte)(v >> 24); b[i + 1] = (byte)(v >> 16); b[i + 2] = (byte)(v >> 8); b[i + 3] = (byte)v; }
 		static void chunk(System.IO.Stream o, string type, byte[] data)
 		{
-			byte[] len = new byte[4]; be(len, 0, (uint)data.Length); o.Write(len, 0, 4);
-			byte[] td = new byte[4 + data.Length];
-			Encoding.ASCII.GetBytes(type).CopyTo(td, 0); data.CopyTo(td, 4);
-			o.Write(td, 0, td.Length);
+			byte[] len = new byte[4]; put_u32_be(len, 0, (uint)data.Length); o.Write(len, 0, 4);
+			byte[] type_and_data = new byte[4 + data.Length];
+			Encoding.ASCII.GetBytes(type).CopyTo(type_and_data, 0); data.CopyTo(type_and_data, 4);
+			o.Write(type_and_data, 0, type_and_data.Length);
 			uint crc = 0xffffffff;
-			foreach (byte by in td) { crc ^= by; for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1; }
-			byte[] c = new byte[4]; be(c, 0, ~crc); o.Write(c, 0, 4);
+			foreach (byte by in type_and_data) { crc ^= by; for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xedb88320 ^ (crc >> 1) : crc >> 1; }
+			byte[] c = new byte[4]; put_u32_be(c, 0, ~crc); o.Write(c, 0, 4);
 		}
 	}
 }
