@@ -1806,16 +1806,7 @@ public class HUD : MonoBehaviour
         {
             // we should never go here
             Console.echo("show_progress_with_hint() warning: progress_owner=" + progress_owner);
-            delete_by_owner(progress_owner);
-            if (get_curr_modal() == progress_owner)
-            {
-                pop_curr_modal();
-            }
-            else
-            {
-                remove_from_stack(progress_owner);
-            }
-            progress_owner = 0;
+            hide_progress(true);
             return;
         }
 
