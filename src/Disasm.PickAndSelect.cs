@@ -47,8 +47,7 @@ public partial class Disasm: BasicGame
 		bullets_mesh = find_mesh_by_short_name(curr_assembly_name);
 		mag_assembly_mesh = find_mesh_by_short_name(mag_assembly_name);
 		// Bullets and magazine meshes are cached here because reset_mag_bullets_anim animates
-		// exactly these two objects; that method animates the bullets alone when mag_assembly_mesh
-		// is not found.
+		// exactly these two objects; set_frame_ex skips mag_assembly_mesh when it is not found.
 		if (mag_assembly_mesh != null)
 			mag_assembly_mesh.GetComponent<SuperMesh>().set_sm_flag(C.MESH_DISABLE_ALL_ANIMS, true);
 	}
@@ -407,10 +406,8 @@ public partial class Disasm: BasicGame
 			frame = seq.mag_anim_first_empty;
 		else
 			frame = seq.mag_anim_first + seq.mag_anim_frames * n;
-		GameObject[] objs = mag_assembly_mesh != null
-			? new GameObject[] { bullets_mesh.gameObject, mag_assembly_mesh.gameObject }
-			: new GameObject[] { bullets_mesh.gameObject };
-		set_frame_ex(frame, objs, null, "reset_mag_bullets_anim");
+		GameObject mag = mag_assembly_mesh != null ? mag_assembly_mesh.gameObject : null;
+		set_frame_ex(frame, new GameObject[] { bullets_mesh.gameObject, mag }, null, "reset_mag_bullets_anim");
 	}
 
 	void rewind_frame_anim(anim_t a, bool reversed = false)
