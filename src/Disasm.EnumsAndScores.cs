@@ -12,8 +12,7 @@ public partial class Disasm : BasicGame
     // Actions ---------------------------------------------------------------
     void handle_pick_action( SuperMesh sm, string action, BTN_EVENT ev )
     {
-        // Events whose numeric value is zero are dropped for every action except "fire", which
-        // reacts to all events.
+        // DOWN events are dropped for every action except "fire", which reacts to all events.
         if ( ev == BTN_EVENT.DOWN && action != "fire" ) 
             return;
 
