@@ -693,6 +693,8 @@ public class mag_info_t
   public int icon;
   public uint flags;
 
+  public mag_info_t() { mag_name = bullets_name = assembly_name = string.Empty; }
+
   public mag_info_t(string long_string)
   {
     // Fields are split on single spaces, so doubled spaces create empty fields and shift later

@@ -152,7 +152,7 @@ public class ModelSeq
 
     void make_mag_info(int j)
     {
-        mag_info_t mag_0 = info_mags[j];
+        mag_info_t mag_0 = info_mags[j] = new mag_info_t();
         default_mag_names(j, ref mag_0.mag_name, ref mag_0.bullets_name, ref mag_0.assembly_name);
     }
 
@@ -604,8 +604,8 @@ public class ModelSeq
         // load other mags
         int n_mags = num_magazines();
         {
-            // A magazine with no info_magazine_N line gets default names. make_mag_info reads
-            // info_mags[j] and passes its fields by ref, so the entry must already exist.
+            // A magazine with no info_magazine_N line gets a new entry with default names from
+            // make_mag_info.
             for (int j=0; j<n_mags; j++)
             {
                 string mag_str = string.Empty;

@@ -143,6 +143,14 @@ public class PlayTests
 	}
 
 	[Fact]
+	public void a_magazine_with_no_info_line_gets_default_names()
+	{
+		ModelSeq seq = new ModelSeq();
+		seq.parse(new TextAsset("seq", System.Text.Encoding.UTF8.GetBytes("info_flags = 110\nmagazine_anim = 0 0\ninfo_magazine_1 = magazine custom_bullets magazine_assembly 2 0 0\n")));
+		Assert.Equal("magazine_2 custom_bullets_2 _magazine_assembly_2", seq.op_mag_name(1) + " " + seq.op_bullets_name(1) + " " + seq.op_mag_assembly_name(1));
+	}
+
+	[Fact]
 	public void in_game_keys_and_pause_menu()
 	{
 		Start s = Start.guest_with_server();
